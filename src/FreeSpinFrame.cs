@@ -1,4 +1,3 @@
-using DevToDev.Analytics;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -179,7 +179,7 @@ namespace Ads
             string appId = "FYBER_APP_ID";
             string securityToken = "FYBER_SECURITY_TOKEN";
 
-            Settings settings = FyberPlugin.Fyber.With(appId)
+            FyberPlugin.Settings settings = FyberPlugin.Fyber.With(appId)
                 .WithSecurityToken(securityToken)
                 .Start();
 
