@@ -1,0 +1,9 @@
+/// <summary>
+/// The viking's reaction after an attack.
+/// </summary>
+public enum AttackVikingState
+{
+    None,
+    Win,
+    Defeat
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// What an avatar frame shows.
+/// </summary>
+public enum AvatarType
+{
+    Dragon,
+    Emblem
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Tab of the dragon defense form.
+/// </summary>
+public enum DragonDefenseType
+{
+    Dragons,
+    Friends
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Visibility of a dragon or ability slot.
+/// </summary>
+public enum DragonItemVisibleState
+{
+    Default,
+    SemiTransparent,
+    Hidden
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Where the loading indicator is placed.
+/// </summary>
+public enum IndicatorAlign
+{
+    None
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Background of the message box.
+/// </summary>
+public enum MessageBoxBaseImage
+{
+    Base,
+    Blue
+}

@@ -1,0 +1,11 @@
+/// <summary>
+/// Outcome of an arena fight.
+/// </summary>
+public enum PvPFightResult
+{
+    None,
+    Win,
+    WinAttack,
+    WinDefence,
+    Lose
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Which revenge a RevengeFrame offers.
+/// </summary>
+public enum RevengeFrameMode
+{
+    None,
+    Attack,
+    PVP
+}

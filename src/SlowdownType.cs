@@ -1,0 +1,8 @@
+/// <summary>
+/// How the roulette slows down.
+/// </summary>
+public enum SlowdownType
+{
+    None,
+    Normal
+}
