@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// A MonoBehaviour that lives once: instance finds the component in the scene, or creates an
-/// object that holds it.
+/// object that holds it, and then calls OnCreate once.
 /// </summary>
 public class MonoSingleton<T> : MonoBehaviour where T : MonoSingleton<T>
 {
@@ -19,9 +19,15 @@ public class MonoSingleton<T> : MonoBehaviour where T : MonoSingleton<T>
                 {
                     singleton = new GameObject(typeof(T).Name).AddComponent<T>();
                 }
+
+                singleton.OnCreate();
             }
 
             return singleton;
         }
+    }
+
+    protected virtual void OnCreate()
+    {
     }
 }
