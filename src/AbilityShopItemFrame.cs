@@ -50,7 +50,7 @@ internal class AbilityShopItemFrame : GuiFrame
                     DragonItemFrame.ShowAbiityValueText(true);
                 }
 
-                DragonItemFrame.Data = new DragonsFrameItemData(data);
+                DragonItemFrame.Data = new DragonsFrameItemData(data, -1);
                 DragonItemFrame.ShowAbilityLevel(data.Level);
                 DragonItemFrame.Enable();
 

@@ -156,7 +156,7 @@ public class AnalyticsManager : MonoSingleton<AnalyticsManager>, IAnalyticsStrat
             ILogger.Instance.Send("[Analytics] SendEvent(): action = " + action + ", attrs = " + strParameters, ErrorLevel.debug);
         }
 
-        public void SendFlowEvent(string flowType, string action, Dictionary<string, double> details)
+        public void SendFlowEvent(string flowType, string action, Dictionary<string, double> details = null)
         {
             // On the first launch every flow is relabelled FTUE, whatever flowType the caller
             // passes.
@@ -285,7 +285,7 @@ public class AnalyticsManager : MonoSingleton<AnalyticsManager>, IAnalyticsStrat
 			SendGoogleEvent("MiniGame", type, json);
         }
         
-        internal void CurrencyOperationWithdraw(int amount, AnalyticsCurrencyType currencyName, string purchaseId, string purchaseType, int purchaseAmount)
+        internal void CurrencyOperationWithdraw(int amount, AnalyticsCurrencyType currencyName, string purchaseId, string purchaseType, int purchaseAmount = 1)
         {
             // amount becomes devtodev's purchase price. The currency is sent by its enum name.
             devToDevAnalytics.CurrencyWithdraw(purchaseId, purchaseType, purchaseAmount, amount, currencyName.ToString());

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Dragon;
 using TMPro;
-using UI.Forms;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -702,7 +701,7 @@ internal class AttackPVPForm : GuiForm
         {
             effect.SetTriggerName("coliseum_island_start");
             if (islandId != -1)
-                formManager.moveToIsland(islandId);
+                formManager.moveToIsland(islandId, false);
             formManager.MoveToScene(CameraPositions.Island);
         }
         else

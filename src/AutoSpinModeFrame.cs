@@ -1,7 +1,6 @@
 using TMPro;
 using UnityEngine.UI;
 using UnityEngine;
-using Common;
 
 /// <summary>
 /// Lobby notice about automatic spinning. Its only control is the OK button, which closes the

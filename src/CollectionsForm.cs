@@ -222,7 +222,7 @@ internal class CollectionsForm : GuiForm
 			this.IsAnimationTriggered = true;
 			// Input stays off until UpdateTransition swaps the tab, so taps can't land
 			// mid-transition.
-			this.FormManager.GetEventSystem().enabled = false;
+			FormManager.GetEventSystem().enabled = false;
 			this.RootGuiControl.OnUpdate += new EventHandler(this.UpdateTransition);
 		}
 	}
@@ -235,7 +235,7 @@ internal class CollectionsForm : GuiForm
 		{
 			this.RootGuiControl.OnUpdate -= new EventHandler(this.UpdateTransition);
 			this.ShowCurrentTab();
-			this.FormManager.GetEventSystem().enabled = true;
+			FormManager.GetEventSystem().enabled = true;
 		}
 	}
 

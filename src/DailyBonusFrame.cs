@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Client;
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
@@ -813,12 +812,12 @@ class DisconnectFBFrame : GuiFrame
             formManager.ShowLoadingScreen();
             formManager.LogOut();
 
-            Client.StartGameManager.Instance.RestartSocialNetworkManager();
-            Client.StartGameManager.Instance.Restart();
+            StartGameManager.Instance.RestartSocialNetworkManager();
+            StartGameManager.Instance.Restart();
 
             // Once the lobby starts again it opens the login form, because the social session has
             // just been logged out.
-            LobbyManager.Instance.Start(Client.FormManager.Instance.ShowLoginForm);
+            LobbyManager.Instance.Start(FormManager.Instance.ShowLoginForm);
         }
     }
     #endregion

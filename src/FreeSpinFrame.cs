@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using Object = UnityEngine.Object;
-using CommonAnalytics;
 
 /// <summary>
 /// Rewarded video offer. The constructor type picks spins or gold. When no views are left it shows

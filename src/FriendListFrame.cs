@@ -203,7 +203,7 @@ internal class FriendListFrame : GuiFrame
 			this.Select_DeselectText = selectTextControl.GetComponent<TextMeshProUGUI>();
 		}
 		this.borderLine1Gui = this.RootControl.Find("borderLine1");
-		this.scrollbar = GuiFrame.SetScrollBar(this.RootControl);
+		this.scrollbar = SetScrollBar(this.RootControl);
 		
         // A fixed pool of disabled rows is made up front. ShowList reuses it and adds more only if
         // needed.

@@ -110,9 +110,9 @@ internal class GuiControl : MonoBehaviour
         return list;
     }
     
-    public GuiControl Find(string controlName)
+    public GuiControl Find(string name)
     {
-        var foundControlTransform = GetChildWithName(Transform, controlName);
+        var foundControlTransform = GetChildWithName(Transform, name);
 
         if (foundControlTransform != null)
         {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
-using Ixlavo.AssetsLoader;
 
 /// <summary>
 /// Out-of-keys popup: countdown to the next key, plus a key purchase.

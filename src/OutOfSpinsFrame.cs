@@ -4,7 +4,6 @@ using System.Collections;
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
-using Ixlavo.AssetsLoader;
 
 /// <summary>
 /// Out-of-spins popup: refill timer and spin purchase. After it hides, it runs a chain of

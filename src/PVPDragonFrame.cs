@@ -3,7 +3,6 @@ using System;
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
-using Ixlavo.AssetsLoader;
 
 /// <summary>
 /// One duelling dragon. enemyDragon, fixed at construction, decides mirroring, the IsRight animator

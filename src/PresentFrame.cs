@@ -1,7 +1,6 @@
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
-using Ixlavo.AssetsLoader;
 
 /// <summary>
 /// Lobby popup for gifting one friend. SetData must run before Present, because Present sends no

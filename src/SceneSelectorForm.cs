@@ -1781,7 +1781,7 @@ class SceneSelectorForm : GuiForm
         {
             // A repeat of -1 keeps the light pulsing. Opening the group button or a reply that
             // drops the ability fades it out.
-            fadeEffect.AlphaShow(true, 0.4f, repeat: -1);
+            fadeEffect.AlphaShow(true, 0.4f, -1);
             haveNewBonus = false;
         }
 

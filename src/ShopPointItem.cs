@@ -63,7 +63,7 @@ public class ShopPointItem
     
     public string FormattedValue
     {
-        get { return string.Format("{0} {1}", PointSumm.GetFormattedPrice(), FormattedValueCurrency); }
+        get { return string.Format("{0} {1}", Utils.GetFormattedPrice(PointSumm), FormattedValueCurrency); }
     }
 
     public string FormattedValueCurrency

@@ -1,5 +1,3 @@
-using StarFort.Base;
-using StarFort.Base.GUI;
 using UnityEngine;
 using Text = UnityEngine.UI.Text;
 

@@ -1,6 +1,5 @@
 using System.Collections;
 
-using StarFort.Base;
 
 /// <summary>
 /// Holds the latest server-announced special event; fields keep their last values until new

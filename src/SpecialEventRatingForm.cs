@@ -150,7 +150,7 @@ class SpecialEventRatingForm : GuiForm
 
         for (int i = 0; i < FRAMES_POOL_COUNT; i++)
         {
-            inviteFrames.Add(new FriendInviteFrame(formManager, localizationManager, useBig: true));
+            inviteFrames.Add(new FriendInviteFrame(formManager, localizationManager, shortened: false));
             inviteFrames[i].SetItemFrame(ratingItemsRoot.Transform);
             inviteFrames[i].onInvite += Invite;
         }
@@ -427,7 +427,7 @@ class SpecialEventRatingForm : GuiForm
         {
             if (inviteFrames.Count <= i)
             {
-                inviteFrames.Add(new FriendInviteFrame(formManager, localizationManager, useBig: true));
+                inviteFrames.Add(new FriendInviteFrame(formManager, localizationManager, shortened: false));
                 inviteFrames[i].SetItemFrame(ratingItemsRoot.Transform);
                 inviteFrames[i].onInvite += Invite;
             }

@@ -20,7 +20,7 @@ internal static class Utils3D
         return GameObject.Find("FxCamera");
     }
 
-    public static Transform FindTransformByName(Transform root, string name)
+    public static Transform FindTransformByName(this Transform root, string name)
     {
         if (root == null)
         {

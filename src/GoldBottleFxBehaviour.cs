@@ -1,0 +1,6 @@
+/// <summary>
+/// The gold bottle of the roulette; it plays for its life time from fx.xml.
+/// </summary>
+class GoldBottleFxBehaviour : FxBehaviour
+{
+}

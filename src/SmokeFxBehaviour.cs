@@ -1,0 +1,6 @@
+/// <summary>
+/// Smoke over a broken building; it plays until the building stops it.
+/// </summary>
+class SmokeFxBehaviour : FxBehaviour
+{
+}
