@@ -29,7 +29,8 @@ internal class ClientTransportManager : MonoBehaviour
         {"auth_server_logic_error", "Auth server logic error, please contact support"},
         {"error_servers", "No game servers available, please come back later"},
         {"lobby_enter_error", "Lobby enter error, please contact support"},
-        {"instance_enter_error", "Instance enter error, please contact support"}
+        {"instance_enter_error", "Instance enter error, please contact support"},
+        {"no_connection", "No connection to the server, please check your network"}
     };
 
     private ILogger _logger;

@@ -13,11 +13,35 @@ using System.Threading;
 
 namespace GameServer
 {
+    /// <summary>Marks the method that answers the requests whose path starts with this name.</summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class RouteAttribute : Attribute
+    {
+        public RouteAttribute(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
+    public sealed class CommandAttribute : Attribute
+    {
+        public CommandAttribute(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; }
+    }
+
     public partial class Server : IDisposable
     {
         private readonly HttpListener listener = new HttpListener();
         private readonly Dictionary<string, Player> playersByTicket = new Dictionary<string, Player>();
         private readonly Dictionary<string, Func<Player, JsonArray, JsonArray>> commands = new Dictionary<string, Func<Player, JsonArray, JsonArray>>();
+        private readonly Dictionary<string, Func<string, string, string>> routes = new Dictionary<string, Func<string, string, string>>();
         private readonly object sync = new object();
         private Thread thread;
         private int nextPlayer;
@@ -138,7 +162,8 @@ namespace GameServer
                     Analytics.Add(body);
                     return "{}";
                 default:
-                    return Other(path, body);
+                    var route = path.Split('/')[0];
+                    return routes.TryGetValue(route, out var handler) ? handler(path, body) : "{}";
             }
         }
 
@@ -254,6 +279,26 @@ namespace GameServer
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// Each method marked with [Command] answers the lobby command of that name, and each one
+        /// marked with [Route] the requests to that path.
+        /// </summary>
+        private void RegisterCommands()
+        {
+            foreach (var method in GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
+            {
+                foreach (RouteAttribute attribute in method.GetCustomAttributes(typeof(RouteAttribute), false))
+                {
+                    routes[attribute.Name] = (Func<string, string, string>)method.CreateDelegate(typeof(Func<string, string, string>), this);
+                }
+
+                foreach (CommandAttribute attribute in method.GetCustomAttributes(typeof(CommandAttribute), false))
+                {
+                    commands[attribute.Name] = (Func<Player, JsonArray, JsonArray>)method.CreateDelegate(typeof(Func<Player, JsonArray, JsonArray>), this);
+                }
+            }
         }
 
         private static JsonArray Reply(string name, JsonNode body)

@@ -5,14 +5,19 @@ namespace GameServer
 {
     public partial class Server
     {
-        private void RegisterCommands()
+        [Command("ping")]
+        private JsonArray Ping(Player player, JsonArray args)
         {
-            commands["login"] = Login;
-            commands["ping"] = (player, args) => new JsonArray();
-            commands["gameData"] = (player, args) => Reply("gameData", GameData(player));
-            commands["ppoints"] = PaymentPoints;
+            return new JsonArray();
         }
 
+        [Command("gameData")]
+        private JsonArray GameDataCommand(Player player, JsonArray args)
+        {
+            return Reply("gameData", GameData(player));
+        }
+
+        [Command("login")]
         private JsonArray Login(Player player, JsonArray args)
         {
             return Reply(
@@ -41,21 +46,17 @@ namespace GameServer
             };
         }
 
+        [Command("ppoints")]
         private JsonArray PaymentPoints(Player player, JsonArray args)
         {
             return Reply("ppoints", new JsonObject { ["points"] = new JsonArray() });
         }
 
-        /// <summary>The rating and payment servers.</summary>
-        private string Other(string path, string body)
+        /// <summary>The payment server: it answers every receipt unverified; nothing here grants a purchase.</summary>
+        [Route("payment")]
+        private string Payment(string path, string body)
         {
-            switch (path)
-            {
-                case "payment":
-                    return new JsonObject { ["verified"] = false }.ToJsonString();
-                default:
-                    return "{}";
-            }
+            return new JsonObject { ["verified"] = false }.ToJsonString();
         }
     }
 }
