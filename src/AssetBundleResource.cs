@@ -65,6 +65,8 @@ internal class AssetBundleResource : IBaseResource
         }
         else
         {
+            if (Logger != null)
+                Logger.Send("Can't load bundle " + Url + ": " + (loader != null && loader.WWW != null ? loader.WWW.error : "no loader"), ErrorLevel.warning);
             FireOnError();
         }
     }

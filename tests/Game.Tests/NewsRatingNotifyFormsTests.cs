@@ -46,7 +46,7 @@ public class NewsRatingNotifyFormsTests : IDisposable
     /// </summary>
     private static FormManager Lobby(Action<Transform, Transform> build, AppConfig config, out Transport transport)
     {
-        EngineLoop.Reset();
+        TestSetup.Reset();
         ILogger.Instance = new UnityLogger();
         var localization = new LocalizationManager(null, null, config, null);
         var connection = new GameObject("ClientTransportManager").AddComponent<ClientTransportManager>();
