@@ -5,6 +5,11 @@ using Xunit;
 
 public class AnalyticsManagerTests
 {
+    public AnalyticsManagerTests()
+    {
+        TestSetup.Reset();
+    }
+
     /// <summary>
     /// An event a frame sends through AnalyticsManager reaches its devtodev strategy, which hands
     /// it to the SDK.

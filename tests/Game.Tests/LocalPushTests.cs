@@ -5,6 +5,11 @@ using Xunit;
 
 public class LocalPushTests
 {
+    public LocalPushTests()
+    {
+        TestSetup.Reset();
+    }
+
     /// <summary>
     /// Leaving the game schedules the reminder a day ahead; turning the general notices off and
     /// re-initialising the push service cancels it.

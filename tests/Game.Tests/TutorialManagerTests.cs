@@ -3,6 +3,11 @@ using Xunit;
 
 public class TutorialManagerTests
 {
+    public TutorialManagerTests()
+    {
+        TestSetup.Reset();
+    }
+
     private static FormManager Forms(TutorialManager tutorial)
     {
         return new FormManager(null, null, null, null, null, null, null, null, tutorial, null, null, null);
