@@ -25,6 +25,12 @@ namespace GameServer
         public string Name { get; }
     }
 
+    /// <summary>Marks a method that adds its fields to the game data the lobby sends.</summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class GameDataAttribute : Attribute
+    {
+    }
+
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
     public sealed class CommandAttribute : Attribute
     {
@@ -42,6 +48,7 @@ namespace GameServer
         private readonly Dictionary<string, Player> playersByTicket = new Dictionary<string, Player>();
         private readonly Dictionary<string, Func<Player, JsonArray, JsonArray>> commands = new Dictionary<string, Func<Player, JsonArray, JsonArray>>();
         private readonly Dictionary<string, Func<string, string, string>> routes = new Dictionary<string, Func<string, string, string>>();
+        private readonly List<Action<Player, JsonObject>> gameDataParts = new List<Action<Player, JsonObject>>();
         private readonly object sync = new object();
         private Thread thread;
         private int nextPlayer;
@@ -282,13 +289,19 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Each method marked with [Command] answers the lobby command of that name, and each one
-        /// marked with [Route] the requests to that path.
+        /// Each method marked with [Command] answers the lobby command of that name, each one
+        /// marked with [Route] the requests to that path, and each one marked with [GameData] adds
+        /// to the game data.
         /// </summary>
         private void RegisterCommands()
         {
             foreach (var method in GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
             {
+                if (method.IsDefined(typeof(GameDataAttribute), false))
+                {
+                    gameDataParts.Add((Action<Player, JsonObject>)method.CreateDelegate(typeof(Action<Player, JsonObject>), this));
+                }
+
                 foreach (RouteAttribute attribute in method.GetCustomAttributes(typeof(RouteAttribute), false))
                 {
                     routes[attribute.Name] = (Func<string, string, string>)method.CreateDelegate(typeof(Func<string, string, string>), this);

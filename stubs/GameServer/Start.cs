@@ -34,16 +34,25 @@ namespace GameServer
                 ("ResourceUrls", new JsonArray()));
         }
 
-        /// <summary>The player's counters as the client's OnGameData handlers read them.</summary>
-        private static JsonObject GameData(Player player)
+        /// <summary>
+        /// The player's counters as the client's OnGameData handlers read them; each method marked
+        /// with [GameData] adds the fields of its part of the game.
+        /// </summary>
+        private JsonObject GameData(Player player)
         {
-            return new JsonObject
+            var data = new JsonObject
             {
                 ["sgold"] = player.Gold.ToString(),
                 ["spinCount"] = player.Spins,
                 ["level"] = player.Level,
                 ["eggs"] = player.Eggs
             };
+            foreach (var add in gameDataParts)
+            {
+                add(player, data);
+            }
+
+            return data;
         }
 
         [Command("ppoints")]

@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 
 /// <summary>
@@ -27,6 +29,34 @@ internal sealed class GameSession : IDisposable
         new GameObject("StartGameManager").AddComponent<StartGameManager>();
         EngineLoop.RunUntil(() => FormManager.Instance != null && FormManager.Instance.GetLastGameData() != null, 30f);
         return session;
+    }
+
+    public static GameObject Node(string name, Transform parent, params Type[] components)
+    {
+        var go = new GameObject(name, new[] { typeof(RectTransform) }.Concat(components).ToArray());
+        go.transform.SetParent(parent, false);
+        return go;
+    }
+
+    /// <summary>
+    /// Plays the engine's part in loading the lobby's GUI scene, which is not in this build: build
+    /// makes the scene's objects under its root (the forms' objects) and under FrameRoot (the frame
+    /// templates), and FormManager initialises the scene as it does once the scene is loaded,
+    /// creating the forms that find their objects.
+    /// </summary>
+    public FormManager Lobby(Action<Transform, Transform> build)
+    {
+        new GameObject("Canvas", typeof(RectTransform));
+        var root = new GameObject("guiscene", typeof(RectTransform));
+        build(root.transform, Node("FrameRoot", root.transform).transform);
+
+        var resources = (IResourceManager)typeof(FormManager).GetField("resourceManager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Forms);
+        var sceneType = typeof(FormManager).GetNestedType("SceneDesc", BindingFlags.NonPublic);
+        var scene = Activator.CreateInstance(sceneType, true);
+        sceneType.GetProperty("Type").SetValue(scene, GuiSceneType.Lobby);
+        typeof(FormManager).GetMethod("Initialize", BindingFlags.NonPublic | BindingFlags.Instance)
+            .Invoke(Forms, new[] { resources.GetSceneAssetBundle("guiscene", "guiscene"), root, scene });
+        return Forms;
     }
 
     /// <summary>Runs frames until the lobby has answered the command, or fails.</summary>
