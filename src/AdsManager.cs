@@ -4,8 +4,6 @@ using Ads;
 
 /// <summary>
 /// Holds one ads manager per network and hands each request to the network the caller names.
-/// Appodeal has no manager of its own here, so it gets the plain IAdsManager: never enabled, no
-/// ads, and precache callbacks are never called.
 /// </summary>
 internal class AdsManager : IGameManager
 {
@@ -18,7 +16,7 @@ internal class AdsManager : IGameManager
 
     public AdsManager(ILogger logger) : base(logger)
     {
-        managers[AdsManagerType.Appodeal] = new IAdsManager(logger);
+        managers[AdsManagerType.Appodeal] = new AppodealAdsManager(logger);
         managers[AdsManagerType.Fyber] = new FyberAdsManager(logger);
         managers[AdsManagerType.TapJoy] = new TapJoyAdsManager(logger);
         managers[AdsManagerType.IronSource] = new IronSourceAdsManager(logger);

@@ -272,6 +272,7 @@ internal class ClientTransportManager : MonoBehaviour
                         Application.Quit();
                     }
                 });
+                StartWaitingForExit();
                 return;
 
             default:

@@ -155,8 +155,8 @@ internal class DragonArenaUnlockFrame : GuiFrame
             Hashtable hashtable = cmd.Body as Hashtable;
             // Missing fields become 0 keys, 0 seconds and no buy option. Zero seconds means a free
             // key can be claimed now.
-            currentKeyCount = hashtable.TryGet<int>("keyCount", 0);
-            getKeySeconds = hashtable.TryGet<int>("getKeySeconds", 0);
+            currentKeyCount = hashtable.TryGet("keyCount", 0);
+            getKeySeconds = hashtable.TryGet("getKeySeconds", 0);
             bool flag = hashtable.TryGet<bool>("canBuyKey", false);
             // On these two networks the buy button shows the store price; elsewhere it shows a
             // translated label.

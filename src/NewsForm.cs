@@ -128,9 +128,10 @@ internal class NewsForm : GuiForm
 
     private IEnumerator RefreshFrames()
     {
-        // One refresh at a time; one asked for meanwhile does nothing.
-        if (framesRefreshing)
-            yield break;
+        // One refresh at a time; one asked for meanwhile waits for it, so news that arrive while
+        // the rows are filled are shown too.
+        while (framesRefreshing)
+            yield return null;
         framesRefreshing = true;
 
         int i;

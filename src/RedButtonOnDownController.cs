@@ -48,6 +48,18 @@ internal class RedButtonOnDownController : MonoBehaviour, IPointerDownHandler, I
         ShowDown(spinning || IsPressed);
     }
 
+    /// <summary>
+    /// While auto-spin keeps it down, the button clicks itself every frame; the roulette takes a
+    /// click only once the wheel is idle again.
+    /// </summary>
+    private void Update()
+    {
+        if (IsAutoSpinActive && IsPressed)
+        {
+            GetComponent<Button>().onClick.Invoke();
+        }
+    }
+
     public void OnPointerDown(PointerEventData eventData)
     {
         if (!InTutorialLock)

@@ -138,7 +138,7 @@ namespace GameServer
                     string reply;
                     lock (sync)
                     {
-                        reply = Answer(context.Request.Url.AbsolutePath.Trim('/'), context.Request.Headers, body);
+                        reply = Answer(context.Request.Url, context.Request.Headers, body);
                     }
 
                     var bytes = Encoding.UTF8.GetBytes(reply);
@@ -157,20 +157,23 @@ namespace GameServer
             }
         }
 
-        private string Answer(string path, System.Collections.Specialized.NameValueCollection headers, string body)
+        private string Answer(Uri url, System.Collections.Specialized.NameValueCollection headers, string body)
         {
-            switch (path)
+            var path = url.AbsolutePath.Trim('/');
+            switch (path.Split('/')[0])
             {
                 case "auth":
                     return Auth(JsonNode.Parse(body));
                 case "lobby":
                     return Lobby(headers["ticket"], headers["command"], body);
                 case "analytics":
-                    Analytics.Add(body);
-                    return "{}";
+                    // The collector keeps each session, event and ping it is sent, and names the session.
+                    Analytics.Add(url.PathAndQuery + body);
+                    return new JsonObject { ["sessionId"] = "session1" }.ToJsonString();
                 default:
-                    var route = path.Split('/')[0];
-                    return routes.TryGetValue(route, out var handler) ? handler(path, body) : "{}";
+                    // A request that names its list in the command header gets it as the path's last part.
+                    var route = headers["command"] == null ? path : path + "/" + headers["command"];
+                    return routes.TryGetValue(path.Split('/')[0], out var handler) ? handler(route, body) : "{}";
             }
         }
 

@@ -8,18 +8,21 @@ namespace GameServer
         [Command("ping")]
         private JsonArray Ping(Player player, JsonArray args)
         {
-            return new JsonArray();
+            return IslandPushes(player);
         }
 
         [Command("gameData")]
         private JsonArray GameDataCommand(Player player, JsonArray args)
         {
-            return Reply("gameData", GameData(player));
+            var reply = Reply("gameData", GameData(player));
+            AddEventReplies(player, reply);
+            return reply;
         }
 
         [Command("login")]
         private JsonArray Login(Player player, JsonArray args)
         {
+            player.IslandsPushed = false;
             return Reply(
                 ("login", new JsonObject
                 {
@@ -31,7 +34,7 @@ namespace GameServer
                     ["uid"] = player.Uid
                 }),
                 ("getTutorialStates", new JsonObject { ["condList"] = new JsonArray(), ["initialState"] = 0 }),
-                ("ResourceUrls", new JsonArray()));
+                ("ResourceUrls", new JsonArray(Prefix + "resources")));
         }
 
         /// <summary>
@@ -58,7 +61,7 @@ namespace GameServer
         [Command("ppoints")]
         private JsonArray PaymentPoints(Player player, JsonArray args)
         {
-            return Reply("ppoints", new JsonObject { ["points"] = new JsonArray() });
+            return Reply("ppoints", PaymentPointsList(player));
         }
 
         /// <summary>The payment server: it answers every receipt unverified; nothing here grants a purchase.</summary>

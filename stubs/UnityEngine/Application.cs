@@ -252,17 +252,27 @@ namespace UnityEngine
         Escape = 27
     }
 
-    /// <summary>Nothing is pressed or touched.</summary>
+    /// <summary>Nothing is touched; a key is down only in the frame after PressKey.</summary>
     public static class Input
     {
+        private static KeyCode pressedKey;
+        private static int pressedFrame = -1;
+
         public static Vector3 mousePosition
         {
             get { return Vector3.zero; }
         }
 
+        /// <summary>Presses the key for the next frame, as the player does on the device.</summary>
+        public static void PressKey(KeyCode key)
+        {
+            pressedKey = key;
+            pressedFrame = Time.frameCount + 1;
+        }
+
         public static bool GetKeyDown(KeyCode key)
         {
-            return false;
+            return key == pressedKey && Time.frameCount == pressedFrame;
         }
 
         public static bool GetMouseButton(int button)

@@ -16,6 +16,8 @@ internal sealed class GameSession : IDisposable
         Server.Start();
     }
 
+    private readonly System.Collections.Generic.Dictionary<string, int> handled = new System.Collections.Generic.Dictionary<string, int>();
+
     public GameServer.Server Server { get; }
 
     public FormManager Forms
@@ -28,6 +30,11 @@ internal sealed class GameSession : IDisposable
         var session = new GameSession();
         new GameObject("StartGameManager").AddComponent<StartGameManager>();
         EngineLoop.RunUntil(() => FormManager.Instance != null && FormManager.Instance.GetLastGameData() != null, 30f);
+        foreach (var command in session.Server.Received.ToArray())
+        {
+            session.handled[command] = session.Server.Received.FindAll(c => c == command).Count;
+        }
+
         return session;
     }
 
@@ -59,11 +66,17 @@ internal sealed class GameSession : IDisposable
         return Forms;
     }
 
-    /// <summary>Runs frames until the lobby has answered the command, or fails.</summary>
+    /// <summary>
+    /// Runs frames until the lobby has got the command once more than when the session started or
+    /// this was last asked for it, so a command sent before the call counts, and a bit more for the
+    /// reply to be handled.
+    /// </summary>
     public void RunUntilReceived(string command)
     {
-        var count = Server.Received.FindAll(c => c == command).Count;
-        EngineLoop.RunUntil(() => Server.Received.FindAll(c => c == command).Count > count, 10f);
+        int seen;
+        handled.TryGetValue(command, out seen);
+        EngineLoop.RunUntil(() => Server.Received.FindAll(c => c == command).Count > seen, 10f);
+        handled[command] = Server.Received.FindAll(c => c == command).Count;
         EngineLoop.Run(0.2f);
     }
 

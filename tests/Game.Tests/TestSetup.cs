@@ -26,5 +26,7 @@ internal static class TestSetup
         FormManager.Set(null);
         ClientTransportManager.Set(null);
         ClientTransportManager.TransportInited = false;
+        var buildState = typeof(IslandBuildingManager).GetField("State", BindingFlags.NonPublic | BindingFlags.Static);
+        buildState.SetValue(null, Enum.Parse(buildState.FieldType, "Finish"));
     }
 }

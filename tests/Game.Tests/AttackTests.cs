@@ -1,0 +1,389 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class AttackTests
+{
+    private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+
+    private static GameObject Node(string name, Transform parent, params Type[] components)
+    {
+        return GameSession.Node(name, parent, components);
+    }
+
+    private static void Nodes(Transform parent, Type component, params string[] names)
+    {
+        foreach (var name in names)
+        {
+            Node(name, parent, component == null ? new Type[0] : new[] { component });
+        }
+    }
+
+    /// <summary>
+    /// Plays the engine's part in loading the lobby's 3D scene, which is not in this build: the
+    /// cameras, the island slots and the effect roots, handed to SceneLoadingManager as once the
+    /// scene is loaded. The effects bundle is not in the stand-in either; the effects the attack,
+    /// theft and arena play are handed to FxManager as prefabs, the way it takes them from the
+    /// bundle, and those placed in the scene are pooled from it.
+    /// </summary>
+    private static void LobbyScene(params string[] effects)
+    {
+        new GameObject("Camera", typeof(Camera));
+        new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+        Node("FxCamera", new GameObject("FxCameraRig").transform, typeof(Camera));
+        var lobby = new GameObject("lobby").transform;
+        Nodes(lobby, null, "FX", "FXPool", "TransitionBack", "damage_smoke");
+        Node("main_root", lobby);
+        var attack = Node("attack_root", lobby).transform;
+        Nodes(attack, null, "island_0", "clouds_back");
+        var steal = Node("steal_root", lobby, typeof(Animator)).transform;
+        for (int i = 0; i < 3; i++)
+        {
+            Nodes(Node("island_" + i, steal).transform, null, "steal_button_holder", "steal_count_holder", "steal_avatar_holder");
+        }
+        Node("clouds_back", steal);
+        Node("island_0", Node("coliseum_root", lobby).transform);
+
+        typeof(SceneLoadingManager).GetField("levelName", Private).SetValue(SceneLoadingManager.Instance, "lobby");
+        typeof(SceneLoadingManager).GetMethod("OnLobbyReady", Private).Invoke(SceneLoadingManager.Instance, new object[] { null });
+
+        var fx = IslandCollection.Instance.fxManager;
+        var descriptions = (IDictionary)typeof(FxManager).GetField("fxDescriptionList", Private).GetValue(fx);
+        Assert.True(EngineLoop.RunUntil(() => descriptions.Count > 0, 5f));
+        var prefabs = (IDictionary)typeof(FxManager).GetField("fxList", Private).GetValue(fx);
+        var instantiate = typeof(FxManager).GetMethod("InstattiateEffect", Private);
+        instantiate.Invoke(fx, new object[] { "TransitionBack", null });
+        instantiate.Invoke(fx, new object[] { "damage_smoke", null });
+        foreach (var name in new[] { "Transition" }.Concat(effects))
+        {
+            var prefab = new GameObject(name);
+            prefab.SetActive(false);
+            prefabs.Add(name, prefab);
+            instantiate.Invoke(fx, new object[] { name, prefab });
+        }
+    }
+
+    /// <summary>The island bundles already handed to the game.</summary>
+    private readonly HashSet<object> loadedIslands = new HashSet<object>();
+
+    /// <summary>
+    /// Plays the engine's part in loading the island bundles that the game asked for, in the
+    /// order asked: each island object with its five buildings and holders, placed, registered
+    /// and brought in as IslandCollection does with the bundle's prefab, and its load reported to
+    /// those waiting for it, who may ask for the next. Tells how many were loaded.
+    /// </summary>
+    private int LoadIslands()
+    {
+        var count = 0;
+        var collection = IslandCollection.Instance;
+        var pathBuilder = (IPathBuilder)typeof(IslandCollection).GetField("pathBuilder", Private).GetValue(collection);
+        var resourceManager = typeof(IslandCollection).GetField("resourceManager", Private).GetValue(collection);
+        var resources = (IDictionary)typeof(ResourceManager).GetField("resources", Private).GetValue(resourceManager);
+        IResource request;
+        while ((request = resources.Values.OfType<IResource>().FirstOrDefault(r => r.CustomData is IslandData d && d.islandType != IslandType.Main && !loadedIslands.Contains(r))) != null)
+        {
+            loadedIslands.Add(request);
+            count++;
+            var data = (IslandData)request.CustomData;
+            var go = new GameObject("island_" + data.Id);
+            for (var type = BuildingType.Kingdom; type < BuildingType.Count; type++)
+            {
+                Node("attack_holder", Node(pathBuilder.GetBuildingName(type), go.transform).transform);
+            }
+            Nodes(go.transform, null, "viking_holder", "avatar_holder", "steal_button_holder");
+
+            var island = new Island(go.transform, pathBuilder, collection.fxManager);
+            var slot = data.Id;
+            if (data.islandType == IslandType.Attack)
+            {
+                go.transform.SetParent((Transform)typeof(IslandCollection).GetField("attackHolder", Private).GetValue(collection), false);
+                typeof(IslandCollection).GetField("attackIsland", Private).SetValue(collection, island);
+            }
+            else
+            {
+                slot = (int)data.CustomData;
+                go.transform.SetParent(collection.stealHolderList[slot], false);
+                ((IDictionary)typeof(IslandCollection).GetField("stealIslandsList", Private).GetValue(collection))[slot] = island;
+            }
+            collection.SetIsland(slot, data.islandType, data);
+            go.transform.localPosition = new Vector3(0, -5, 0);
+            go.AddComponent<GuiControl>();
+            go.AddComponent<MoveControlEffect>().Move(Vector3.zero, 1.2f);
+            go.AddComponent<ScaleControlEffect>().Scale(new List<Vector3> { Vector3.one, new Vector3(1.1f, 1.1f, 1.1f), Vector3.one }, new List<float> { 0.8f, 0.2f, 0.2f });
+
+            var loaded = (EventHandler)typeof(IslandCollection).GetField("onIslandLoadReady", Private).GetValue(collection);
+            loaded?.Invoke(data, EventArgs.Empty);
+        }
+
+        return count;
+    }
+
+    /// <summary>
+    /// Plays the engine's part in loading the arena's bundle, which the arena form asks for when
+    /// it starts: the arena island with its holders, placed and registered as IslandCollection
+    /// does with the bundle's prefab.
+    /// </summary>
+    private static void LoadArena()
+    {
+        var collection = IslandCollection.Instance;
+        var pathBuilder = (IPathBuilder)typeof(IslandCollection).GetField("pathBuilder", Private).GetValue(collection);
+        var go = new GameObject("island_coliseum");
+        Nodes(go.transform, null, "viking_holder", "enemy_viking_holder", "gerb_holder", "enemy_gerb_holder");
+        go.transform.SetParent((Transform)typeof(IslandCollection).GetField("pvpIslandHolder", Private).GetValue(collection), false);
+        typeof(IslandCollection).GetField("pvpIsland", Private).SetValue(collection, new PVPIsland(go.transform, pathBuilder, collection.fxManager));
+        var loaded = (EventHandler)typeof(IslandCollection).GetField("onUniqueIslandLoadReady", Private).GetValue(collection);
+        loaded?.Invoke(null, EventArgs.Empty);
+    }
+
+    /// <summary>Hands a reply to the client's transport as it hands on what the lobby answers.</summary>
+    private static void Receive(System.Text.Json.Nodes.JsonArray reply)
+    {
+        typeof(Transport).GetMethod("AddToQueue", Private).Invoke(ClientTransportManager.Instance.Transport, new object[] { reply.ToJsonString() });
+        EngineLoop.Step();
+    }
+
+    private static void AvatarFrames(Transform frames)
+    {
+        var avatar = Node("AvatarFrame", frames).transform;
+        Node("Avatar", avatar, typeof(Image));
+        Node("Name", avatar, typeof(TextMeshProUGUI));
+        var big = Node("AvatarBigFrame", frames).transform;
+        Node("AvatarHolder", big);
+        Node("ShieldIcon", big, typeof(Image), typeof(ScaleControlEffect));
+    }
+
+    /// <summary>A dragon's tile, as DragonItemFrame looks it up.</summary>
+    private static void DragonItem(Transform frames)
+    {
+        var item = Node("DragonItemFrame", frames, typeof(FadeSpriteEffect), typeof(MoveControlEffect)).transform;
+        Node("Content", item, typeof(ScaleControlEffect));
+        Nodes(item, typeof(Image), "Avatar", "FrameOutline", "addLockDragonImage", "FrameGlowOutline", "Element");
+        Nodes(item, null, "YellowPlusDragon", "AvailableAbility", "AddLockDragon");
+        Nodes(Node("AvatarDefaultContent", item).transform, typeof(Image), "backgroundWhite", "AvatarDefault");
+        foreach (var stat in new[] { "Level", "Defence", "Attack", "UnlockLevel" })
+        {
+            Node(stat + "Text", Node(stat, item, typeof(ScaleControlEffect)).transform, typeof(TextMeshProUGUI));
+        }
+        var lockPanel = Node("DragonLockPanel", item).transform;
+        Node("Lock", lockPanel, typeof(Image));
+        Node("LockTimerText", Node("LockTimerPanel", lockPanel).transform, typeof(TextMeshProUGUI), typeof(TimerController));
+        Node("AbilityValuelText", item, typeof(TextMeshProUGUI));
+        Node("ClickHandler", item, typeof(Button));
+    }
+
+    /// <summary>The settings menu, which FormManager hides while an attack, theft or arena form is open.</summary>
+    private static void SettingsMenu(Transform root)
+    {
+        Node("ButtonsPanel", Node("Content", Node("SettingsForm", root, typeof(SettingsFormController)).transform).transform);
+    }
+
+    /// <summary>
+    /// What the roulette does when the sector's effect ends: the islands asked for are in, the
+    /// transition plays and the camera moves to the scene, whose form FormManager opens once the
+    /// roulette form is hidden. The form shows when the camera and the transition have stopped,
+    /// and input comes back on; its "Show" clip turns its content on, which the stand-in's
+    /// Animator does not play.
+    /// </summary>
+    private void OpenScene(GameSession game, CameraPositions position, string start, string end, Transform content)
+    {
+        LoadIslands();
+        IslandCollection.Instance.InstantiateDeferredIslands();
+        var transition = (AttackFxTransition)IslandCollection.Instance.fxManager.GetAttackTransitionFxBehaviour();
+        transition.SetAdditionalParams(start, end);
+        transition.Play();
+        game.Forms.RegisterForm(FormType.RouletteForm);
+        game.Forms.MoveToScene(position, true);
+        Assert.True(EngineLoop.RunUntil(() => FormManager.GetEventSystem().enabled, 5f));
+        content.gameObject.SetActive(true);
+        EngineLoop.Step();
+    }
+
+    [Fact]
+    public void RevengeOnThePlayerWhoAttackedDamagesHisBuildingAndPaysGold()
+    {
+        using (var game = GameSession.Start())
+        {
+            TutorialManager.Instance.SetStateTutorial(TutorialState.Complete);
+            LobbyScene("attacked_island_viking", "DragonViking_ref", "fountain_gold");
+            Transform content = null;
+            game.Lobby((root, frames) =>
+            {
+                content = Node("Content", Node("AttackForm", root, typeof(Animator)).transform).transform;
+                Nodes(content, null, "kingdomHolder", "bankHolder", "gunHolder", "spinHolder", "zappelinHolder", "TargetAvatarHolder");
+                Node("OkButton", content, typeof(Button), typeof(ScaleControlEffect));
+                Node("ResultText", content, typeof(TextMeshProUGUI));
+                var choose = Node("ChoosePanel", content).transform;
+                Node("CloseButton", choose, typeof(Button));
+                Node("RibbonText", choose, typeof(TextMeshProUGUI));
+                Node("FrameRoot", Node("RevengeItemsScroll", choose, typeof(ScrollRect)).transform, typeof(GridLayoutGroup));
+                var basePanel = Node("BasePanel", content, typeof(ToggleGroup)).transform;
+                Nodes(basePanel, typeof(Toggle), "RevengeToggle", "FriendsToggle");
+                foreach (var toggle in basePanel.GetComponentsInChildren<Toggle>())
+                {
+                    toggle.group = basePanel.GetComponent<ToggleGroup>();
+                }
+                Node("AvatarRoot", basePanel);
+
+                var button = Node("AttackButtonFrame", frames, typeof(ScaleControlEffect)).transform;
+                Node("AttackButton", button, typeof(Button));
+                Node("Glow", button, typeof(Image), typeof(FadeSpriteEffect));
+                Node("iconRoot", button, typeof(Image));
+                var revenge = Node("RevengeFrame", frames).transform;
+                Node("Text", Node("RevengeButton", revenge, typeof(Image), typeof(Button)).transform, typeof(TextMeshProUGUI));
+                Nodes(revenge, typeof(TextMeshProUGUI), "NameText", "RevengeText");
+                Nodes(revenge, null, "AvatarRoot", "Content");
+                AvatarFrames(frames);
+                SettingsMenu(root);
+            });
+            var player = game.Server.Players.Values.Single();
+
+            // The spin stops on the attack sector: its reply names a random island to attack.
+            Receive(game.Server.SectorTarget(player, (int)SectorType.Attack));
+            var bank = content.Find("bankHolder");
+            OpenScene(game, CameraPositions.Attack, "roulette_attack_start", "roulette_attack_end", content);
+            Assert.Equal(1, bank.childCount);
+
+            // The revenge list offers the random target first, then Bob, who attacked the player;
+            // picking him swaps the island for his.
+            content.Find("BasePanel/RevengeToggle").GetComponent<Toggle>().isOn = true;
+            var list = content.Find("ChoosePanel/RevengeItemsScroll/FrameRoot");
+            Assert.True(EngineLoop.RunUntil(() => list.GetChild(1).gameObject.activeSelf, 2f));
+            Assert.Equal("Bob", list.GetChild(1).Find("NameText").GetComponent<TextMeshProUGUI>().text);
+            list.GetChild(1).Find("RevengeButton").GetComponent<Button>().onClick.Invoke();
+            game.RunUntilReceived("revengetargetinfo");
+            var loaded = 0;
+            Assert.True(EngineLoop.RunUntil(() => (loaded += LoadIslands()) == 1, 5f));
+            var island = IslandCollection.Instance.GetIsland(1, IslandType.Attack);
+            Assert.Equal(1, island.Data.Id);
+            // Once his island is in, the attack buttons come back over its buildings.
+            Assert.True(EngineLoop.RunUntil(() => bank.GetChild(0).gameObject.activeSelf && bank.GetChild(0).localPosition.y < 1000, 5f));
+
+            bank.GetChild(0).Find("AttackButton").GetComponent<Button>().onClick.Invoke();
+            game.RunUntilReceived("attackbuildingtype");
+
+            Assert.True(EngineLoop.RunUntil(() => island.Data.GetBuilding(BuildingType.Bank).broken, 5f));
+            Assert.Equal("Bob's Bank is damaged: you got 5,000 gold", content.Find("ResultText").GetComponent<TextMeshProUGUI>().text);
+            Assert.Equal(1000 + 5000, game.Forms.Gold);
+        }
+    }
+
+    [Fact]
+    public void TheftFromTheRichestIslandPaysATenthOfItsGold()
+    {
+        using (var game = GameSession.Start())
+        {
+            TutorialManager.Instance.SetStateTutorial(TutorialState.Complete);
+            LobbyScene("DragonViking_steal_ref", "confetti");
+            Transform content = null;
+            game.Lobby((root, frames) =>
+            {
+                content = Node("Content", Node("StealForm", root, typeof(Animator)).transform).transform;
+                Nodes(content, null, "holder_0", "holder_1", "holder_2", "TargetAvatarHolder");
+                Node("OkButton", content, typeof(Button), typeof(ScaleControlEffect));
+                Nodes(content, typeof(TextMeshProUGUI), "ResultText", "RibbonText", "RichestText", "NameText_tmpro", "ValueText");
+                Node("NameText_text", content, typeof(Text));
+                Node("AvatarRoot", Node("BasePanel", content).transform);
+                var panel = Node("StealPanel", content, typeof(ScaleControlEffect)).transform;
+                Node("StealText", panel, typeof(TextMeshProUGUI));
+                Nodes(panel, typeof(Image), "Gold", "Spins");
+                var infos = Node("PersonStealInfos", content).transform;
+                for (int i = 0; i < 3; i++)
+                {
+                    var info = Node("PersonStealInfo_" + i, infos).transform;
+                    Node("AvatarInfoRoot", info);
+                    var text = Node("TextInfoPanel", info).transform;
+                    Node("StealText", text, typeof(TextMeshProUGUI));
+                    Nodes(text, typeof(Image), "Gold", "Spins");
+                }
+
+                var button = Node("StealButtonFrame", frames, typeof(ScaleControlEffect)).transform;
+                Node("StealButton", button, typeof(Button));
+                Node("Glow", button, typeof(Image), typeof(FadeSpriteEffect));
+                Node("numberRoot", button, typeof(Image));
+                AvatarFrames(frames);
+                SettingsMenu(root);
+            });
+            var player = game.Server.Players.Values.Single();
+
+            // The spin stops on the gold theft sector: its reply names the three islands to rob.
+            Receive(game.Server.SectorTarget(player, (int)SectorType.StealGold));
+            var first = content.Find("holder_0");
+            OpenScene(game, CameraPositions.Theft, "roulette_theft_start", "roulette_theft_end", content);
+            Assert.Equal(1, first.childCount);
+            Assert.Equal("90,000$", content.Find("ValueText").GetComponent<TextMeshProUGUI>().text);
+
+            first.GetChild(0).Find("StealButton").GetComponent<Button>().onClick.Invoke();
+            game.RunUntilReceived("stealisland");
+
+            // The other two islands show what their owners have, then the dragon flies to the
+            // island picked and the loot is shown.
+            var panel = content.Find("StealPanel");
+            Assert.True(EngineLoop.RunUntil(() => panel.gameObject.activeSelf, 10f));
+            Assert.Equal("9,000", panel.Find("StealText").GetComponent<TextMeshProUGUI>().text);
+            Assert.Equal("You stole 9,000 gold from Ann", content.Find("ResultText").GetComponent<TextMeshProUGUI>().text);
+            Assert.Equal(1000 + 9000, game.Forms.Gold);
+        }
+    }
+
+    [Fact]
+    public void ArenaFightOfThePickedDragonWinsGold()
+    {
+        using (var game = GameSession.Start())
+        {
+            TutorialManager.Instance.SetStateTutorial(TutorialState.Complete);
+            LobbyScene("dragon_coliseum_enemy", "evildragon", "Referi", "Coliseum_fighting", "element_water", "element_ice", "building_shine", "confetti", "gerbPref");
+            Transform content = null;
+            game.Lobby((root, frames) =>
+            {
+                content = Node("Content", Node("AttackPVPForm", root, typeof(Animator)).transform).transform;
+                Nodes(content, null, "AvatarHolder", "EnemyAvatarHolder", "DragonAvatarHolder", "EnemyDragonAvatarHolder", "DragonHolder", "EnemyDragonHolder", "TargetAvatarHolder", "DragonGridPanel");
+                Node("OkButton", content, typeof(Button), typeof(ScaleControlEffect));
+                Node("ResultText", content, typeof(TextMeshProUGUI));
+                var choose = Node("ChoosePanel", content).transform;
+                Node("CloseButton", choose, typeof(Button));
+                Node("FrameRoot", Node("RevengeItemsScroll", choose, typeof(ScrollRect)).transform, typeof(GridLayoutGroup));
+                Node("AvatarRoot", Node("BasePanel", content).transform);
+                Nodes(content, typeof(ScaleControlEffect), "FightButton", "SkipButton");
+                content.Find("FightButton").gameObject.AddComponent<Button>();
+                content.Find("SkipButton").gameObject.AddComponent<Button>();
+                Node("VersusPanel", content, typeof(ScaleControlEffect), typeof(FadeSpriteEffect));
+
+                var dragon = Node("PVPDragonFrame", frames, typeof(Animator)).transform;
+                Node("Avatar", dragon, typeof(Image));
+                Node("Mirror", dragon);
+                Node("InfoPanel", dragon, typeof(ScaleControlEffect), typeof(MoveControlEffect), typeof(FadeSpriteEffect));
+                DragonItem(frames);
+                AvatarFrames(frames);
+                SettingsMenu(root);
+            });
+            LoadArena();
+            DragonsManager.Instance.RequestDragonsServerData();
+            game.RunUntilReceived("getdragonsinfo");
+
+            // The spin stops on the arena sector: the player's dragons are offered to fight.
+            var grid = content.Find("DragonGridPanel");
+            OpenScene(game, CameraPositions.PvP, "roulette_coliseum_start", "roulette_coliseum_end", content);
+            Assert.Equal(2, grid.childCount);
+
+            grid.GetChild(0).Find("ClickHandler").GetComponent<Button>().onClick.Invoke();
+            game.RunUntilReceived("pvpgetargetinfo");
+
+            // Both dragons fly in, then the fight button comes up.
+            var fight = content.Find("FightButton");
+            Assert.True(EngineLoop.RunUntil(() => fight.gameObject.activeSelf, 10f));
+            fight.GetComponent<Button>().onClick.Invoke();
+            game.RunUntilReceived("pvpattack");
+
+            var result = content.Find("ResultText").GetComponent<TextMeshProUGUI>();
+            Assert.True(EngineLoop.RunUntil(() => result.text.Length > 0, 20f));
+            Assert.Equal("Your dragon won 10000 gold", result.text);
+            Assert.Equal(1000 + 10000, game.Forms.Gold);
+        }
+    }
+}

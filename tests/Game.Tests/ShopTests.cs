@@ -1,0 +1,63 @@
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class ShopTests
+{
+    /// <summary>
+    /// The spin and gold shop lists the lobby's payment points for the open tab; a tapped pack goes
+    /// to the store, whose answer here is unpaid, so the purchase fails and the spins stay.
+    /// </summary>
+    [Fact]
+    public void TheShopListsThePaymentPointsOfEachTabAndABuyAnsweredUnpaidGivesNothing()
+    {
+        using (var game = GameSession.Start())
+        {
+            Transform tiles = null;
+            Transform content = null;
+            game.Lobby((root, frames) =>
+            {
+                content = GameSession.Node("Content", GameSession.Node("SpinGoldShop", root, typeof(TimerController)).transform).transform;
+                GameSession.Node("GoldToggle", content, typeof(Toggle));
+                GameSession.Node("SpinToggle", content, typeof(Toggle));
+                GameSession.Node("ValueText", content, typeof(TextMeshProUGUI));
+                tiles = GameSession.Node("ShopItemsRoot", content).transform;
+
+                var tile = GameSession.Node("ShopItemFrame", frames).transform;
+                GameSession.Node("PriceText", GameSession.Node("BuyButton", tile, typeof(Button)).transform, typeof(TextMeshProUGUI));
+                GameSession.Node("Content", tile, typeof(Image));
+                GameSession.Node("DiscountRibbonText", GameSession.Node("DiscountRibbon", tile, typeof(Image)).transform, typeof(TextMeshProUGUI));
+                GameSession.Node("ItemIcon", tile, typeof(Image));
+                GameSession.Node("SpecialLineText", GameSession.Node("SpecialLine", tile, typeof(Image)).transform, typeof(TextMeshProUGUI));
+                GameSession.Node("SpecialLineEggText", GameSession.Node("SpecialLineEgg", tile, typeof(Image)).transform, typeof(TextMeshProUGUI));
+                GameSession.Node("ValueText", tile, typeof(TextMeshProUGUI));
+            });
+            var failed = false;
+            game.Forms.InAppManager.OnPurchaseFailed += () => failed = true;
+
+            game.Forms.ShowSpinGoldShop();
+            Assert.Equal("1,000", content.Find("ValueText").GetComponent<TextMeshProUGUI>().text);
+            Assert.Equal(new[] { "5,000 $", "30,000 $", "100,000 $" }, Shown(tiles));
+            Assert.EndsWith("0.99 USD", tiles.GetChild(0).Find("BuyButton/PriceText").GetComponent<TextMeshProUGUI>().text);
+
+            content.Find("SpinToggle").GetComponent<Toggle>().isOn = true;
+            Assert.Equal("50", content.Find("ValueText").GetComponent<TextMeshProUGUI>().text);
+            Assert.Equal(2, Shown(tiles).Length);
+
+            tiles.GetChild(1).Find("BuyButton").GetComponent<Button>().onClick.Invoke();
+            Assert.True(EngineLoop.RunUntil(() => failed, 2f));
+            EngineLoop.Run(1f);
+            Assert.Equal(50, game.Forms.Spins);
+            Assert.Equal(1000, game.Forms.Gold);
+        }
+    }
+
+    /// <summary>The value texts of the tiles on show.</summary>
+    private static string[] Shown(Transform tiles)
+    {
+        return Enumerable.Range(0, tiles.childCount).Select(tiles.GetChild).Where(t => t.gameObject.activeSelf)
+            .Select(t => t.Find("ValueText").GetComponent<TextMeshProUGUI>().text).ToArray();
+    }
+}
