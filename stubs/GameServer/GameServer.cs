@@ -141,9 +141,16 @@ namespace GameServer
                         reply = Answer(context.Request.Url, context.Request.Headers, body);
                     }
 
-                    var bytes = Encoding.UTF8.GetBytes(reply);
-                    context.Response.ContentType = "application/json";
-                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    if (reply == null)
+                    {
+                        context.Response.StatusCode = 404;
+                    }
+                    else
+                    {
+                        var bytes = Encoding.UTF8.GetBytes(reply);
+                        context.Response.ContentType = "application/json";
+                        context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    }
                 }
                 catch (Exception e)
                 {
@@ -173,7 +180,7 @@ namespace GameServer
                 default:
                     // A request that names its list in the command header gets it as the path's last part.
                     var route = headers["command"] == null ? path : path + "/" + headers["command"];
-                    return routes.TryGetValue(path.Split('/')[0], out var handler) ? handler(route, body) : "{}";
+                    return routes.TryGetValue(path.Split('/')[0], out var handler) ? handler(route, body) : null;
             }
         }
 

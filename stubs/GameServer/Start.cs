@@ -64,6 +64,13 @@ namespace GameServer
             return Reply("ppoints", PaymentPointsList(player));
         }
 
+        /// <summary>The game's pictures (banners, avatars) named by ResourceUrls: each is a blank file.</summary>
+        [Route("resources")]
+        private string Resources(string path, string body)
+        {
+            return string.Empty;
+        }
+
         /// <summary>The payment server: it answers every receipt unverified; nothing here grants a purchase.</summary>
         [Route("payment")]
         private string Payment(string path, string body)
