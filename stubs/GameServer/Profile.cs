@@ -8,6 +8,7 @@ namespace GameServer
         public string FacebookId { get; set; }
         public bool GeneralNotification { get; set; }
         public bool AttackNotification { get; set; }
+        public bool NotificationDialogShowed { get; set; }
     }
 
     public partial class Server
@@ -49,6 +50,14 @@ namespace GameServer
             player.GeneralNotification = bool.Parse(args[0].ToString());
             player.AttackNotification = bool.Parse(args[1].ToString());
             return Reply("syncNotificationSettings", new JsonObject { ["GeneralNotification"] = player.GeneralNotification, ["AttackNotification"] = player.AttackNotification });
+        }
+
+        /// <summary>The dialog that asks to turn the notices on has been shown to the player.</summary>
+        [Command("notificationDialogShowed")]
+        private JsonArray NotificationDialog(Player player, JsonArray args)
+        {
+            player.NotificationDialogShowed = true;
+            return Reply("notificationDialogShowed", new JsonObject { ["IsDialogShowed"] = player.NotificationDialogShowed });
         }
 
         /// <summary>
