@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -49,18 +48,6 @@ public class RouletteTests
         {
             GameSession.Node(name, parent, component == null ? new Type[0] : new[] { component });
         }
-    }
-
-    /// <summary>Runs frames at about a real frame's pace, so the replies come in as the game expects them.</summary>
-    private static bool Play(Func<bool> condition, float seconds)
-    {
-        for (var i = 0; i < seconds / EngineLoop.FrameTime && !condition(); i++)
-        {
-            EngineLoop.Step();
-            Thread.Sleep(1);
-        }
-
-        return condition();
     }
 
     [Fact]
@@ -110,14 +97,14 @@ public class RouletteTests
             var roulette = (RouletteForm)game.Forms.Get(FormType.RouletteForm);
             var count = content.Find("SpinsPanel").GetComponentsInChildren<TextMeshProUGUI>(true).Single(t => t.name == "CountText");
             roulette.Show();
-            Assert.True(Play(() => count.text == "50/50", 5f));
+            Assert.True(EngineLoop.RunUntil(() => count.text == "50/50", 5f));
 
             content.Find("StartBtn").GetComponent<Button>().onClick.Invoke();
 
             // The wheel turns until the server's sector, stops on it, collects the reward and
             // plays the coins.
-            Assert.True(Play(() => count.text == "49/50", 5f));
-            Assert.True(Play(() => game.Forms.Gold == 6000 && !roulette.IsInAnimation, 30f));
+            Assert.True(EngineLoop.RunUntil(() => count.text == "49/50", 5f));
+            Assert.True(EngineLoop.RunUntil(() => game.Forms.Gold == 6000 && !roulette.IsInAnimation, 30f));
             Assert.Equal(150f, content.Find("Roulette").localRotation.eulerAngles.z, 1);
             Assert.Equal(new[] { "rotate", "getroulettereward" }, game.Server.Received.Where(c => c == "rotate" || c == "getroulettereward"));
             Assert.Equal(49, game.Forms.Spins);
