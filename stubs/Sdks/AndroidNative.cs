@@ -63,9 +63,7 @@ public class AndroidNotificationManager : SA_Singleton<AndroidNotificationManage
 
 public enum GP_ConnectionResultCode
 {
-    SUCCESS,
-    SIGN_IN_REQUIRED,
-    NETWORK_ERROR
+    SUCCESS
 }
 
 public class GooglePlayConnectionResult
@@ -76,15 +74,11 @@ public class GooglePlayConnectionResult
 public enum GPConnectionState
 {
     STATE_UNCONFIGURED,
-    STATE_DISCONNECTED,
-    STATE_CONNECTING,
     STATE_CONNECTED
 }
 
 public enum GPGameRequestType
 {
-    TYPE_GIFT = 1,
-    TYPE_WISH = 2
 }
 
 public class GPGameRequest

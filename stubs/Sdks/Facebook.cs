@@ -13,16 +13,13 @@ namespace Facebook.Unity
 
     public enum HttpMethod
     {
-        GET,
-        POST,
-        DELETE
+        GET
     }
 
     public interface IResult
     {
         string Error { get; }
         IDictionary<string, object> ResultDictionary { get; }
-        string RawResult { get; }
         bool Cancelled { get; }
     }
 
@@ -37,22 +34,19 @@ namespace Facebook.Unity
 
     public interface IAppRequestResult : IResult
     {
-        string RequestID { get; }
         IEnumerable<string> To { get; }
     }
 
     public class AccessToken
     {
-        internal AccessToken(string tokenString, string userId, IEnumerable<string> permissions)
+        internal AccessToken(string userId, IEnumerable<string> permissions)
         {
-            TokenString = tokenString;
             UserId = userId;
             Permissions = permissions;
         }
 
         public static AccessToken CurrentAccessToken { get; internal set; }
 
-        public string TokenString { get; private set; }
         public string UserId { get; private set; }
         public IEnumerable<string> Permissions { get; private set; }
     }
@@ -61,15 +55,12 @@ namespace Facebook.Unity
     {
         public string Error { get; set; }
         public IDictionary<string, object> ResultDictionary { get; set; }
-        public string RawResult { get; set; }
         public bool Cancelled { get; set; }
         public AccessToken AccessToken { get; set; }
-        public string RequestID { get; set; }
         public IEnumerable<string> To { get; set; }
 
         internal Result(string rawResult)
         {
-            RawResult = rawResult;
             ResultDictionary = MiniJSON.Json.Deserialize(rawResult) as IDictionary<string, object>;
         }
     }
@@ -109,7 +100,7 @@ namespace Facebook.Unity
             Debug.Log("Facebook: log in with " + string.Join(", ", granted));
             NativeBridge.Post(() =>
             {
-                AccessToken.CurrentAccessToken = new AccessToken("local-token", LocalUserId, granted);
+                AccessToken.CurrentAccessToken = new AccessToken(LocalUserId, granted);
                 Result result = new Result("{\"user_id\":\"" + LocalUserId + "\",\"access_token\":\"local-token\"}");
                 result.AccessToken = AccessToken.CurrentAccessToken;
                 if (callback != null)
@@ -162,7 +153,6 @@ namespace Facebook.Unity
             NativeBridge.Post(() =>
             {
                 Result result = new Result("{\"request\":\"" + requestId + "\"}");
-                result.RequestID = requestId;
                 result.To = recipients;
                 if (callback != null)
                 {

@@ -14,8 +14,7 @@ namespace FyberPlugin
 
     public enum AdStatus
     {
-        OK,
-        Error
+        OK
     }
 
     public interface Callback
@@ -31,11 +30,6 @@ namespace FyberPlugin
 
     public class RequestError
     {
-        public RequestError(string description)
-        {
-            Description = description;
-        }
-
         public string Description { get; private set; }
     }
 

@@ -9,15 +9,11 @@ namespace GameCenter
 
     public enum GameCenterScreenType
     {
-        Leaderboards,
         Achievements
     }
 
     public enum GameCenterTimeScope
     {
-        Today,
-        Week,
-        AllTime
     }
 
     public class GCPlayer

@@ -1,14 +1,11 @@
-// Stand-in for MiniJSON: Json.Serialize/Deserialize handed on to System.Text.Json.
+// Stand-in for MiniJSON: Json.Deserialize handed on to System.Text.Json.
 using System.Collections.Generic;
-using System.Text.Encodings.Web;
 using System.Text.Json;
 
 namespace MiniJSON
 {
     public static class Json
     {
-        static readonly JsonSerializerOptions options = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
-
         // Objects become Dictionary<string, object>, arrays List<object>, numbers long or double;
         // text that is not JSON gives null.
         public static object Deserialize(string json)
@@ -28,11 +25,6 @@ namespace MiniJSON
             {
                 return null;
             }
-        }
-
-        public static string Serialize(object obj)
-        {
-            return JsonSerializer.Serialize(obj, options);
         }
 
         static object ToObject(JsonElement element)

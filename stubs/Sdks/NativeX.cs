@@ -22,11 +22,9 @@ namespace NativeX.UnityPlugin
     {
         public NativeXAndroid(string appId, string publisherUserId)
         {
-            AppId = appId;
             PublisherUserId = publisherUserId;
         }
 
-        internal string AppId { get; private set; }
         internal string PublisherUserId { get; private set; }
     }
 
@@ -34,12 +32,7 @@ namespace NativeX.UnityPlugin
     {
         public NativeXiOS(string appId, string publisherUserId)
         {
-            AppId = appId;
-            PublisherUserId = publisherUserId;
         }
-
-        internal string AppId { get; private set; }
-        internal string PublisherUserId { get; private set; }
     }
 
     public static class NativeXPlugin

@@ -8,12 +8,6 @@ public class SupersonicError
     readonly int code;
     readonly string description;
 
-    public SupersonicError(int code, string description)
-    {
-        this.code = code;
-        this.description = description;
-    }
-
     public override string ToString()
     {
         return code + " : " + description;

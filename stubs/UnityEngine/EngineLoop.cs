@@ -14,18 +14,6 @@ namespace UnityEngine
 
         public static float fixedTime { get; internal set; }
 
-        public static float fixedDeltaTime { get; set; } = EngineLoop.FrameTime;
-
-        public static float timeScale { get; set; } = 1f;
-
-        public static float unscaledTime => time;
-
-        public static float unscaledDeltaTime => deltaTime;
-
-        public static float realtimeSinceStartup => time;
-
-        public static float timeSinceLevelLoad => time;
-
         public static int frameCount { get; internal set; }
     }
 
@@ -78,7 +66,6 @@ namespace UnityEngine
 
             foreach (var b in behaviours.Where(b => !b.destroyed))
             {
-                b.RunInvokes();
                 foreach (var c in b.Coroutines.ToArray())
                 {
                     if (!c.WaitsForEndOfFrame)
@@ -161,11 +148,7 @@ namespace UnityEngine
         }
     }
 
-    public class YieldInstruction
-    {
-    }
-
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float Seconds;
 
@@ -175,11 +158,7 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction
-    {
-    }
-
-    public sealed class WaitForFixedUpdate : YieldInstruction
+    public sealed class WaitForEndOfFrame
     {
     }
 
@@ -199,41 +178,13 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> predicate;
-
-        public WaitUntil(Func<bool> predicate)
-        {
-            this.predicate = predicate;
-        }
-
-        public override bool keepWaiting => !predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            this.predicate = predicate;
-        }
-
-        public override bool keepWaiting => predicate();
-    }
-
-    public class AsyncOperation : YieldInstruction
+    public class AsyncOperation
     {
         public virtual bool isDone { get; internal set; } = true;
-
-        public virtual float progress => isDone ? 1f : 0f;
-
-        public bool allowSceneActivation { get; set; } = true;
     }
 
     /// <summary>A running coroutine: a stack of enumerators, and what its top one waits for.</summary>
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         private readonly MonoBehaviour owner;
         private readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
@@ -334,8 +285,6 @@ namespace UnityEngine
     public enum LogType
     {
         Error,
-        Assert,
-        Warning,
         Log,
         Exception
     }
@@ -360,54 +309,14 @@ namespace UnityEngine
             Application.Log(message?.ToString(), "", LogType.Log);
         }
 
-        public static void Log(object message, Object context)
-        {
-            Log(message);
-        }
-
-        public static void LogFormat(string format, params object[] args)
-        {
-            Log(string.Format(format, args));
-        }
-
-        public static void LogWarning(object message)
-        {
-            Application.Log(message?.ToString(), "", LogType.Warning);
-        }
-
-        public static void LogWarning(object message, Object context)
-        {
-            LogWarning(message);
-        }
-
-        public static void LogWarningFormat(string format, params object[] args)
-        {
-            LogWarning(string.Format(format, args));
-        }
-
         public static void LogError(object message)
         {
             Application.Log(message?.ToString(), Environment.StackTrace, LogType.Error);
         }
 
-        public static void LogError(object message, Object context)
-        {
-            LogError(message);
-        }
-
-        public static void LogErrorFormat(string format, params object[] args)
-        {
-            LogError(string.Format(format, args));
-        }
-
         public static void LogException(Exception exception)
         {
             Application.Log(exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "", LogType.Exception);
-        }
-
-        public static void LogException(Exception exception, Object context)
-        {
-            LogException(exception);
         }
     }
 }

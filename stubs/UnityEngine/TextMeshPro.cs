@@ -10,7 +10,7 @@ namespace TMPro
     {
     }
 
-    public abstract class TMP_Text : MaskableGraphic
+    public abstract class TMP_Text : Graphic
     {
         public string text { get; set; } = "";
 
@@ -38,11 +38,6 @@ namespace TMPro
         public float GetPreferredWidth()
         {
             return preferredWidth;
-        }
-
-        public void SetText(string text)
-        {
-            this.text = text;
         }
 
         /// <summary>Sets the text with {0} replaced by the number, or {0:n} by the number with n decimals.</summary>

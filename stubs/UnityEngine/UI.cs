@@ -10,10 +10,6 @@ namespace UnityEngine
 {
     public class RectOffset
     {
-        public int left { get; set; }
-
-        public int right { get; set; }
-
         public int top { get; set; }
 
         public int bottom { get; set; }
@@ -54,25 +50,11 @@ namespace UnityEngine.UI
         }
     }
 
-    public abstract class MaskableGraphic : Graphic
+    public class Image : Graphic
     {
-    }
-
-    public class Image : MaskableGraphic
-    {
-        public enum Type
-        {
-            Simple,
-            Sliced,
-            Tiled,
-            Filled
-        }
-
         private float fill = 1f;
 
         public Sprite sprite { get; set; }
-
-        public Type type { get; set; }
 
         public float fillAmount
         {
@@ -91,11 +73,11 @@ namespace UnityEngine.UI
         }
     }
 
-    public class RawImage : MaskableGraphic
+    public class RawImage : Graphic
     {
     }
 
-    public class Text : MaskableGraphic
+    public class Text : Graphic
     {
         public string text { get; set; } = "";
 
@@ -142,32 +124,18 @@ namespace UnityEngine.UI
             get { return targetGraphic as Image; }
             set { targetGraphic = value; }
         }
-
-        public virtual bool IsInteractable()
-        {
-            return interactable;
-        }
     }
 
-    public class Button : Selectable, IPointerClickHandler
+    public class Button : Selectable
     {
         public class ButtonClickedEvent : UnityEvent
         {
         }
 
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
-
-        /// <summary>A click: fires onClick when the button is active and interactable.</summary>
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (IsActive() && IsInteractable())
-            {
-                onClick.Invoke();
-            }
-        }
     }
 
-    public class Toggle : Selectable, IPointerClickHandler
+    public class Toggle : Selectable
     {
         public class ToggleEvent : UnityEvent<bool>
         {
@@ -241,15 +209,6 @@ namespace UnityEngine.UI
         {
             SetToggleGroup(null, false);
             base.OnDisable();
-        }
-
-        /// <summary>A click: flips isOn when the toggle is active and interactable.</summary>
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (IsActive() && IsInteractable())
-            {
-                isOn = !isOn;
-            }
         }
     }
 
@@ -362,26 +321,6 @@ namespace UnityEngine.UI
 
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 
-        public float minValue
-        {
-            get { return min; }
-            set
-            {
-                min = value;
-                Set(current);
-            }
-        }
-
-        public float maxValue
-        {
-            get { return max; }
-            set
-            {
-                max = value;
-                Set(current);
-            }
-        }
-
         /// <summary>Kept between minValue and maxValue; a new value fires onValueChanged.</summary>
         public float value
         {
@@ -404,37 +343,6 @@ namespace UnityEngine.UI
 
     public class Scrollbar : Selectable
     {
-        public class ScrollEvent : UnityEvent<float>
-        {
-        }
-
-        private float current;
-        private float barSize = 0.2f;
-
-        public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
-
-        /// <summary>Kept between 0 and 1; a new value fires onValueChanged.</summary>
-        public float value
-        {
-            get { return current; }
-            set
-            {
-                var v = Mathf.Clamp01(value);
-                if (current == v)
-                {
-                    return;
-                }
-
-                current = v;
-                onValueChanged.Invoke(v);
-            }
-        }
-
-        public float size
-        {
-            get { return barSize; }
-            set { barSize = Mathf.Clamp01(value); }
-        }
     }
 
     /// <summary>
@@ -453,8 +361,6 @@ namespace UnityEngine.UI
         public RectTransform content { get; set; }
 
         public RectTransform viewport { get; set; }
-
-        public Vector2 velocity { get; set; }
 
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
 
@@ -482,7 +388,6 @@ namespace UnityEngine.UI
 
         public void StopMovement()
         {
-            velocity = Vector2.zero;
         }
 
         private RectTransform ViewRect
@@ -541,7 +446,6 @@ namespace UnityEngine.UI
             {
                 var p = content.anchoredPosition;
                 content.anchoredPosition = axis == 0 ? new Vector2(p.x + shift, p.y) : new Vector2(p.x, p.y + shift);
-                velocity = axis == 0 ? new Vector2(0f, velocity.y) : new Vector2(velocity.x, 0f);
             }
         }
 
