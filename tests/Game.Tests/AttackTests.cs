@@ -12,19 +12,6 @@ public class AttackTests
 {
     private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
 
-    private static GameObject Node(string name, Transform parent, params Type[] components)
-    {
-        return GameSession.Node(name, parent, components);
-    }
-
-    private static void Nodes(Transform parent, Type component, params string[] names)
-    {
-        foreach (var name in names)
-        {
-            Node(name, parent, component == null ? new Type[0] : new[] { component });
-        }
-    }
-
     /// <summary>
     /// Plays the engine's part in loading the lobby's 3D scene, which is not in this build: the
     /// cameras, the island slots and the effect roots, handed to SceneLoadingManager as once the
@@ -36,19 +23,19 @@ public class AttackTests
     {
         new GameObject("Camera", typeof(Camera));
         new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
-        Node("FxCamera", new GameObject("FxCameraRig").transform, typeof(Camera));
+        GameSession.Node("FxCamera", new GameObject("FxCameraRig").transform, typeof(Camera));
         var lobby = new GameObject("lobby").transform;
-        Nodes(lobby, null, "FX", "FXPool", "TransitionBack", "damage_smoke");
-        Node("main_root", lobby);
-        var attack = Node("attack_root", lobby).transform;
-        Nodes(attack, null, "island_0", "clouds_back");
-        var steal = Node("steal_root", lobby, typeof(Animator)).transform;
+        GameSession.Nodes(lobby, null, "FX", "FXPool", "TransitionBack", "damage_smoke");
+        GameSession.Node("main_root", lobby);
+        var attack = GameSession.Node("attack_root", lobby).transform;
+        GameSession.Nodes(attack, null, "island_0", "clouds_back");
+        var steal = GameSession.Node("steal_root", lobby, typeof(Animator)).transform;
         for (int i = 0; i < 3; i++)
         {
-            Nodes(Node("island_" + i, steal).transform, null, "steal_button_holder", "steal_count_holder", "steal_avatar_holder");
+            GameSession.Nodes(GameSession.Node("island_" + i, steal).transform, null, "steal_button_holder", "steal_count_holder", "steal_avatar_holder");
         }
-        Node("clouds_back", steal);
-        Node("island_0", Node("coliseum_root", lobby).transform);
+        GameSession.Node("clouds_back", steal);
+        GameSession.Node("island_0", GameSession.Node("coliseum_root", lobby).transform);
 
         typeof(SceneLoadingManager).GetField("levelName", Private).SetValue(SceneLoadingManager.Instance, "lobby");
         typeof(SceneLoadingManager).GetMethod("OnLobbyReady", Private).Invoke(SceneLoadingManager.Instance, new object[] { null });
@@ -56,17 +43,10 @@ public class AttackTests
         var fx = IslandCollection.Instance.fxManager;
         var descriptions = (IDictionary)typeof(FxManager).GetField("fxDescriptionList", Private).GetValue(fx);
         Assert.True(EngineLoop.RunUntil(() => descriptions.Count > 0, 5f));
-        var prefabs = (IDictionary)typeof(FxManager).GetField("fxList", Private).GetValue(fx);
         var instantiate = typeof(FxManager).GetMethod("InstattiateEffect", Private);
         instantiate.Invoke(fx, new object[] { "TransitionBack", null });
         instantiate.Invoke(fx, new object[] { "damage_smoke", null });
-        foreach (var name in new[] { "Transition" }.Concat(effects))
-        {
-            var prefab = new GameObject(name);
-            prefab.SetActive(false);
-            prefabs.Add(name, prefab);
-            instantiate.Invoke(fx, new object[] { name, prefab });
-        }
+        GameSession.FakeEffects(fx, new[] { "Transition" }.Concat(effects).ToArray());
     }
 
     /// <summary>The island bundles already handed to the game.</summary>
@@ -94,9 +74,9 @@ public class AttackTests
             var go = new GameObject("island_" + data.Id);
             for (var type = BuildingType.Kingdom; type < BuildingType.Count; type++)
             {
-                Node("attack_holder", Node(pathBuilder.GetBuildingName(type), go.transform).transform);
+                GameSession.Node("attack_holder", GameSession.Node(pathBuilder.GetBuildingName(type), go.transform).transform);
             }
-            Nodes(go.transform, null, "viking_holder", "avatar_holder", "steal_button_holder");
+            GameSession.Nodes(go.transform, null, "viking_holder", "avatar_holder", "steal_button_holder");
 
             var island = new Island(go.transform, pathBuilder, collection.fxManager);
             var slot = data.Id;
@@ -134,7 +114,7 @@ public class AttackTests
         var collection = IslandCollection.Instance;
         var pathBuilder = (IPathBuilder)typeof(IslandCollection).GetField("pathBuilder", Private).GetValue(collection);
         var go = new GameObject("island_coliseum");
-        Nodes(go.transform, null, "viking_holder", "enemy_viking_holder", "gerb_holder", "enemy_gerb_holder");
+        GameSession.Nodes(go.transform, null, "viking_holder", "enemy_viking_holder", "gerb_holder", "enemy_gerb_holder");
         go.transform.SetParent((Transform)typeof(IslandCollection).GetField("pvpIslandHolder", Private).GetValue(collection), false);
         typeof(IslandCollection).GetField("pvpIsland", Private).SetValue(collection, new PVPIsland(go.transform, pathBuilder, collection.fxManager));
         var loaded = (EventHandler)typeof(IslandCollection).GetField("onUniqueIslandLoadReady", Private).GetValue(collection);
@@ -150,37 +130,12 @@ public class AttackTests
 
     private static void AvatarFrames(Transform frames)
     {
-        var avatar = Node("AvatarFrame", frames).transform;
-        Node("Avatar", avatar, typeof(Image));
-        Node("Name", avatar, typeof(TextMeshProUGUI));
-        var big = Node("AvatarBigFrame", frames).transform;
-        Node("AvatarHolder", big);
-        Node("ShieldIcon", big, typeof(Image), typeof(ScaleControlEffect));
-    }
-
-    /// <summary>A dragon's tile, as DragonItemFrame looks it up.</summary>
-    private static void DragonItem(Transform frames)
-    {
-        var item = Node("DragonItemFrame", frames, typeof(FadeSpriteEffect), typeof(MoveControlEffect)).transform;
-        Node("Content", item, typeof(ScaleControlEffect));
-        Nodes(item, typeof(Image), "Avatar", "FrameOutline", "addLockDragonImage", "FrameGlowOutline", "Element");
-        Nodes(item, null, "YellowPlusDragon", "AvailableAbility", "AddLockDragon");
-        Nodes(Node("AvatarDefaultContent", item).transform, typeof(Image), "backgroundWhite", "AvatarDefault");
-        foreach (var stat in new[] { "Level", "Defence", "Attack", "UnlockLevel" })
-        {
-            Node(stat + "Text", Node(stat, item, typeof(ScaleControlEffect)).transform, typeof(TextMeshProUGUI));
-        }
-        var lockPanel = Node("DragonLockPanel", item).transform;
-        Node("Lock", lockPanel, typeof(Image));
-        Node("LockTimerText", Node("LockTimerPanel", lockPanel).transform, typeof(TextMeshProUGUI), typeof(TimerController));
-        Node("AbilityValuelText", item, typeof(TextMeshProUGUI));
-        Node("ClickHandler", item, typeof(Button));
-    }
-
-    /// <summary>The settings menu, which FormManager hides while an attack, theft or arena form is open.</summary>
-    private static void SettingsMenu(Transform root)
-    {
-        Node("ButtonsPanel", Node("Content", Node("SettingsForm", root, typeof(SettingsFormController)).transform).transform);
+        var avatar = GameSession.Node("AvatarFrame", frames).transform;
+        GameSession.Node("Avatar", avatar, typeof(Image));
+        GameSession.Node("Name", avatar, typeof(TextMeshProUGUI));
+        var big = GameSession.Node("AvatarBigFrame", frames).transform;
+        GameSession.Node("AvatarHolder", big);
+        GameSession.Node("ShieldIcon", big, typeof(Image), typeof(ScaleControlEffect));
     }
 
     /// <summary>
@@ -209,37 +164,37 @@ public class AttackTests
     {
         using (var game = GameSession.Start())
         {
-            TutorialManager.Instance.SetStateTutorial(TutorialState.Complete);
+            GameSession.CompleteFirstTutorial();
             LobbyScene("attacked_island_viking", "DragonViking_ref", "fountain_gold");
             Transform content = null;
             game.Lobby((root, frames) =>
             {
-                content = Node("Content", Node("AttackForm", root, typeof(Animator)).transform).transform;
-                Nodes(content, null, "kingdomHolder", "bankHolder", "gunHolder", "spinHolder", "zappelinHolder", "TargetAvatarHolder");
-                Node("OkButton", content, typeof(Button), typeof(ScaleControlEffect));
-                Node("ResultText", content, typeof(TextMeshProUGUI));
-                var choose = Node("ChoosePanel", content).transform;
-                Node("CloseButton", choose, typeof(Button));
-                Node("RibbonText", choose, typeof(TextMeshProUGUI));
-                Node("FrameRoot", Node("RevengeItemsScroll", choose, typeof(ScrollRect)).transform, typeof(GridLayoutGroup));
-                var basePanel = Node("BasePanel", content, typeof(ToggleGroup)).transform;
-                Nodes(basePanel, typeof(Toggle), "RevengeToggle", "FriendsToggle");
+                content = GameSession.Node("Content", GameSession.Node("AttackForm", root, typeof(Animator)).transform).transform;
+                GameSession.Nodes(content, null, "kingdomHolder", "bankHolder", "gunHolder", "spinHolder", "zappelinHolder", "TargetAvatarHolder");
+                GameSession.Node("OkButton", content, typeof(Button), typeof(ScaleControlEffect));
+                GameSession.Node("ResultText", content, typeof(TextMeshProUGUI));
+                var choose = GameSession.Node("ChoosePanel", content).transform;
+                GameSession.Node("CloseButton", choose, typeof(Button));
+                GameSession.Node("RibbonText", choose, typeof(TextMeshProUGUI));
+                GameSession.Node("FrameRoot", GameSession.Node("RevengeItemsScroll", choose, typeof(ScrollRect)).transform, typeof(GridLayoutGroup));
+                var basePanel = GameSession.Node("BasePanel", content, typeof(ToggleGroup)).transform;
+                GameSession.Nodes(basePanel, typeof(Toggle), "RevengeToggle", "FriendsToggle");
                 foreach (var toggle in basePanel.GetComponentsInChildren<Toggle>())
                 {
                     toggle.group = basePanel.GetComponent<ToggleGroup>();
                 }
-                Node("AvatarRoot", basePanel);
+                GameSession.Node("AvatarRoot", basePanel);
 
-                var button = Node("AttackButtonFrame", frames, typeof(ScaleControlEffect)).transform;
-                Node("AttackButton", button, typeof(Button));
-                Node("Glow", button, typeof(Image), typeof(FadeSpriteEffect));
-                Node("iconRoot", button, typeof(Image));
-                var revenge = Node("RevengeFrame", frames).transform;
-                Node("Text", Node("RevengeButton", revenge, typeof(Image), typeof(Button)).transform, typeof(TextMeshProUGUI));
-                Nodes(revenge, typeof(TextMeshProUGUI), "NameText", "RevengeText");
-                Nodes(revenge, null, "AvatarRoot", "Content");
+                var button = GameSession.Node("AttackButtonFrame", frames, typeof(ScaleControlEffect)).transform;
+                GameSession.Node("AttackButton", button, typeof(Button));
+                GameSession.Node("Glow", button, typeof(Image), typeof(FadeSpriteEffect));
+                GameSession.Node("iconRoot", button, typeof(Image));
+                var revenge = GameSession.Node("RevengeFrame", frames).transform;
+                GameSession.Node("Text", GameSession.Node("RevengeButton", revenge, typeof(Image), typeof(Button)).transform, typeof(TextMeshProUGUI));
+                GameSession.Nodes(revenge, typeof(TextMeshProUGUI), "NameText", "RevengeText");
+                GameSession.Nodes(revenge, null, "AvatarRoot", "Content");
                 AvatarFrames(frames);
-                SettingsMenu(root);
+                GameSession.SettingsMenu(root);
             });
             var player = game.Server.Players.Values.Single();
 
@@ -278,36 +233,36 @@ public class AttackTests
     {
         using (var game = GameSession.Start())
         {
-            TutorialManager.Instance.SetStateTutorial(TutorialState.Complete);
+            GameSession.CompleteFirstTutorial();
             LobbyScene("DragonViking_steal_ref", "confetti");
             Transform content = null;
             game.Lobby((root, frames) =>
             {
-                content = Node("Content", Node("StealForm", root, typeof(Animator)).transform).transform;
-                Nodes(content, null, "holder_0", "holder_1", "holder_2", "TargetAvatarHolder");
-                Node("OkButton", content, typeof(Button), typeof(ScaleControlEffect));
-                Nodes(content, typeof(TextMeshProUGUI), "ResultText", "RibbonText", "RichestText", "NameText_tmpro", "ValueText");
-                Node("NameText_text", content, typeof(Text));
-                Node("AvatarRoot", Node("BasePanel", content).transform);
-                var panel = Node("StealPanel", content, typeof(ScaleControlEffect)).transform;
-                Node("StealText", panel, typeof(TextMeshProUGUI));
-                Nodes(panel, typeof(Image), "Gold", "Spins");
-                var infos = Node("PersonStealInfos", content).transform;
+                content = GameSession.Node("Content", GameSession.Node("StealForm", root, typeof(Animator)).transform).transform;
+                GameSession.Nodes(content, null, "holder_0", "holder_1", "holder_2", "TargetAvatarHolder");
+                GameSession.Node("OkButton", content, typeof(Button), typeof(ScaleControlEffect));
+                GameSession.Nodes(content, typeof(TextMeshProUGUI), "ResultText", "RibbonText", "RichestText", "NameText_tmpro", "ValueText");
+                GameSession.Node("NameText_text", content, typeof(Text));
+                GameSession.Node("AvatarRoot", GameSession.Node("BasePanel", content).transform);
+                var panel = GameSession.Node("StealPanel", content, typeof(ScaleControlEffect)).transform;
+                GameSession.Node("StealText", panel, typeof(TextMeshProUGUI));
+                GameSession.Nodes(panel, typeof(Image), "Gold", "Spins");
+                var infos = GameSession.Node("PersonStealInfos", content).transform;
                 for (int i = 0; i < 3; i++)
                 {
-                    var info = Node("PersonStealInfo_" + i, infos).transform;
-                    Node("AvatarInfoRoot", info);
-                    var text = Node("TextInfoPanel", info).transform;
-                    Node("StealText", text, typeof(TextMeshProUGUI));
-                    Nodes(text, typeof(Image), "Gold", "Spins");
+                    var info = GameSession.Node("PersonStealInfo_" + i, infos).transform;
+                    GameSession.Node("AvatarInfoRoot", info);
+                    var text = GameSession.Node("TextInfoPanel", info).transform;
+                    GameSession.Node("StealText", text, typeof(TextMeshProUGUI));
+                    GameSession.Nodes(text, typeof(Image), "Gold", "Spins");
                 }
 
-                var button = Node("StealButtonFrame", frames, typeof(ScaleControlEffect)).transform;
-                Node("StealButton", button, typeof(Button));
-                Node("Glow", button, typeof(Image), typeof(FadeSpriteEffect));
-                Node("numberRoot", button, typeof(Image));
+                var button = GameSession.Node("StealButtonFrame", frames, typeof(ScaleControlEffect)).transform;
+                GameSession.Node("StealButton", button, typeof(Button));
+                GameSession.Node("Glow", button, typeof(Image), typeof(FadeSpriteEffect));
+                GameSession.Node("numberRoot", button, typeof(Image));
                 AvatarFrames(frames);
-                SettingsMenu(root);
+                GameSession.SettingsMenu(root);
             });
             var player = game.Server.Players.Values.Single();
 
@@ -336,31 +291,31 @@ public class AttackTests
     {
         using (var game = GameSession.Start())
         {
-            TutorialManager.Instance.SetStateTutorial(TutorialState.Complete);
+            GameSession.CompleteFirstTutorial();
             LobbyScene("dragon_coliseum_enemy", "evildragon", "Referi", "Coliseum_fighting", "element_water", "element_ice", "building_shine", "confetti", "gerbPref");
             Transform content = null;
             game.Lobby((root, frames) =>
             {
-                content = Node("Content", Node("AttackPVPForm", root, typeof(Animator)).transform).transform;
-                Nodes(content, null, "AvatarHolder", "EnemyAvatarHolder", "DragonAvatarHolder", "EnemyDragonAvatarHolder", "DragonHolder", "EnemyDragonHolder", "TargetAvatarHolder", "DragonGridPanel");
-                Node("OkButton", content, typeof(Button), typeof(ScaleControlEffect));
-                Node("ResultText", content, typeof(TextMeshProUGUI));
-                var choose = Node("ChoosePanel", content).transform;
-                Node("CloseButton", choose, typeof(Button));
-                Node("FrameRoot", Node("RevengeItemsScroll", choose, typeof(ScrollRect)).transform, typeof(GridLayoutGroup));
-                Node("AvatarRoot", Node("BasePanel", content).transform);
-                Nodes(content, typeof(ScaleControlEffect), "FightButton", "SkipButton");
+                content = GameSession.Node("Content", GameSession.Node("AttackPVPForm", root, typeof(Animator)).transform).transform;
+                GameSession.Nodes(content, null, "AvatarHolder", "EnemyAvatarHolder", "DragonAvatarHolder", "EnemyDragonAvatarHolder", "DragonHolder", "EnemyDragonHolder", "TargetAvatarHolder", "DragonGridPanel");
+                GameSession.Node("OkButton", content, typeof(Button), typeof(ScaleControlEffect));
+                GameSession.Node("ResultText", content, typeof(TextMeshProUGUI));
+                var choose = GameSession.Node("ChoosePanel", content).transform;
+                GameSession.Node("CloseButton", choose, typeof(Button));
+                GameSession.Node("FrameRoot", GameSession.Node("RevengeItemsScroll", choose, typeof(ScrollRect)).transform, typeof(GridLayoutGroup));
+                GameSession.Node("AvatarRoot", GameSession.Node("BasePanel", content).transform);
+                GameSession.Nodes(content, typeof(ScaleControlEffect), "FightButton", "SkipButton");
                 content.Find("FightButton").gameObject.AddComponent<Button>();
                 content.Find("SkipButton").gameObject.AddComponent<Button>();
-                Node("VersusPanel", content, typeof(ScaleControlEffect), typeof(FadeSpriteEffect));
+                GameSession.Node("VersusPanel", content, typeof(ScaleControlEffect), typeof(FadeSpriteEffect));
 
-                var dragon = Node("PVPDragonFrame", frames, typeof(Animator)).transform;
-                Node("Avatar", dragon, typeof(Image));
-                Node("Mirror", dragon);
-                Node("InfoPanel", dragon, typeof(ScaleControlEffect), typeof(MoveControlEffect), typeof(FadeSpriteEffect));
-                DragonItem(frames);
+                var dragon = GameSession.Node("PVPDragonFrame", frames, typeof(Animator)).transform;
+                GameSession.Node("Avatar", dragon, typeof(Image));
+                GameSession.Node("Mirror", dragon);
+                GameSession.Node("InfoPanel", dragon, typeof(ScaleControlEffect), typeof(MoveControlEffect), typeof(FadeSpriteEffect));
+                GameSession.DragonItem("DragonItemFrame", frames);
                 AvatarFrames(frames);
-                SettingsMenu(root);
+                GameSession.SettingsMenu(root);
             });
             LoadArena();
             DragonsManager.Instance.RequestDragonsServerData();

@@ -11,16 +11,11 @@ using Xunit;
 /// </summary>
 public class DailyBonusTests
 {
-    private static GameObject Node(string name, Transform parent, params Type[] components)
-    {
-        return GameSession.Node(name, parent, components);
-    }
-
     private static Transform Panel(string name, Transform parent, params string[] texts)
     {
-        var panel = Node(name, parent).transform;
+        var panel = GameSession.Node(name, parent).transform;
         foreach (var text in texts)
-            Node(text, panel, typeof(TextMeshProUGUI));
+            GameSession.Node(text, panel, typeof(TextMeshProUGUI));
         return panel;
     }
 
@@ -35,30 +30,30 @@ public class DailyBonusTests
         {
             Transform content = null;
             // The lobby scene's camera and event system.
-            CameraBehaviour.Instance = new GameObject("Camera").AddComponent<CameraBehaviour>();
+            GameSession.LobbyCamera();
             new GameObject("EventSystem", typeof(EventSystem));
             game.Lobby((root, frames) =>
             {
-                Node("SoundRoot", root);
-                content = Node("Content", Node("DailyBonusForm", root).transform).transform;
-                Node("buyButtonText", Node("BuyKeyButton", Panel("buyKeysPanel", content), typeof(Button), typeof(ScaleControlEffect)).transform, typeof(TextMeshProUGUI));
-                Node("GetFreeKeyButton", Panel("freeKeysPanel", content), typeof(Button), typeof(ScaleControlEffect));
-                Node("DailyBonusButton", Panel("dailyBonusPanel", content), typeof(Button));
-                Node("ButtonPanel", content, typeof(FadeSpriteEffect), typeof(ScaleControlEffect));
-                Node("keyCountText", Node("KeyCountPanel", content, typeof(FadeSpriteEffect), typeof(ScaleControlEffect)).transform, typeof(TextMeshProUGUI));
-                var safe = Node("SafeTimerPanel", content, typeof(FadeSpriteEffect), typeof(ScaleControlEffect)).transform;
-                Node("safeTimer", safe, typeof(TextMeshProUGUI), typeof(TimerController));
-                Node("safeOpenText", safe, typeof(TextMeshProUGUI));
-                Node("timerText", content, typeof(TextMeshProUGUI), typeof(TimerController));
-                Node("dailyBonusTimerText", Panel("dailyTimerPanel", content), typeof(TextMeshProUGUI), typeof(TimerController));
-                Node("cetnerTimerText", Panel("cetnerTimerPanel", content), typeof(TextMeshProUGUI), typeof(TimerController));
-                var result = Node("ResultContent", content, typeof(MoveControlEffect)).transform;
-                Node("ResultText", result, typeof(TextMeshProUGUI));
-                Node("OkButton", result, typeof(Button));
+                GameSession.Node("SoundRoot", root);
+                content = GameSession.Node("Content", GameSession.Node("DailyBonusForm", root).transform).transform;
+                GameSession.Node("buyButtonText", GameSession.Node("BuyKeyButton", Panel("buyKeysPanel", content), typeof(Button), typeof(ScaleControlEffect)).transform, typeof(TextMeshProUGUI));
+                GameSession.Node("GetFreeKeyButton", Panel("freeKeysPanel", content), typeof(Button), typeof(ScaleControlEffect));
+                GameSession.Node("DailyBonusButton", Panel("dailyBonusPanel", content), typeof(Button));
+                GameSession.Node("ButtonPanel", content, typeof(FadeSpriteEffect), typeof(ScaleControlEffect));
+                GameSession.Node("keyCountText", GameSession.Node("KeyCountPanel", content, typeof(FadeSpriteEffect), typeof(ScaleControlEffect)).transform, typeof(TextMeshProUGUI));
+                var safe = GameSession.Node("SafeTimerPanel", content, typeof(FadeSpriteEffect), typeof(ScaleControlEffect)).transform;
+                GameSession.Node("safeTimer", safe, typeof(TextMeshProUGUI), typeof(TimerController));
+                GameSession.Node("safeOpenText", safe, typeof(TextMeshProUGUI));
+                GameSession.Node("timerText", content, typeof(TextMeshProUGUI), typeof(TimerController));
+                GameSession.Node("dailyBonusTimerText", Panel("dailyTimerPanel", content), typeof(TextMeshProUGUI), typeof(TimerController));
+                GameSession.Node("cetnerTimerText", Panel("cetnerTimerPanel", content), typeof(TextMeshProUGUI), typeof(TimerController));
+                var result = GameSession.Node("ResultContent", content, typeof(MoveControlEffect)).transform;
+                GameSession.Node("ResultText", result, typeof(TextMeshProUGUI));
+                GameSession.Node("OkButton", result, typeof(Button));
                 Panel("MultyplierPanel", content, "GoldText", "SilverText", "BronzeText").gameObject.AddComponent<ScaleControlEffect>();
             });
             // The player has finished the first tutorial, which leaves the roulette on screen.
-            TutorialManager.Instance.SetStateTutorial(TutorialState.Complete);
+            GameSession.CompleteFirstTutorial();
             game.Forms.RegisterForm(FormType.RouletteForm);
 
             // What the scene selector's daily bonus button does.

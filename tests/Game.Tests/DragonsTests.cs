@@ -12,59 +12,15 @@ using Xunit;
 /// </summary>
 public class DragonsTests
 {
-    private static GameObject Node(string name, Transform parent, params Type[] components)
-    {
-        return GameSession.Node(name, parent, components);
-    }
-
-    /// <summary>The large or small message box form: its content, close controls and the frame holder.</summary>
-    private static void MessageBoxForm(string name, Transform root)
-    {
-        var form = Node(name, root).transform;
-        var content = Node("Content", form, typeof(FadeSpriteEffect), typeof(ScaleControlEffect)).transform;
-        Node("FrameRoot", content);
-        Node("BaseImage", content, typeof(Image));
-        Node("CloseButton", Node("CloseButtonHolder", content).transform, typeof(Button));
-        Node("closeClicker", form, typeof(Button));
-        Node("Backs", form, typeof(FadeSpriteEffect));
-    }
-
-    /// <summary>A dragon's tile, as DragonItemFrame and DragonItemCentralFrame look it up.</summary>
-    private static void DragonItem(string name, Transform frames)
-    {
-        var item = Node(name, frames, typeof(FadeSpriteEffect), typeof(MoveControlEffect)).transform;
-        Node("Content", item, typeof(ScaleControlEffect));
-        foreach (var image in new[] { "Avatar", "FrameOutline", "addLockDragonImage", "FrameGlowOutline", "Element" })
-            Node(image, item, typeof(Image));
-        foreach (var panel in new[] { "YellowPlusDragon", "AvailableAbility", "AddLockDragon" })
-            Node(panel, item);
-        var avatarDefault = Node("AvatarDefaultContent", item).transform;
-        Node("backgroundWhite", avatarDefault, typeof(Image));
-        Node("AvatarDefault", avatarDefault, typeof(Image));
-        foreach (var stat in new[] { "Level", "Defence", "Attack", "UnlockLevel" })
-            Node(stat + "Text", Node(stat, item, typeof(ScaleControlEffect)).transform, typeof(TextMeshProUGUI));
-        var lockPanel = Node("DragonLockPanel", item).transform;
-        Node("Lock", lockPanel, typeof(Image));
-        Node("LockTimerText", Node("LockTimerPanel", lockPanel).transform, typeof(TextMeshProUGUI), typeof(TimerController));
-        Node("AbilityValuelText", item, typeof(TextMeshProUGUI));
-        Node("ClickHandler", item, typeof(Button));
-        Node("LevelUpText", item, typeof(TextMeshProUGUI), typeof(FadeSpriteEffect), typeof(ScaleControlEffect), typeof(MoveControlEffect));
-    }
-
-    private static GameServer.Player Player(GameSession game)
-    {
-        return game.Server.Players.Values.Single();
-    }
-
     /// <summary>
     /// The lobby's GUI scene built here, with the lobby scene's camera, after the first tutorial,
     /// so the lobby's message boxes open.
     /// </summary>
     private static void Lobby(GameSession game, Action<Transform, Transform> build)
     {
-        CameraBehaviour.Instance = new GameObject("Camera").AddComponent<CameraBehaviour>();
+        GameSession.LobbyCamera();
         game.Lobby(build);
-        TutorialManager.Instance.SetStateTutorial(TutorialState.Complete);
+        GameSession.CompleteFirstTutorial();
     }
 
     /// <summary>
@@ -78,16 +34,17 @@ public class DragonsTests
         {
             Lobby(game, (root, frames) =>
             {
-                MessageBoxForm("MessageBox", root);
-                MessageBoxForm("MessageBoxSmall", root);
-                var unlock = Node("DragonArenaUnlockFrame", frames).transform;
-                Node("buyButtonText", Node("BuyKeyButton", Node("buyKeysPanel", unlock).transform, typeof(Button)).transform, typeof(TextMeshProUGUI));
-                Node("GetFreeKeyButton", Node("freeKeysPanel", unlock).transform, typeof(Button));
-                Node("keyCountText", Node("KeyCountPanel", unlock).transform, typeof(TextMeshProUGUI));
-                Node("timerText", unlock, typeof(TextMeshProUGUI), typeof(TimerController));
-                Node("OpenKeyButton", unlock, typeof(Button));
-                Node("DragonRoot", unlock);
-                DragonItem("DragonItemCentralFrame", frames);
+                GameSession.MessageBoxForm("MessageBox", root);
+                GameSession.MessageBoxForm("MessageBoxSmall", root);
+                var unlock = GameSession.Node("DragonArenaUnlockFrame", frames).transform;
+                GameSession.Node("buyButtonText", GameSession.Node("BuyKeyButton", GameSession.Node("buyKeysPanel", unlock).transform, typeof(Button)).transform, typeof(TextMeshProUGUI));
+                GameSession.Node("GetFreeKeyButton", GameSession.Node("freeKeysPanel", unlock).transform, typeof(Button));
+                GameSession.Node("keyCountText", GameSession.Node("KeyCountPanel", unlock).transform, typeof(TextMeshProUGUI));
+                GameSession.Node("timerText", unlock, typeof(TextMeshProUGUI), typeof(TimerController));
+                GameSession.Node("OpenKeyButton", unlock, typeof(Button));
+                GameSession.Node("DragonRoot", unlock);
+                var dragon = GameSession.DragonItem("DragonItemCentralFrame", frames);
+                GameSession.Node("LevelUpText", dragon, typeof(TextMeshProUGUI), typeof(FadeSpriteEffect), typeof(ScaleControlEffect), typeof(MoveControlEffect));
             });
             // What the dragons box and the PvP form do to refresh the dragons.
             DragonsManager.Instance.RequestDragonsServerData();
@@ -122,26 +79,26 @@ public class DragonsTests
     {
         using (var game = GameSession.Start())
         {
-            Player(game).Friends.Add(new JsonObject { ["playername"] = "Ann", ["loginname"] = "8" });
-            Player(game).Friends.Add(new JsonObject { ["playername"] = "Bob", ["loginname"] = "9" });
+            game.Player().Friends.Add(new JsonObject { ["playername"] = "Ann", ["loginname"] = "8" });
+            game.Player().Friends.Add(new JsonObject { ["playername"] = "Bob", ["loginname"] = "9" });
             Transform list = null;
             Lobby(game, (root, frames) =>
             {
-                var content = Node("Content", Node("DragonsDefenseForm", root).transform).transform;
-                Node("CloseButton", content, typeof(Button));
-                Node("InviteAllButton", content, typeof(Button));
-                Node("FriendsToggle", content, typeof(Toggle));
-                Node("DragonsToggle", content, typeof(Toggle));
-                var scroll = Node("DragonsItemsScroll", content, typeof(ScrollRect)).transform;
-                Node("DragonsItemsRoot", scroll, typeof(GridLayoutGroup));
-                list = Node("FriendsItemsRoot", scroll, typeof(GridLayoutGroup)).transform;
+                var content = GameSession.Node("Content", GameSession.Node("DragonsDefenseForm", root).transform).transform;
+                GameSession.Node("CloseButton", content, typeof(Button));
+                GameSession.Node("InviteAllButton", content, typeof(Button));
+                GameSession.Node("FriendsToggle", content, typeof(Toggle));
+                GameSession.Node("DragonsToggle", content, typeof(Toggle));
+                var scroll = GameSession.Node("DragonsItemsScroll", content, typeof(ScrollRect)).transform;
+                GameSession.Node("DragonsItemsRoot", scroll, typeof(GridLayoutGroup));
+                list = GameSession.Node("FriendsItemsRoot", scroll, typeof(GridLayoutGroup)).transform;
 
-                var row = Node("DragonDefenseFriendFrame", frames).transform;
-                Node("NameText", row, typeof(TextMeshProUGUI));
-                Node("InviteButton", row, typeof(Button));
-                Node("Invited", row);
-                Node("AvatarRoot", row);
-                Node("DragonRoot", row);
+                var row = GameSession.Node("DragonDefenseFriendFrame", frames).transform;
+                GameSession.Node("NameText", row, typeof(TextMeshProUGUI));
+                GameSession.Node("InviteButton", row, typeof(Button));
+                GameSession.Node("Invited", row);
+                GameSession.Node("AvatarRoot", row);
+                GameSession.Node("DragonRoot", row);
             });
             DragonsManager.Instance.RequestDragonsServerData();
             game.RunUntilReceived("getdragonsinfo");
@@ -153,7 +110,7 @@ public class DragonsTests
             // The map's friend slot of the island under attack opens the friends tab.
             game.Forms.OpenDragonDefenseForm(0, DragonDefenseType.Friends);
             EngineLoop.Step();
-            var rows = Enumerable.Range(0, list.childCount).Select(list.GetChild).Where(t => t.gameObject.activeSelf).ToArray();
+            var rows = GameSession.ActiveRows(list);
             Assert.Equal(new[] { "Ann", "Bob" }, rows.Select(r => r.Find("NameText").GetComponent<TextMeshProUGUI>().text));
             Assert.True(rows[0].Find("InviteButton").gameObject.activeSelf);
 

@@ -117,8 +117,7 @@ public class FxTests
     public void CameraMoveHoldsTheFormsUntilItArrives()
     {
         EngineLoop.Reset();
-        var camera = new GameObject("Camera").AddComponent<CameraBehaviour>();
-        CameraBehaviour.Instance = camera;
+        var camera = GameSession.LobbyCamera();
 
         camera.MoveTo(CameraPositions.Island);
         Assert.Equal(CameraPositions.Island, camera.CurrentPosition);

@@ -1,7 +1,10 @@
 using System;
+using System.Collections;
 using System.Linq;
 using System.Reflection;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Starts the game as the player does: the server stand-in on this machine and the start object,
@@ -38,11 +41,189 @@ internal sealed class GameSession : IDisposable
         return session;
     }
 
+    /// <summary>Makes a GUI object with the components under the parent, as the GUI scene holds it.</summary>
     public static GameObject Node(string name, Transform parent, params Type[] components)
     {
         var go = new GameObject(name, new[] { typeof(RectTransform) }.Concat(components).ToArray());
         go.transform.SetParent(parent, false);
         return go;
+    }
+
+    /// <summary>Makes an object under the parent for each name, each with the component if one is given.</summary>
+    public static void Nodes(Transform parent, Type component, params string[] names)
+    {
+        foreach (var name in names)
+        {
+            Node(name, parent, component == null ? new Type[0] : new[] { component });
+        }
+    }
+
+    /// <summary>The text of the named text object under the parent.</summary>
+    public static string Text(Transform parent, string name)
+    {
+        return parent.FindTransformByName(name).GetComponent<TextMeshProUGUI>().text;
+    }
+
+    /// <summary>The rows of the list that are on show.</summary>
+    public static Transform[] ActiveRows(Transform list)
+    {
+        return Enumerable.Range(0, list.childCount).Select(list.GetChild).Where(t => t.gameObject.activeSelf).ToArray();
+    }
+
+    /// <summary>The player the server stand-in knows, the only one it has.</summary>
+    public GameServer.Player Player()
+    {
+        return Server.Players.Values.Single();
+    }
+
+    /// <summary>The lobby scene's camera, which the scene loading hands on to CameraBehaviour.</summary>
+    public static CameraBehaviour LobbyCamera()
+    {
+        CameraBehaviour.Instance = new GameObject("Camera").AddComponent<CameraBehaviour>();
+        return CameraBehaviour.Instance;
+    }
+
+    /// <summary>The player has finished the first tutorial, so the lobby's message boxes open.</summary>
+    public static void CompleteFirstTutorial()
+    {
+        TutorialManager.Instance.SetStateTutorial(TutorialState.Complete);
+    }
+
+    /// <summary>The large or small message box form: its content, close controls and the frame holder.</summary>
+    public static void MessageBoxForm(string name, Transform root)
+    {
+        var form = Node(name, root).transform;
+        var content = Node("Content", form, typeof(FadeSpriteEffect), typeof(ScaleControlEffect)).transform;
+        Node("FrameRoot", content);
+        Node("BaseImage", content, typeof(Image));
+        Node("CloseButton", Node("CloseButtonHolder", content).transform, typeof(Button));
+        Node("closeClicker", form, typeof(Button));
+        Node("Backs", form, typeof(FadeSpriteEffect));
+    }
+
+    /// <summary>
+    /// The settings menu, which FormManager asks every frame whether it is moving and hides while
+    /// an attack, theft or arena form is open: its entries' panel under its content, which is
+    /// handed back.
+    /// </summary>
+    public static Transform SettingsMenu(Transform root)
+    {
+        var content = Node("Content", Node("SettingsForm", root, typeof(SettingsFormController)).transform).transform;
+        Node("ButtonsPanel", content);
+        return content;
+    }
+
+    /// <summary>
+    /// What the lobby's scene holds for message boxes to open over it: the two message boxes, the
+    /// settings menu with its entries, which FormManager hides and shows with the scene's panels,
+    /// and the lobby camera, here looking at none of the screens (the roulette, island and bonus
+    /// forms are not built). Message boxes also wait for the first tutorial, which the player has
+    /// finished.
+    /// </summary>
+    public static void MessageBoxLobby(Transform root, Transform frames)
+    {
+        MessageBoxWithClickerInContent(root, "MessageBox");
+        MessageBoxWithClickerInContent(root, "MessageBoxSmall");
+        var menu = SettingsMenu(root);
+        Node("AvatarRoot", menu);
+        Node("ProfileClicker", menu, typeof(Button));
+        var entry = Node("SettingsMenuFrame", frames, typeof(Button)).transform;
+        Node("Icon", entry, typeof(Image));
+        Node("Title", entry, typeof(TextMeshProUGUI));
+        LobbyCamera().MoveTo(CameraPositions.None);
+        CompleteFirstTutorial();
+    }
+
+    /// <summary>
+    /// The lobby's message box as MessageBoxLobby builds it: unlike MessageBoxForm, the close
+    /// clicker is inside the content, before the close button.
+    /// </summary>
+    private static void MessageBoxWithClickerInContent(Transform root, string name)
+    {
+        var box = Node(name, root).transform;
+        var content = Node("Content", box, typeof(FadeSpriteEffect), typeof(ScaleControlEffect)).transform;
+        Node("closeClicker", content, typeof(Button));
+        Node("CloseButton", Node("CloseButtonHolder", content).transform, typeof(Button));
+        Node("BaseImage", content, typeof(Image));
+        Node("FrameRoot", content);
+        Node("Backs", box, typeof(FadeSpriteEffect));
+    }
+
+    /// <summary>
+    /// A dragon's tile, as DragonItemFrame looks it up, without the level-up text; the tile is
+    /// handed back.
+    /// </summary>
+    public static Transform DragonItem(string name, Transform frames)
+    {
+        var item = Node(name, frames, typeof(FadeSpriteEffect), typeof(MoveControlEffect)).transform;
+        Node("Content", item, typeof(ScaleControlEffect));
+        Nodes(item, typeof(Image), "Avatar", "FrameOutline", "addLockDragonImage", "FrameGlowOutline", "Element");
+        Nodes(item, null, "YellowPlusDragon", "AvailableAbility", "AddLockDragon");
+        Nodes(Node("AvatarDefaultContent", item).transform, typeof(Image), "backgroundWhite", "AvatarDefault");
+        foreach (var stat in new[] { "Level", "Defence", "Attack", "UnlockLevel" })
+        {
+            Node(stat + "Text", Node(stat, item, typeof(ScaleControlEffect)).transform, typeof(TextMeshProUGUI));
+        }
+        var lockPanel = Node("DragonLockPanel", item).transform;
+        Node("Lock", lockPanel, typeof(Image));
+        Node("LockTimerText", Node("LockTimerPanel", lockPanel).transform, typeof(TextMeshProUGUI), typeof(TimerController));
+        Node("AbilityValuelText", item, typeof(TextMeshProUGUI));
+        Node("ClickHandler", item, typeof(Button));
+        return item;
+    }
+
+    /// <summary>The news form and its row template; the list the rows go in is handed back.</summary>
+    public static Transform NewsForm(Transform root, Transform frames)
+    {
+        var content = Node("Content", Node("NewsForm", root).transform).transform;
+        Node("CloseButton", content, typeof(Button));
+        var list = Node("NewsItemsRoot", Node("NewsItemsScroll", content, typeof(ScrollRect)).transform, typeof(GridLayoutGroup)).transform;
+        Node("NoItemsText", content);
+
+        var row = Node("NewsFrame", frames).transform;
+        Nodes(row, typeof(TextMeshProUGUI), "NameText_tmpro", "NewsText", "NewsTextCut", "TimerText", "TimerTextLine", "IconText");
+        Nodes(row, typeof(Image), "Icon", "GoldIcon");
+        Nodes(row, typeof(Button), "HelpButton", "RevengeButton");
+        Node("AvatarRoot", row);
+        Node("RightPanel", row);
+        return list;
+    }
+
+    /// <summary>
+    /// A rating form of the given name (RatingForm, SpecialEventRatingForm) and the rating row
+    /// template; the list the rows go in is handed back.
+    /// </summary>
+    public static Transform RatingForm(string name, Transform root, Transform frames)
+    {
+        var content = Node("Content", Node(name, root).transform).transform;
+        Node("CloseButton", content, typeof(Button));
+        Node("AllRatingToggle", content, typeof(Toggle));
+        Node("FriendsRatingToggle", content, typeof(Toggle));
+        Node("RibbonText", content, typeof(TextMeshProUGUI));
+        var list = Node("RatingItemsRoot", Node("RatingItemsScroll", content, typeof(ScrollRect)).transform, typeof(GridLayoutGroup)).transform;
+
+        var row = Node("RatingFrame", frames).transform;
+        Nodes(row, typeof(TextMeshProUGUI), "lblName", "lblScore", "lblPosition");
+        Nodes(row, typeof(Image), "dragonCoin", "princessCoin");
+        Node("AvatarRoot", row);
+        return list;
+    }
+
+    /// <summary>
+    /// Hands FxManager the named effects as prefabs, the way it takes them from the effects bundle,
+    /// which the stand-in does not have: each an inactive object of that name.
+    /// </summary>
+    public static void FakeEffects(FxManager fx, params string[] names)
+    {
+        var prefabs = (IDictionary)typeof(FxManager).GetField("fxList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fx);
+        var instantiate = typeof(FxManager).GetMethod("InstattiateEffect", BindingFlags.NonPublic | BindingFlags.Instance);
+        foreach (var name in names)
+        {
+            var prefab = new GameObject(name);
+            prefab.SetActive(false);
+            prefabs.Add(name, prefab);
+            instantiate.Invoke(fx, new object[] { name, prefab });
+        }
     }
 
     /// <summary>

@@ -26,15 +26,6 @@ public class LobbyTests
         GameSession.Node("FrameRoot", content);
     }
 
-    /// <summary>
-    /// The settings panel's menu, which FormManager asks every frame whether it is moving.
-    /// </summary>
-    private static void SettingsPanel(Transform root)
-    {
-        var settings = GameSession.Node("SettingsForm", root, typeof(SettingsFormController)).transform;
-        GameSession.Node("ButtonsPanel", GameSession.Node("Content", settings).transform);
-    }
-
     private static T Find<T>(string name) where T : Component
     {
         return GameObject.Find(name).GetComponent<T>();
@@ -51,7 +42,7 @@ public class LobbyTests
         {
             game.Lobby((root, frames) =>
             {
-                SettingsPanel(root);
+                GameSession.SettingsMenu(root);
                 MessageBox("MessageBox", root);
                 MessageBox("MessageBoxSmall", root);
                 var notify = GameSession.Node("Content", GameSession.Node("NotifyForm", root).transform).transform;
@@ -92,7 +83,7 @@ public class LobbyTests
         {
             game.Lobby((root, frames) =>
             {
-                SettingsPanel(root);
+                GameSession.SettingsMenu(root);
                 MessageBox("MessageBox", root);
                 MessageBox("MessageBoxSmall", root);
 
@@ -115,9 +106,8 @@ public class LobbyTests
             });
             // A player past the first tutorial, for whom the large boxes open, looking at the island:
             // a large box hides and shows the panels of the place the lobby's camera is at.
-            TutorialManager.Instance.SetStateTutorial(TutorialState.Complete);
-            CameraBehaviour.Instance = new GameObject("Camera").AddComponent<CameraBehaviour>();
-            CameraBehaviour.Instance.MoveTo(CameraPositions.Island);
+            GameSession.CompleteFirstTutorial();
+            GameSession.LobbyCamera().MoveTo(CameraPositions.Island);
             var localization = LocalizationManager.Instance;
 
             game.Forms.OpenMessageBox(MessageBoxType.Halloween);
@@ -151,7 +141,7 @@ public class LobbyTests
             game.Lobby((root, frames) =>
             {
                 root.gameObject.AddComponent<AndroidBackButton>();
-                SettingsPanel(root);
+                GameSession.SettingsMenu(root);
                 MessageBox("MessageBox", root);
                 MessageBox("MessageBoxSmall", root);
 

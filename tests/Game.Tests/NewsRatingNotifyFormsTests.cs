@@ -26,13 +26,6 @@ public class NewsRatingNotifyFormsTests : IDisposable
         FormManager.Set(null);
     }
 
-    private static GameObject Node(string name, Transform parent, params Type[] components)
-    {
-        var go = new GameObject(name, new[] { typeof(RectTransform) }.Concat(components).ToArray());
-        go.transform.SetParent(parent, false);
-        return go;
-    }
-
     private static string ReplyFile(string name, string json)
     {
         var path = Path.Combine(Path.GetTempPath(), "NewsRatingNotifyFormsTests." + name + ".json");
@@ -60,7 +53,7 @@ public class NewsRatingNotifyFormsTests : IDisposable
 
         new GameObject("Canvas", typeof(RectTransform));
         var root = new GameObject("GuiLobby", typeof(RectTransform));
-        build(root.transform, Node("FrameRoot", root.transform).transform);
+        build(root.transform, GameSession.Node("FrameRoot", root.transform).transform);
 
         Type sceneType = typeof(FormManager).GetNestedType("SceneDesc", BindingFlags.NonPublic);
         object scene = Activator.CreateInstance(sceneType, true);
@@ -75,31 +68,13 @@ public class NewsRatingNotifyFormsTests : IDisposable
         return row.GetComponent<GuiControl>().FindComponent<TextMeshProUGUI>(name).text;
     }
 
-    private static Transform[] ActiveRows(Transform list)
-    {
-        return Enumerable.Range(0, list.childCount).Select(list.GetChild).Where(t => t.gameObject.activeSelf).ToArray();
-    }
-
     [Fact]
     public void NewsFormListsTheNewsReceivedWithBattleInvitesFirstThenTheNewest()
     {
         Transform list = null;
         var forms = Lobby((root, frames) =>
         {
-            var content = Node("Content", Node("NewsForm", root).transform).transform;
-            Node("CloseButton", content, typeof(Button));
-            list = Node("NewsItemsRoot", Node("NewsItemsScroll", content, typeof(ScrollRect)).transform, typeof(GridLayoutGroup)).transform;
-            Node("NoItemsText", content);
-
-            var row = Node("NewsFrame", frames).transform;
-            foreach (var text in new[] { "NameText_tmpro", "NewsText", "NewsTextCut", "TimerText", "TimerTextLine", "IconText" })
-                Node(text, row, typeof(TextMeshProUGUI));
-            foreach (var image in new[] { "Icon", "GoldIcon" })
-                Node(image, row, typeof(Image));
-            foreach (var button in new[] { "HelpButton", "RevengeButton" })
-                Node(button, row, typeof(Button));
-            Node("AvatarRoot", row);
-            Node("RightPanel", row);
+            list = GameSession.NewsForm(root, frames);
         }, new AppConfig(), out Transport transport);
 
         GuiForm news = forms.Get(FormType.NewsForm);
@@ -112,11 +87,11 @@ public class NewsRatingNotifyFormsTests : IDisposable
             "{\"lastevent\":16,\"eventtime\":50,\"profile\":{\"playername\":\"Bob\"}}," +
             "{\"lastevent\":5,\"eventtime\":200,\"count\":300,\"profile\":{\"playername\":\"Cid\"}}]}]"), LobbyTicket = "t" }, string.Empty);
 
-        Assert.True(EngineLoop.RunUntil(() => ActiveRows(list).Length == 3, 2));
-        Assert.Equal(new[] { "Bob", "Cid", "Ann" }, ActiveRows(list).Select(r => Text(r, "NameText_tmpro")));
+        Assert.True(EngineLoop.RunUntil(() => GameSession.ActiveRows(list).Length == 3, 2));
+        Assert.Equal(new[] { "Bob", "Cid", "Ann" }, GameSession.ActiveRows(list).Select(r => Text(r, "NameText_tmpro")));
         // Only the battle invite offers help.
-        Assert.True(ActiveRows(list)[0].Find("HelpButton").gameObject.activeSelf);
-        Assert.False(ActiveRows(list)[2].Find("HelpButton").gameObject.activeSelf);
+        Assert.True(GameSession.ActiveRows(list)[0].Find("HelpButton").gameObject.activeSelf);
+        Assert.False(GameSession.ActiveRows(list)[2].Find("HelpButton").gameObject.activeSelf);
         news.Dispose();
     }
 
@@ -131,19 +106,7 @@ public class NewsRatingNotifyFormsTests : IDisposable
         Transform list = null;
         var forms = Lobby((root, frames) =>
         {
-            var content = Node("Content", Node("RatingForm", root).transform).transform;
-            Node("CloseButton", content, typeof(Button));
-            Node("AllRatingToggle", content, typeof(Toggle));
-            Node("FriendsRatingToggle", content, typeof(Toggle));
-            Node("RibbonText", content, typeof(TextMeshProUGUI));
-            list = Node("RatingItemsRoot", Node("RatingItemsScroll", content, typeof(ScrollRect)).transform, typeof(GridLayoutGroup)).transform;
-
-            var row = Node("RatingFrame", frames).transform;
-            foreach (var text in new[] { "lblName", "lblScore", "lblPosition" })
-                Node(text, row, typeof(TextMeshProUGUI));
-            foreach (var image in new[] { "dragonCoin", "princessCoin" })
-                Node(image, row, typeof(Image));
-            Node("AvatarRoot", row);
+            list = GameSession.RatingForm("RatingForm", root, frames);
         }, config, out _);
         var ratings = new GameObject("RatingManager").AddComponent<RatingManager>();
         RatingManager.SetConfig(config);
@@ -155,14 +118,14 @@ public class NewsRatingNotifyFormsTests : IDisposable
             GuiForm rating = forms.Get(FormType.RatingForm);
             rating.Show();
             EngineLoop.Step();
-            Assert.Empty(ActiveRows(list));
+            Assert.Empty(GameSession.ActiveRows(list));
 
             // Entering the game asks the rating server; the list on screen follows its answer.
             EventDispatcher.Send(EventId.GameEnter, "me", null);
 
-            Assert.True(EngineLoop.RunUntil(() => ActiveRows(list).Length == 2, 2));
-            Assert.Equal(new[] { "Bob", "Ann" }, ActiveRows(list).Select(r => Text(r, "lblName")));
-            Assert.Equal(new[] { "1", "2" }, ActiveRows(list).Select(r => Text(r, "lblPosition")));
+            Assert.True(EngineLoop.RunUntil(() => GameSession.ActiveRows(list).Length == 2, 2));
+            Assert.Equal(new[] { "Bob", "Ann" }, GameSession.ActiveRows(list).Select(r => Text(r, "lblName")));
+            Assert.Equal(new[] { "1", "2" }, GameSession.ActiveRows(list).Select(r => Text(r, "lblPosition")));
             rating.Dispose();
         }
         finally
@@ -176,11 +139,11 @@ public class NewsRatingNotifyFormsTests : IDisposable
     {
         var forms = Lobby((root, frames) =>
         {
-            var content = Node("Content", Node("NotifyForm", root).transform).transform;
-            Node("RewardText", content, typeof(TextMeshProUGUI));
-            Node("Icon", content, typeof(Image));
-            Node("Icon2", content, typeof(Image));
-            Node("CloseButton", content, typeof(Button));
+            var content = GameSession.Node("Content", GameSession.Node("NotifyForm", root).transform).transform;
+            GameSession.Node("RewardText", content, typeof(TextMeshProUGUI));
+            GameSession.Node("Icon", content, typeof(Image));
+            GameSession.Node("Icon2", content, typeof(Image));
+            GameSession.Node("CloseButton", content, typeof(Button));
         }, new AppConfig(), out Transport transport);
         var content = GameObject.Find("NotifyForm").transform.Find("Content");
         Assert.False(content.gameObject.activeSelf);

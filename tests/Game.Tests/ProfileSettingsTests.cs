@@ -13,57 +13,6 @@ using Xunit;
 /// </summary>
 public class ProfileSettingsTests
 {
-    /// <summary>
-    /// What the lobby's scene holds for message boxes to open over it: the two message boxes, the
-    /// settings menu with its entries, which FormManager hides and shows with the scene's panels,
-    /// and the lobby camera, here looking at none of the screens (the roulette, island and bonus
-    /// forms are not built). Message boxes also wait for the first tutorial, which the player has
-    /// finished.
-    /// </summary>
-    internal static void LobbyScene(Transform root, Transform frames)
-    {
-        MessageBox(root, "MessageBox");
-        MessageBox(root, "MessageBoxSmall");
-        SettingsForm(root);
-        var entry = Node("SettingsMenuFrame", frames, typeof(Button)).transform;
-        Node("Icon", entry, typeof(Image));
-        Node("Title", entry, typeof(TextMeshProUGUI));
-        CameraBehaviour.Instance = new GameObject("Camera").AddComponent<CameraBehaviour>();
-        CameraBehaviour.Instance.MoveTo(CameraPositions.None);
-        TutorialManager.Instance.SetStateTutorial(TutorialState.Complete);
-    }
-
-    /// <summary>
-    /// The lobby's message box: its page root FrameRoot, the close controls and the faded parts.
-    /// </summary>
-    private static void MessageBox(Transform root, string name)
-    {
-        var box = Node(name, root).transform;
-        var content = Node("Content", box, typeof(FadeSpriteEffect), typeof(ScaleControlEffect)).transform;
-        Node("closeClicker", content, typeof(Button));
-        Node("CloseButton", Node("CloseButtonHolder", content).transform, typeof(Button));
-        Node("BaseImage", content, typeof(Image));
-        Node("FrameRoot", content);
-        Node("Backs", box, typeof(FadeSpriteEffect));
-    }
-
-    /// <summary>
-    /// The lobby's settings menu: its entries' panel and the player's avatar, which opens the
-    /// profile.
-    /// </summary>
-    private static void SettingsForm(Transform root)
-    {
-        var content = Node("Content", Node("SettingsForm", root, typeof(SettingsFormController)).transform).transform;
-        Node("ButtonsPanel", content);
-        Node("AvatarRoot", content);
-        Node("ProfileClicker", content, typeof(Button));
-    }
-
-    private static GameObject Node(string name, Transform parent, params Type[] components)
-    {
-        return GameSession.Node(name, parent, components);
-    }
-
     private static void Click(Transform button)
     {
         button.GetComponent<Button>().onClick.Invoke();
@@ -75,35 +24,35 @@ public class ProfileSettingsTests
     /// </summary>
     private static void ProfileFrame(Transform frames)
     {
-        var frame = Node("ProfileFrame", frames).transform;
-        Node("AvatarFrameRoot", frame);
+        var frame = GameSession.Node("ProfileFrame", frames).transform;
+        GameSession.Node("AvatarFrameRoot", frame);
         foreach (var text in new[] { "NameText_tmpro", "UserIdText", "LevelText", "GoldText", "DragonText" })
-            Node(text, frame, typeof(TextMeshProUGUI));
-        Node("EditButton", Node("InfoPanel", frame).transform, typeof(Button));
-        var choose = Node("ChoosePanel", frame).transform;
+            GameSession.Node(text, frame, typeof(TextMeshProUGUI));
+        GameSession.Node("EditButton", GameSession.Node("InfoPanel", frame).transform, typeof(Button));
+        var choose = GameSession.Node("ChoosePanel", frame).transform;
         foreach (var root in new[] { "AvatarRoot", "ShieldRoot", "ColorRoot" })
-            Node(root, choose);
+            GameSession.Node(root, choose);
         foreach (var toggle in new[] { "AvatarToggle", "ShieldToggle", "ColorToggle" })
-            Node(toggle, choose, typeof(Toggle));
+            GameSession.Node(toggle, choose, typeof(Toggle));
         foreach (var button in new[] { "SaveButton", "CancelButton", "LeftArrow", "RightArrow" })
-            Node(button, choose, typeof(Button));
-        Node("DragonGridPanel", frame, typeof(GridLayoutGroup));
-        Node("Connected", frame);
-        Node("Disconnected", frame);
+            GameSession.Node(button, choose, typeof(Button));
+        GameSession.Node("DragonGridPanel", frame, typeof(GridLayoutGroup));
+        GameSession.Node("Connected", frame);
+        GameSession.Node("Disconnected", frame);
 
-        var tile = Node("ProfileAvatarFrame", frames, typeof(Button)).transform;
-        Node("Avatar", tile, typeof(Image));
-        Node("Select", tile, typeof(Image));
-        tile = Node("ProfileShieldFrame", frames, typeof(Button)).transform;
-        Node("Shield", tile, typeof(Image));
-        Node("Select", tile, typeof(Image));
-        tile = Node("ProfileColorFrame", frames, typeof(Button)).transform;
-        Node("IconImage", tile, typeof(Image));
-        Node("DragonImage", tile, typeof(Image));
-        Node("Select", tile, typeof(Image));
-        var dragon = Node("DragonProfileFrame", frames).transform;
-        Node("AvatarDefaultPanel", dragon);
-        Node("Avatar", dragon, typeof(Image));
+        var tile = GameSession.Node("ProfileAvatarFrame", frames, typeof(Button)).transform;
+        GameSession.Node("Avatar", tile, typeof(Image));
+        GameSession.Node("Select", tile, typeof(Image));
+        tile = GameSession.Node("ProfileShieldFrame", frames, typeof(Button)).transform;
+        GameSession.Node("Shield", tile, typeof(Image));
+        GameSession.Node("Select", tile, typeof(Image));
+        tile = GameSession.Node("ProfileColorFrame", frames, typeof(Button)).transform;
+        GameSession.Node("IconImage", tile, typeof(Image));
+        GameSession.Node("DragonImage", tile, typeof(Image));
+        GameSession.Node("Select", tile, typeof(Image));
+        var dragon = GameSession.Node("DragonProfileFrame", frames).transform;
+        GameSession.Node("AvatarDefaultPanel", dragon);
+        GameSession.Node("Avatar", dragon, typeof(Image));
     }
 
     [Fact]
@@ -113,7 +62,7 @@ public class ProfileSettingsTests
         {
             var forms = game.Lobby((root, frames) =>
             {
-                LobbyScene(root, frames);
+                GameSession.MessageBoxLobby(root, frames);
                 ProfileFrame(frames);
             });
             // The lobby's 3D scene is not in this build: FxManager is started on its roots as its
@@ -155,12 +104,12 @@ public class ProfileSettingsTests
     /// </summary>
     private static void SettingsFrame(Transform frames)
     {
-        var frame = Node("SettingsFrame", frames).transform;
+        var frame = GameSession.Node("SettingsFrame", frames).transform;
         foreach (var slider in new[] { "SoundSlider", "MusicSlider", "AttackStealSwitcher", "GeneralSwitcher" })
-            Node(slider, frame, typeof(Slider));
+            GameSession.Node(slider, frame, typeof(Slider));
         foreach (var icon in new[] { "SoundIcon", "MusicIcon" })
-            Node("Cross", Node(icon, frame, typeof(Button)).transform, typeof(Image));
-        Node("VerText", frame, typeof(TextMeshProUGUI));
+            GameSession.Node("Cross", GameSession.Node(icon, frame, typeof(Button)).transform, typeof(Image));
+        GameSession.Node("VerText", frame, typeof(TextMeshProUGUI));
     }
 
     [Fact]
@@ -177,13 +126,13 @@ public class ProfileSettingsTests
                 Transform music = null;
                 var forms = game.Lobby((root, frames) =>
                 {
-                    LobbyScene(root, frames);
+                    GameSession.MessageBoxLobby(root, frames);
                     SettingsFrame(frames);
                     // The scene's sounds, and its music, whose two themes the lobby plays.
-                    Node("SoundRoot", root);
-                    music = Node("MusicRoot", root).transform;
-                    Node("gameplay_1", music, typeof(AudioSource)).GetComponent<AudioSource>().clip = new AudioClip();
-                    Node("gameplay_2", music, typeof(AudioSource)).GetComponent<AudioSource>().clip = new AudioClip();
+                    GameSession.Node("SoundRoot", root);
+                    music = GameSession.Node("MusicRoot", root).transform;
+                    GameSession.Node("gameplay_1", music, typeof(AudioSource)).GetComponent<AudioSource>().clip = new AudioClip();
+                    GameSession.Node("gameplay_2", music, typeof(AudioSource)).GetComponent<AudioSource>().clip = new AudioClip();
                 });
                 forms.Get(FormType.SettingsForm).Show();
                 Click(GameObject.Find("ButtonsPanel").transform.GetChild((int)SettingsMenuEnum.Settings));
@@ -237,8 +186,8 @@ public class ProfileSettingsTests
             {
                 var forms = game.Lobby((root, frames) =>
                 {
-                    LobbyScene(root, frames);
-                    Node("LoginButton", Node("FacebookConnectFrame", frames).transform, typeof(Button));
+                    GameSession.MessageBoxLobby(root, frames);
+                    GameSession.Node("LoginButton", GameSession.Node("FacebookConnectFrame", frames).transform, typeof(Button));
                 });
                 DropFormsNotInScene(forms);
                 forms.Get(FormType.SettingsForm).Show();

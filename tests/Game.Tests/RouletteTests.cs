@@ -30,24 +30,7 @@ public class RouletteTests
         fx.Init(fxRoot, fxPool, lobby);
         var descriptions = (IDictionary)typeof(FxManager).GetField("fxDescriptionList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fx);
         Assert.True(EngineLoop.RunUntil(() => descriptions.Contains("coins1"), 5f));
-
-        var prefabs = (IDictionary)typeof(FxManager).GetField("fxList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fx);
-        var instantiate = typeof(FxManager).GetMethod("InstattiateEffect", BindingFlags.NonPublic | BindingFlags.Instance);
-        foreach (var name in new[] { "spin_coin_fly", "spin2", "coins1", "coins2", "coins3", "coins4" })
-        {
-            var prefab = new GameObject(name);
-            prefab.SetActive(false);
-            prefabs.Add(name, prefab);
-            instantiate.Invoke(fx, new object[] { name, prefab });
-        }
-    }
-
-    private static void Nodes(Transform parent, Type component, params string[] names)
-    {
-        foreach (var name in names)
-        {
-            GameSession.Node(name, parent, component == null ? new Type[0] : new[] { component });
-        }
+        GameSession.FakeEffects(fx, "spin_coin_fly", "spin2", "coins1", "coins2", "coins3", "coins4");
     }
 
     [Fact]
@@ -56,7 +39,7 @@ public class RouletteTests
         using (var game = GameSession.Start())
         {
             // A player past the first tutorial, who collects each spin's reward.
-            TutorialManager.Instance.SetStateTutorial(TutorialState.Complete);
+            GameSession.CompleteFirstTutorial();
             LobbyScene();
             Transform content = null;
             game.Lobby((root, frames) =>
@@ -75,21 +58,21 @@ public class RouletteTests
                 GameSession.Node("SpinsBonusTextInfinity", content, typeof(TextMeshProUGUI), typeof(TimerController), typeof(VertexAttributeUIModifier));
                 GameSession.Node("SpinsBonusTextExtra", content, typeof(TextMeshProUGUI), typeof(VertexAttributeUIModifier));
                 GameSession.Node("Paws", content, typeof(ScaleControlEffect));
-                Nodes(content, typeof(FadeSpriteEffect), "WindEffect", "HighlightBtn", "HighlightMiddleBtn", "ButtonDragonIcon");
-                Nodes(content, null, "AutoSpinEffectHolder", "GoldEffectHolder", "CenterArrow", "SpinsPanel");
+                GameSession.Nodes(content, typeof(FadeSpriteEffect), "WindEffect", "HighlightBtn", "HighlightMiddleBtn", "ButtonDragonIcon");
+                GameSession.Nodes(content, null, "AutoSpinEffectHolder", "GoldEffectHolder", "CenterArrow", "SpinsPanel");
                 GameSession.Node("BottleClicker", content, typeof(Button));
 
                 var sector = GameSession.Node("RouletteSectorFrame", frames).transform;
-                Nodes(sector, typeof(TextMeshProUGUI), "TitleText", "PercentText");
+                GameSession.Nodes(sector, typeof(TextMeshProUGUI), "TitleText", "PercentText");
                 GameSession.Node("Icon", sector, typeof(Image));
 
                 var autoSpin = GameSession.Node("RouletteAutoSpinFrame", frames).transform;
                 GameSession.Node("ContentHolder", autoSpin, typeof(ScaleControlEffect), typeof(FadeSpriteEffect));
-                Nodes(autoSpin, typeof(MoveControlEffect), "LeftHolder", "RightHolder");
+                GameSession.Nodes(autoSpin, typeof(MoveControlEffect), "LeftHolder", "RightHolder");
 
                 var spinBar = GameSession.Node("SpinBarFrame", frames).transform;
-                Nodes(spinBar, typeof(Image), "CropPanel", "SpinsBarHot");
-                Nodes(spinBar, null, "CropCenter", "SpinsBarEdge");
+                GameSession.Nodes(spinBar, typeof(Image), "CropPanel", "SpinsBarHot");
+                GameSession.Nodes(spinBar, null, "CropCenter", "SpinsBarEdge");
                 GameSession.Node("FrostImage", spinBar, typeof(FadeSpriteEffect));
                 GameSession.Node("SpinsBarCold", spinBar, typeof(Image), typeof(FadeSpriteEffect));
                 GameSession.Node("CountText", spinBar, typeof(TextMeshProUGUI));

@@ -12,30 +12,6 @@ using Xunit;
 /// </summary>
 public class SocialTests
 {
-    private static GameObject Node(string name, Transform parent, params Type[] components)
-    {
-        return GameSession.Node(name, parent, components);
-    }
-
-    /// <summary>The large or small message box form: its content, close controls and the frame holder.</summary>
-    private static void MessageBoxForm(string name, Transform root)
-    {
-        var form = Node(name, root).transform;
-        var content = Node("Content", form, typeof(FadeSpriteEffect), typeof(ScaleControlEffect)).transform;
-        Node("FrameRoot", content);
-        Node("BaseImage", content, typeof(Image));
-        Node("CloseButton", Node("CloseButtonHolder", content).transform, typeof(Button));
-        Node("closeClicker", form, typeof(Button));
-        Node("Backs", form, typeof(FadeSpriteEffect));
-    }
-
-    /// <summary>The active rows of the named list.</summary>
-    private static Transform[] Rows(Transform parent, string list)
-    {
-        var items = parent.FindTransformByName(list);
-        return Enumerable.Range(0, items.childCount).Select(items.GetChild).Where(t => t.gameObject.activeSelf).ToArray();
-    }
-
     /// <summary>The named frame as the message box shows it.</summary>
     private static Transform Frame(string box, string frame)
     {
@@ -52,16 +28,6 @@ public class SocialTests
     {
         Assert.True(EngineLoop.RunUntil(() => Frame(box, frame) != null && Frame(box, frame).FindTransformByName(control).gameObject.activeInHierarchy, 5));
         return Frame(box, frame);
-    }
-
-    private static string Text(Transform parent, string name)
-    {
-        return parent.FindTransformByName(name).GetComponent<TextMeshProUGUI>().text;
-    }
-
-    private static GameServer.Player Player(GameSession game)
-    {
-        return game.Server.Players.Values.Single();
     }
 
     private static MessageBox Box(GameSession game, FormType type = FormType.MessageBox)
@@ -84,13 +50,13 @@ public class SocialTests
     {
         game.Lobby((root, frames) =>
         {
-            CameraBehaviour.Instance = new GameObject("Camera").AddComponent<CameraBehaviour>();
-            MessageBoxForm("MessageBox", root);
-            MessageBoxForm("MessageBoxSmall", root);
+            GameSession.LobbyCamera();
+            GameSession.MessageBoxForm("MessageBox", root);
+            GameSession.MessageBoxForm("MessageBoxSmall", root);
             SettingsForm(root, frames);
             build(root, frames);
         });
-        TutorialManager.Instance.SetStateTutorial(TutorialState.Complete);
+        GameSession.CompleteFirstTutorial();
     }
 
     [Fact]
@@ -98,31 +64,31 @@ public class SocialTests
     {
         using (var game = GameSession.Start())
         {
-            Player(game).Friends.Add(new JsonObject { ["playername"] = "Cid", ["loginname"] = "7" });
-            Player(game).Friends.Add(new JsonObject { ["playername"] = "Ann", ["loginname"] = "8" });
+            game.Player().Friends.Add(new JsonObject { ["playername"] = "Cid", ["loginname"] = "7" });
+            game.Player().Friends.Add(new JsonObject { ["playername"] = "Ann", ["loginname"] = "8" });
             Lobby(game, (root, frames) =>
             {
-                var present = Node("PresentListFrame", frames).transform;
-                Node("ItemsRoot", Node("ItemsScroll", present, typeof(ScrollRect)).transform, typeof(GridLayoutGroup));
-                var center = Node("Center", present).transform;
-                Node("Text", center, typeof(TextMeshProUGUI));
+                var present = GameSession.Node("PresentListFrame", frames).transform;
+                GameSession.Node("ItemsRoot", GameSession.Node("ItemsScroll", present, typeof(ScrollRect)).transform, typeof(GridLayoutGroup));
+                var center = GameSession.Node("Center", present).transform;
+                GameSession.Node("Text", center, typeof(TextMeshProUGUI));
                 foreach (var icon in new[] { "GoldIcon", "SpinIcon", "ShieldAttackIcon", "ShieldSpinIcon", "ShieldGoldIcon", "EggIcon" })
-                    Node(icon, center);
-                var row = Node("PresentFrame", frames).transform;
-                Node("NameText", row, typeof(TextMeshProUGUI));
-                Node("spinCountText", row, typeof(TextMeshProUGUI));
-                Node("PresentButton", row, typeof(Button));
-                Node("AvatarPanel", row);
-                Node("InviteButton", Node("FriendInviteFrame", frames).transform, typeof(Button));
+                    GameSession.Node(icon, center);
+                var row = GameSession.Node("PresentFrame", frames).transform;
+                GameSession.Node("NameText", row, typeof(TextMeshProUGUI));
+                GameSession.Node("spinCountText", row, typeof(TextMeshProUGUI));
+                GameSession.Node("PresentButton", row, typeof(Button));
+                GameSession.Node("AvatarPanel", row);
+                GameSession.Node("InviteButton", GameSession.Node("FriendInviteFrame", frames).transform, typeof(Button));
                 FriendListFrame(frames);
             });
 
             // The present a drop prize brought: the friends to give it to, by name.
             game.Forms.OpenMessageBox(MessageBoxType.PresentList, PresentType.Spins1);
             game.RunUntilReceived("getfriends");
-            var rows = Rows(Frame("MessageBox", "PresentListFrame"), "ItemsRoot").Where(r => r.Find("NameText") != null).ToArray();
-            Assert.Equal(new[] { "Ann", "Cid" }, rows.Select(r => Text(r, "NameText")));
-            Assert.Equal("+1", Text(rows[0], "spinCountText"));
+            var rows = GameSession.ActiveRows(Frame("MessageBox", "PresentListFrame").FindTransformByName("ItemsRoot")).Where(r => r.Find("NameText") != null).ToArray();
+            Assert.Equal(new[] { "Ann", "Cid" }, rows.Select(r => GameSession.Text(r, "NameText")));
+            Assert.Equal("+1", GameSession.Text(rows[0], "spinCountText"));
 
             Click(rows[0], "PresentButton");
             game.RunUntilReceived("givegift");
@@ -131,7 +97,7 @@ public class SocialTests
             // The list's invite button leads to the friend list, which asks when invites pay again.
             game.Forms.OpenMessageBox(MessageBoxType.PresentList, PresentType.Spins1);
             game.RunUntilReceived("getfriends");
-            Click(Rows(Frame("MessageBox", "PresentListFrame"), "ItemsRoot").First(r => r.Find("NameText") == null), "InviteButton");
+            Click(GameSession.ActiveRows(Frame("MessageBox", "PresentListFrame").FindTransformByName("ItemsRoot")).First(r => r.Find("NameText") == null), "InviteButton");
             game.RunUntilReceived("invitetime");
             Assert.True(Box(game).IsOpened);
             Assert.Equal(MessageBoxType.FriendList, Box(game).MessageBoxType);
@@ -142,54 +108,54 @@ public class SocialTests
     /// <summary>The friend list's objects that its InitFormControls looks up: its four panels and their controls.</summary>
     private static void FriendListFrame(Transform frames)
     {
-        var frame = Node("FriendListFrame", frames).transform;
-        var standard = Node("ContentStandart", frame).transform;
-        Node("ItemsRoot", Node("ItemsScroll", standard, typeof(ScrollRect)).transform, typeof(GridLayoutGroup));
-        Node("SearchField", standard, typeof(InputField));
-        Node("FriendInfo", standard, typeof(TextMeshProUGUI));
-        Node("InviteButton", standard, typeof(Button));
+        var frame = GameSession.Node("FriendListFrame", frames).transform;
+        var standard = GameSession.Node("ContentStandart", frame).transform;
+        GameSession.Node("ItemsRoot", GameSession.Node("ItemsScroll", standard, typeof(ScrollRect)).transform, typeof(GridLayoutGroup));
+        GameSession.Node("SearchField", standard, typeof(InputField));
+        GameSession.Node("FriendInfo", standard, typeof(TextMeshProUGUI));
+        GameSession.Node("InviteButton", standard, typeof(Button));
         foreach (var name in new[] { "Placeholder", "AllFriendSelected", "DeselectedFriends" })
-            Node(name, standard);
-        Node("ButtopText", Node("SelectNoneButton", standard, typeof(Image), typeof(Button)).transform, typeof(TextMeshProUGUI));
-        Node("ContentNoFriends", frame);
-        var collect = Node("ContentSpinsCollect", frame).transform;
-        Node("CollectButton", collect, typeof(Button));
-        Node("GetSpinsText1", collect, typeof(TextMeshProUGUI));
-        Node("GetSpinsText2", collect, typeof(TextMeshProUGUI));
-        Node("OkButton", Node("ContentBackTomorrow", frame).transform, typeof(Button));
-        Node("FriendInfoTopText", Node("FriendInfoTop", frame, typeof(ProgressBar)).transform, typeof(TextMeshProUGUI));
-        Node("borderLine1", frame);
+            GameSession.Node(name, standard);
+        GameSession.Node("ButtopText", GameSession.Node("SelectNoneButton", standard, typeof(Image), typeof(Button)).transform, typeof(TextMeshProUGUI));
+        GameSession.Node("ContentNoFriends", frame);
+        var collect = GameSession.Node("ContentSpinsCollect", frame).transform;
+        GameSession.Node("CollectButton", collect, typeof(Button));
+        GameSession.Node("GetSpinsText1", collect, typeof(TextMeshProUGUI));
+        GameSession.Node("GetSpinsText2", collect, typeof(TextMeshProUGUI));
+        GameSession.Node("OkButton", GameSession.Node("ContentBackTomorrow", frame).transform, typeof(Button));
+        GameSession.Node("FriendInfoTopText", GameSession.Node("FriendInfoTop", frame, typeof(ProgressBar)).transform, typeof(TextMeshProUGUI));
+        GameSession.Node("borderLine1", frame);
     }
 
     /// <summary>The scene selector's objects that its Init looks up; it answers the game bonuses.</summary>
     private static void SceneSelectorForm(Transform root)
     {
-        var form = Node("SceneSelectorForm", root, typeof(TimerController)).transform;
-        Node("Content", form);
+        var form = GameSession.Node("SceneSelectorForm", root, typeof(TimerController)).transform;
+        GameSession.Node("Content", form);
         foreach (var name in new[] { "DailyBonus", "CenterBox", "Backs", "ItemsRoot", "HideRoot" })
-            Node(name, form);
-        var ability = Node("Ability", form, typeof(ScaleControlEffect)).transform;
-        Node("IconHolder", ability);
-        Node("GroupButton", Node("BaseButton", ability).transform, typeof(Button));
-        Node("Light", ability, typeof(FadeSpriteEffect));
+            GameSession.Node(name, form);
+        var ability = GameSession.Node("Ability", form, typeof(ScaleControlEffect)).transform;
+        GameSession.Node("IconHolder", ability);
+        GameSession.Node("GroupButton", GameSession.Node("BaseButton", ability).transform, typeof(Button));
+        GameSession.Node("Light", ability, typeof(FadeSpriteEffect));
     }
 
     /// <summary>The settings menu, whose entries open the news and the collections, and its entry template.</summary>
     private static void SettingsForm(Transform root, Transform frames)
     {
-        var form = Node("SettingsForm", root, typeof(SettingsFormController)).transform;
-        Node("Content", form);
-        Node("ButtonsPanel", form);
-        var entry = Node("SettingsMenuFrame", frames, typeof(Button)).transform;
-        Node("Title", entry, typeof(TextMeshProUGUI));
-        Node("NotificationText", Node("Notification", entry).transform, typeof(TextMeshProUGUI));
+        var form = GameSession.Node("SettingsForm", root, typeof(SettingsFormController)).transform;
+        GameSession.Node("Content", form);
+        GameSession.Node("ButtonsPanel", form);
+        var entry = GameSession.Node("SettingsMenuFrame", frames, typeof(Button)).transform;
+        GameSession.Node("Title", entry, typeof(TextMeshProUGUI));
+        GameSession.Node("NotificationText", GameSession.Node("Notification", entry).transform, typeof(TextMeshProUGUI));
     }
 
     /// <summary>The settings menu's entry of the given kind.</summary>
     private static Transform Menu(SettingsMenuEnum type)
     {
         var title = LocalizationManager.Instance.Translate("settings_menu_" + (int)type);
-        return GameObject.Find("SettingsForm").transform.FindTransformByName("ButtonsPanel").Cast<Transform>().Single(e => Text(e, "Title") == title);
+        return GameObject.Find("SettingsForm").transform.FindTransformByName("ButtonsPanel").Cast<Transform>().Single(e => GameSession.Text(e, "Title") == title);
     }
 
     [Fact]
@@ -197,31 +163,19 @@ public class SocialTests
     {
         using (var game = GameSession.Start())
         {
-            Player(game).News.Add(new JsonObject { ["lastevent"] = 2, ["eventtime"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 60, ["profile"] = new JsonObject { ["playername"] = "Bob", ["loginname"] = "9" } });
-            Player(game).GameBonuses["attackCount"] = 1;
+            game.Player().News.Add(new JsonObject { ["lastevent"] = 2, ["eventtime"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 60, ["profile"] = new JsonObject { ["playername"] = "Bob", ["loginname"] = "9" } });
+            game.Player().GameBonuses["attackCount"] = 1;
             Lobby(game, (root, frames) =>
             {
                 // The player opens the news from the island.
                 CameraBehaviour.Instance.MoveTo(CameraPositions.Island);
                 SceneSelectorForm(root);
-                var content = Node("Content", Node("NewsForm", root).transform).transform;
-                Node("CloseButton", content, typeof(Button));
-                Node("NewsItemsRoot", Node("NewsItemsScroll", content, typeof(ScrollRect)).transform, typeof(GridLayoutGroup));
-                Node("NoItemsText", content);
-                var row = Node("NewsFrame", frames).transform;
-                foreach (var text in new[] { "NameText_tmpro", "NewsText", "NewsTextCut", "TimerText", "TimerTextLine", "IconText" })
-                    Node(text, row, typeof(TextMeshProUGUI));
-                foreach (var image in new[] { "Icon", "GoldIcon" })
-                    Node(image, row, typeof(Image));
-                foreach (var button in new[] { "HelpButton", "RevengeButton" })
-                    Node(button, row, typeof(Button));
-                Node("AvatarRoot", row);
-                Node("RightPanel", row);
+                GameSession.NewsForm(root, frames);
             });
 
             Menu(SettingsMenuEnum.News).GetComponent<Button>().onClick.Invoke();
             game.RunUntilReceived("newsinfo");
-            var rows = Rows(GameObject.Find("NewsForm").transform, "NewsItemsRoot");
+            var rows = GameSession.ActiveRows(GameObject.Find("NewsForm").transform.FindTransformByName("NewsItemsRoot"));
             Assert.Single(rows);
             Assert.True(rows[0].Find("RevengeButton").gameObject.activeSelf);
             Assert.Equal(1, game.Forms.AttackCount);
@@ -234,16 +188,16 @@ public class SocialTests
             Assert.True(EngineLoop.RunUntil(() => !game.Forms.IsFormAnimationActive(), 5));
             Menu(SettingsMenuEnum.News).GetComponent<Button>().onClick.Invoke();
             game.RunUntilReceived("newsinfo");
-            Assert.False(Rows(GameObject.Find("NewsForm").transform, "NewsItemsRoot")[0].Find("RevengeButton").gameObject.activeSelf);
+            Assert.False(GameSession.ActiveRows(GameObject.Find("NewsForm").transform.FindTransformByName("NewsItemsRoot"))[0].Find("RevengeButton").gameObject.activeSelf);
         }
     }
 
     /// <summary>The promo code box's frame: the code field and the OK button.</summary>
     private static void PromocodeFrame(Transform root, Transform frames)
     {
-        var frame = Node("PromocodeFrame", frames).transform;
-        Node("InputNameField", frame, typeof(InputField));
-        Node("Button", frame, typeof(Button));
+        var frame = GameSession.Node("PromocodeFrame", frames).transform;
+        GameSession.Node("InputNameField", frame, typeof(InputField));
+        GameSession.Node("Button", frame, typeof(Button));
     }
 
     private static void EnterPromocode(string code)
@@ -291,8 +245,8 @@ public class SocialTests
     /// <summary>A box's banner picture, loaded from a URL, and the indicator shown while it loads.</summary>
     private static void Banner(string name, Transform frame)
     {
-        Node(name, frame, typeof(Image), typeof(UrlImageLoader));
-        Node("LoadingIndicator", Node("Loading", frame).transform, typeof(MoveControlEffect));
+        GameSession.Node(name, frame, typeof(Image), typeof(UrlImageLoader));
+        GameSession.Node("LoadingIndicator", GameSession.Node("Loading", frame).transform, typeof(MoveControlEffect));
     }
 
     [Fact]
@@ -302,19 +256,19 @@ public class SocialTests
         {
             Lobby(game, (root, frames) =>
             {
-                var like = Node("LikeAppFrame", frames).transform;
-                Node("YesButton", like, typeof(Button));
-                Node("NoButton", like, typeof(Button));
+                var like = GameSession.Node("LikeAppFrame", frames).transform;
+                GameSession.Node("YesButton", like, typeof(Button));
+                GameSession.Node("NoButton", like, typeof(Button));
                 Banner("bannerImage", like);
-                var rate = Node("RateAppFrame", frames).transform;
-                Node("RateButton", rate, typeof(Button));
+                var rate = GameSession.Node("RateAppFrame", frames).transform;
+                GameSession.Node("RateButton", rate, typeof(Button));
                 for (var i = 0; i < 5; i++)
-                    Node("star_" + i, rate);
+                    GameSession.Node("star_" + i, rate);
                 Banner("bannerImage", rate);
-                Node("StarRatingFrame", frames, typeof(ScaleControlEffect), typeof(FadeSpriteEffect));
-                var join = Node("JoinCommunityFrame", frames).transform;
-                Node("JoinButton", join, typeof(Button), typeof(Image), typeof(ScaleControlEffect));
-                Node("TitleText", join, typeof(TextMeshProUGUI));
+                GameSession.Node("StarRatingFrame", frames, typeof(ScaleControlEffect), typeof(FadeSpriteEffect));
+                var join = GameSession.Node("JoinCommunityFrame", frames).transform;
+                GameSession.Node("JoinButton", join, typeof(Button), typeof(Image), typeof(ScaleControlEffect));
+                GameSession.Node("TitleText", join, typeof(TextMeshProUGUI));
                 Banner("backgroundImage", join);
             });
 
@@ -331,7 +285,7 @@ public class SocialTests
 
             game.Forms.OpenMessageBox(MessageBoxType.JoinCommunity);
             var community = Shown("MessageBox", "JoinCommunityFrame", "JoinButton");
-            Assert.Equal(string.Format(LocalizationManager.Instance.Translate("join_community_text"), LocalizationManager.Instance.GetSocialNetwork()), Text(community, "TitleText"));
+            Assert.Equal(string.Format(LocalizationManager.Instance.Translate("join_community_text"), LocalizationManager.Instance.GetSocialNetwork()), GameSession.Text(community, "TitleText"));
             Click(community, "JoinButton");
             game.RunUntilReceived("joinCommunity");
             Assert.True(game.Forms.IsPlayerJoinToCommunity);
@@ -344,22 +298,22 @@ public class SocialTests
     {
         using (var game = GameSession.Start())
         {
-            Player(game).Dragons[0].Level = 10;
+            game.Player().Dragons[0].Level = 10;
             Lobby(game, (root, frames) =>
             {
-                var content = Node("Content", Node("CollectionsForm", root).transform).transform;
-                Node("MyDragonsGrid", Node("DragonsTab", content).transform, typeof(GridLayoutGroup));
-                Node("EnemiesGrid", Node("EnemiesTab", content).transform, typeof(GridLayoutGroup));
+                var content = GameSession.Node("Content", GameSession.Node("CollectionsForm", root).transform).transform;
+                GameSession.Node("MyDragonsGrid", GameSession.Node("DragonsTab", content).transform, typeof(GridLayoutGroup));
+                GameSession.Node("EnemiesGrid", GameSession.Node("EnemiesTab", content).transform, typeof(GridLayoutGroup));
                 foreach (var toggle in new[] { "DragonsToggle", "EnemiesToggle" })
-                    Node(toggle, content, typeof(Toggle));
+                    GameSession.Node(toggle, content, typeof(Toggle));
                 foreach (var button in new[] { "CloseButton", "LeftArrow", "RightArrow" })
-                    Node(button, content, typeof(Button));
-                var frame = Node("CollectionDragonFrame", frames).transform;
-                Node("DragonImage", frame, typeof(Image));
-                Node("NameText", frame, typeof(TextMeshProUGUI));
+                    GameSession.Node(button, content, typeof(Button));
+                var frame = GameSession.Node("CollectionDragonFrame", frames).transform;
+                GameSession.Node("DragonImage", frame, typeof(Image));
+                GameSession.Node("NameText", frame, typeof(TextMeshProUGUI));
             });
             var collections = GameObject.Find("CollectionsForm").transform;
-            Func<bool[]> named = () => Rows(collections, "MyDragonsGrid").Select(r => r.FindTransformByName("NameText").GetComponent<TextMeshProUGUI>().enabled).ToArray();
+            Func<bool[]> named = () => GameSession.ActiveRows(collections.FindTransformByName("MyDragonsGrid")).Select(r => r.FindTransformByName("NameText").GetComponent<TextMeshProUGUI>().enabled).ToArray();
 
             // The dragons as the dragons box asks for them; only a dragon at level 10 is in the collection.
             DragonsManager.Instance.RequestDragonsServerData();
@@ -368,16 +322,16 @@ public class SocialTests
             Assert.True(EngineLoop.RunUntil(() => collections.Find("Content").gameObject.activeSelf, 5));
             Assert.True(collections.FindTransformByName("DragonsTab").gameObject.activeSelf);
             Assert.Equal(new[] { true }.Concat(Enumerable.Repeat(false, 9)), named());
-            Assert.Equal(LocalizationManager.Instance.Translate("element_0"), Text(Rows(collections, "MyDragonsGrid")[0], "NameText"));
+            Assert.Equal(LocalizationManager.Instance.Translate("element_0"), GameSession.Text(GameSession.ActiveRows(collections.FindTransformByName("MyDragonsGrid"))[0], "NameText"));
 
             // Another dragon reaches level 10: the menu counts it as new.
-            Player(game).Dragons[2].Level = 10;
+            game.Player().Dragons[2].Level = 10;
             DragonsManager.Instance.RequestDragonsServerData();
             game.RunUntilReceived("getdragonsinfo");
             Assert.True(named()[2]);
             var badge = Menu(SettingsMenuEnum.Collections).Find("Notification");
             Assert.True(badge.gameObject.activeSelf);
-            Assert.Equal("1", Text(badge, "NotificationText"));
+            Assert.Equal("1", GameSession.Text(badge, "NotificationText"));
         }
     }
 }
