@@ -25,17 +25,9 @@ internal class LobbyManager
         transport.StartAuth();
     }
 
-    /// <summary>
-    /// The first lobby login is sent by the transport manager itself; after a restart the
-    /// transport is already set up, so the login goes out here with the new tickets.
-    /// </summary>
     private void OnAuthReady(object sender, EventArgs e)
     {
         transport.StartLobby();
-        if (ClientTransportManager.TransportInited)
-        {
-            transport.Transport.Init(ILogger.Instance, transport.LoginData, string.Empty);
-        }
     }
 
     /// <summary>

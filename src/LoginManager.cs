@@ -11,7 +11,7 @@ internal class LoginManager
 
     private readonly FormManager formManager;
     private readonly SceneLoadingManager sceneLoadingManager;
-    private GameAnalytics gameAnalytics;
+    private static GameAnalytics gameAnalytics;
 
     public LoginManager(FormManager formManager, SceneLoadingManager sceneLoadingManager)
     {

@@ -19,6 +19,7 @@ internal class StartGameManager : MonoBehaviour
     private ResourceManager resourceManager;
     private LocalizationManager localizationManager;
     private LoadingScreenControl loadingScreen;
+    private GameObject localPush;
     private FormManager formManager;
     private SceneLoadingManager sceneLoadingManager;
     private ClientTransportManager transportManager;
@@ -26,7 +27,8 @@ internal class StartGameManager : MonoBehaviour
     private void Awake()
     {
         Instance = this;
-        CreateManagers();
+        CreateServices();
+        CreateSession();
     }
 
     /// <summary>
@@ -42,7 +44,10 @@ internal class StartGameManager : MonoBehaviour
         LobbyManager.Instance.Start(LoginManager.Instance.Login);
     }
 
-    private void CreateManagers()
+    /// <summary>
+    /// What lives as long as the app: the settings, the logger, paths, resources and localization.
+    /// </summary>
+    private void CreateServices()
     {
         config = new AppConfig();
         logger = config.SosEnabled ? new SosLogger(config) : (ILogger)new UnityLogger();
@@ -54,6 +59,16 @@ internal class StartGameManager : MonoBehaviour
         resourceManager = new ResourceManager(config, logger);
         localizationManager = new LocalizationManager(resourceManager, pathBuilder, config, logger);
         localizationManager.InitSystemLanguage(config.Settings.Language);
+        managers.Add(resourceManager);
+        resourceManager.Start();
+    }
+
+    /// <summary>
+    /// What a restart makes anew: the loading screen, the game's managers and forms, and the
+    /// connection to the servers.
+    /// </summary>
+    private void CreateSession()
+    {
         loadingScreen = new GameObject("LoadingRoot").AddComponent<LoadingScreenControl>();
         loadingScreen.SetVisible(true);
 
@@ -83,14 +98,15 @@ internal class StartGameManager : MonoBehaviour
         gameObject.AddComponent<RatingManager>();
         gameObject.AddComponent<TournamentsManager>();
         gameObject.AddComponent<SpecialEventRatingManager>();
-        new GameObject("LocalPush").AddComponent<LocalPush.LocalPushController>();
+        localPush = new GameObject("LocalPush");
+        localPush.AddComponent<LocalPush.LocalPushController>();
 
-        managers.AddRange(new IGameManager[]
+        var sessionManagers = new IGameManager[]
         {
-            resourceManager, fxManager, islandBuildingManager, inAppManager, adsManager, formManager,
-            new SaleManager(logger, config, pathBuilder)
-        });
-        foreach (var manager in managers)
+            fxManager, islandBuildingManager, inAppManager, adsManager, formManager, new SaleManager(logger, config, pathBuilder)
+        };
+        managers.AddRange(sessionManagers);
+        foreach (var manager in sessionManagers)
         {
             manager.Start();
         }
@@ -126,13 +142,23 @@ internal class StartGameManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Leaves the lobby: the scene and its forms are unloaded and the login is cleared, so the
-    /// next LobbyManager.Start goes through auth again.
+    /// Leaves the game as a reload of the start scene does: the lobby scene and its forms are
+    /// unloaded, the session's managers and the connection are made anew, and the next
+    /// LobbyManager.Start goes through auth and the lobby login again.
     /// </summary>
     public void Restart()
     {
         sceneLoadingManager.Dispose();
-        transportManager.Init(logger, config, PlayerData.DeviceUniqueId(), pathBuilder);
+        managers.RemoveRange(1, managers.Count - 1);
+        DestroyImmediate(loadingScreen.gameObject);
+        DestroyImmediate(localPush);
+        DestroyImmediate(GetComponent<RatingManager>());
+        DestroyImmediate(GetComponent<TournamentsManager>());
+        DestroyImmediate(GetComponent<SpecialEventRatingManager>());
+        transportManager.Destroy();
+        DestroyImmediate(transportManager);
+        ClientTransportManager.TransportInited = false;
+        CreateSession();
     }
 
     public void RestartSocialNetworkManager()

@@ -56,15 +56,15 @@ public class AccountTests
             Application.logMessageReceived += onLog;
             try
             {
-                var screen = GameObject.Find("LoadingRoot").GetComponent<LoadingScreenControl>();
-                var attempts = 0;
-                ClientTransportManager.Instance.OnNetworkProblems += (s, e) => attempts++;
                 // The next sign-in asks an auth server whose game servers are down, from an old client.
                 var config = game.Forms.AppConfig;
                 var apiVersion = config.ApiVersion;
                 config.AuthServerUrl = game.Server.Prefix + "authdown";
                 config.ApiVersion = "0";
                 StartGameManager.Instance.Restart();
+                var screen = GameObject.Find("LoadingRoot").GetComponent<LoadingScreenControl>();
+                var attempts = 0;
+                ClientTransportManager.Instance.OnNetworkProblems += (s, e) => attempts++;
                 LobbyManager.Instance.Start(LoginManager.Instance.Login);
 
                 const string popup = "Native update popup: a new version of the app is required";
