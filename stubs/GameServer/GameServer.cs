@@ -167,7 +167,8 @@ namespace GameServer
         private string Answer(Uri url, System.Collections.Specialized.NameValueCollection headers, string body)
         {
             var path = url.AbsolutePath.Trim('/');
-            switch (path.Split('/')[0])
+            var server = path.Split('/')[0];
+            switch (server)
             {
                 case "auth":
                     return Auth(JsonNode.Parse(body));
@@ -180,7 +181,7 @@ namespace GameServer
                 default:
                     // A request that names its list in the command header gets it as the path's last part.
                     var route = headers["command"] == null ? path : path + "/" + headers["command"];
-                    return routes.TryGetValue(path.Split('/')[0], out var handler) ? handler(route, body) : null;
+                    return routes.TryGetValue(server, out var handler) ? handler(route, body) : null;
             }
         }
 
