@@ -33,9 +33,7 @@ public enum MessageBoxType
     OutOfSpins,
     FreeSpinFrame,
     FreeGoldFrame,
-    FreezingSpins,
     InfinitySpins,
-    BuySpinForm,
     AutoSpinMode,
     Dragons,
     Abilities,
@@ -46,5 +44,7 @@ public enum MessageBoxType
     MapUnlock,
     TournamentsInfo,
     TournamentsRegistration,
-    TutorialBuy
+    TutorialBuy,
+    FreezingSpins = OutOfSpins,
+    BuySpinForm = InfinitySpins
 }

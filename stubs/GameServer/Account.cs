@@ -9,7 +9,8 @@ namespace GameServer
     {
         /// <summary>
         /// The name, avatar, emblem and dragon colour that the player chose; the next login answers
-        /// them. The arguments are the name, the avatar id, the emblem id and the colour id.
+        /// them, and the first tutorial counts as done. The arguments are the name, the avatar id, the
+        /// emblem id and the colour id.
         /// </summary>
         [Command("savePlayerData")]
         private JsonArray SavePlayerData(Player player, JsonArray args)
@@ -18,6 +19,7 @@ namespace GameServer
             player.Avatar = args[1]?.ToString() ?? "0";
             player.Shield = int.Parse(args[2]?.ToString() ?? "0");
             player.Color = int.Parse(args[3]?.ToString() ?? "0");
+            player.DataSaved = true;
             return Reply("savePlayerData", new JsonObject { ["respCode"] = 0 });
         }
 

@@ -21,5 +21,8 @@ namespace GameServer
         public int Spins { get; set; } = 50;
         public int Level { get; set; } = 1;
         public int Eggs { get; set; }
+
+        /// <summary>The player's data was saved at the first tutorial's colour step.</summary>
+        public bool DataSaved { get; set; }
     }
 }

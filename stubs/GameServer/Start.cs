@@ -5,6 +5,9 @@ namespace GameServer
 {
     public partial class Server
     {
+        /// <summary>The client's TutorialState.Complete: the first tutorial is over.</summary>
+        private const int TutorialComplete = 41;
+
         [Command("ping")]
         private JsonArray Ping(Player player, JsonArray args)
         {
@@ -33,7 +36,7 @@ namespace GameServer
                     ["id"] = player.Id,
                     ["uid"] = player.Uid
                 }),
-                ("getTutorialStates", new JsonObject { ["condList"] = new JsonArray(), ["initialState"] = 0 }),
+                ("getTutorialStates", new JsonObject { ["condList"] = new JsonArray(), ["initialState"] = player.DataSaved ? TutorialComplete : 0 }),
                 ("ResourceUrls", new JsonArray(Prefix + "resources")));
         }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -119,7 +120,7 @@ public class AccountTests
     }
 
     [Fact]
-    public void ANewPlayersNameAvatarAndEmblemComeBackWithTheNextLogin()
+    public void ANewPlayersNameAvatarAndEmblemComeBackAfterARestartIntoTheLobby()
     {
         using (var game = GameSession.Start())
         {
@@ -153,15 +154,50 @@ public class AccountTests
             game.RunUntilReceived("savePlayerData");
             var shield = PlayerData.shield;
 
-            // The next login, with the client's memory of the player gone, as after a restart.
+            // The game restarts, as the Facebook connect does, with the client's memory of the
+            // player gone: the lobby logs the player in with the choices and the first tutorial done.
             PlayerData.playerName = string.Empty;
             PlayerData.avatarId = string.Empty;
             PlayerData.shield = -1;
-            ClientTransportManager.Instance.Transport.Init(ILogger.Instance, ClientTransportManager.Instance.LoginData, string.Empty);
-            game.RunUntilReceived("login");
-            Assert.Equal("Ann", PlayerData.playerName);
-            Assert.Equal(avatar, PlayerData.avatarId);
-            Assert.Equal(shield, PlayerData.shield);
+            var exceptions = new List<string>();
+            Application.LogCallback onLog = (message, stack, type) =>
+            {
+                if (type == LogType.Exception)
+                    exceptions.Add(message + stack);
+            };
+            Application.logMessageReceived += onLog;
+            try
+            {
+                GameSession.DropFormsNotInScene(game.Forms);
+                StartGameManager.Instance.Restart();
+                LobbyManager.Instance.Start(LoginManager.Instance.Login);
+                game.RunUntilReceived("gameData");
+                Assert.Equal("Ann", PlayerData.playerName);
+                Assert.Equal(avatar, PlayerData.avatarId);
+                Assert.Equal(shield, PlayerData.shield);
+                Assert.Equal(TutorialState.Complete, TutorialManager.Instance.GetCurrentState());
+
+                // Once the lobby's scenes and the GUI items' sprites are in (the engine's part: no scene
+                // or bundle is in this build), the lobby opens on the roulette.
+                GameSession.LobbyScene(RouletteTests.Effects);
+                Transform roulette = null;
+                game.Lobby((root, frames) =>
+                {
+                    roulette = GameSession.RouletteForm(root, frames);
+                    GameSession.Node("AvatarRoot", GameSession.SettingsMenu(root));
+                    GameSession.Node("AvatarFrame", frames);
+                });
+                GameSession.DropFormsNotInScene(game.Forms);
+                var sprites = (System.Collections.IDictionary)typeof(FormManager).GetField("spriteItems", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game.Forms);
+                sprites.Add("icon", new Sprite());
+                Assert.True(EngineLoop.RunUntil(() => game.Forms.GetCurrentForm() == FormType.RouletteForm && FormManager.GetEventSystem().enabled, 5f));
+                Assert.True(roulette.gameObject.activeSelf);
+                Assert.Empty(exceptions);
+            }
+            finally
+            {
+                Application.logMessageReceived -= onLog;
+            }
         }
     }
 

@@ -12,43 +12,6 @@ public class AttackTests
 {
     private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
 
-    /// <summary>
-    /// Plays the engine's part in loading the lobby's 3D scene, which is not in this build: the
-    /// cameras, the island slots and the effect roots, handed to SceneLoadingManager as once the
-    /// scene is loaded. The effects bundle is not in the stand-in either; the effects the attack,
-    /// theft and arena play are handed to FxManager as prefabs, the way it takes them from the
-    /// bundle, and those placed in the scene are pooled from it.
-    /// </summary>
-    private static void LobbyScene(params string[] effects)
-    {
-        new GameObject("Camera", typeof(Camera));
-        new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
-        GameSession.Node("FxCamera", new GameObject("FxCameraRig").transform, typeof(Camera));
-        var lobby = new GameObject("lobby").transform;
-        GameSession.Nodes(lobby, null, "FX", "FXPool", "TransitionBack", "damage_smoke");
-        GameSession.Node("main_root", lobby);
-        var attack = GameSession.Node("attack_root", lobby).transform;
-        GameSession.Nodes(attack, null, "island_0", "clouds_back");
-        var steal = GameSession.Node("steal_root", lobby, typeof(Animator)).transform;
-        for (int i = 0; i < 3; i++)
-        {
-            GameSession.Nodes(GameSession.Node("island_" + i, steal).transform, null, "steal_button_holder", "steal_count_holder", "steal_avatar_holder");
-        }
-        GameSession.Node("clouds_back", steal);
-        GameSession.Node("island_0", GameSession.Node("coliseum_root", lobby).transform);
-
-        typeof(SceneLoadingManager).GetField("levelName", Private).SetValue(SceneLoadingManager.Instance, "lobby");
-        typeof(SceneLoadingManager).GetMethod("OnLobbyReady", Private).Invoke(SceneLoadingManager.Instance, new object[] { null });
-
-        var fx = IslandCollection.Instance.fxManager;
-        var descriptions = (IDictionary)typeof(FxManager).GetField("fxDescriptionList", Private).GetValue(fx);
-        Assert.True(EngineLoop.RunUntil(() => descriptions.Count > 0, 5f));
-        var instantiate = typeof(FxManager).GetMethod("InstattiateEffect", Private);
-        instantiate.Invoke(fx, new object[] { "TransitionBack", null });
-        instantiate.Invoke(fx, new object[] { "damage_smoke", null });
-        GameSession.FakeEffects(fx, new[] { "Transition" }.Concat(effects).ToArray());
-    }
-
     /// <summary>The island bundles already handed to the game.</summary>
     private readonly HashSet<object> loadedIslands = new HashSet<object>();
 
@@ -152,7 +115,6 @@ public class AttackTests
         var transition = (AttackFxTransition)IslandCollection.Instance.fxManager.GetAttackTransitionFxBehaviour();
         transition.SetAdditionalParams(start, end);
         transition.Play();
-        game.Forms.RegisterForm(FormType.RouletteForm);
         game.Forms.MoveToScene(position, true);
         Assert.True(EngineLoop.RunUntil(() => FormManager.GetEventSystem().enabled, 5f));
         content.gameObject.SetActive(true);
@@ -165,7 +127,7 @@ public class AttackTests
         using (var game = GameSession.Start())
         {
             GameSession.CompleteFirstTutorial();
-            LobbyScene("attacked_island_viking", "DragonViking_ref", "fountain_gold");
+            GameSession.LobbyScene("attacked_island_viking", "DragonViking_ref", "fountain_gold");
             Transform content = null;
             game.Lobby((root, frames) =>
             {
@@ -234,7 +196,7 @@ public class AttackTests
         using (var game = GameSession.Start())
         {
             GameSession.CompleteFirstTutorial();
-            LobbyScene("DragonViking_steal_ref", "confetti");
+            GameSession.LobbyScene("DragonViking_steal_ref", "confetti");
             Transform content = null;
             game.Lobby((root, frames) =>
             {
@@ -292,7 +254,7 @@ public class AttackTests
         using (var game = GameSession.Start())
         {
             GameSession.CompleteFirstTutorial();
-            LobbyScene("dragon_coliseum_enemy", "evildragon", "Referi", "Coliseum_fighting", "element_water", "element_ice", "building_shine", "confetti", "gerbPref");
+            GameSession.LobbyScene("dragon_coliseum_enemy", "evildragon", "Referi", "Coliseum_fighting", "element_water", "element_ice", "building_shine", "confetti", "gerbPref");
             Transform content = null;
             game.Lobby((root, frames) =>
             {

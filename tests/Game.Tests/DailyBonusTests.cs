@@ -52,9 +52,8 @@ public class DailyBonusTests
                 GameSession.Node("OkButton", result, typeof(Button));
                 Panel("MultyplierPanel", content, "GoldText", "SilverText", "BronzeText").gameObject.AddComponent<ScaleControlEffect>();
             });
-            // The player has finished the first tutorial, which leaves the roulette on screen.
+            // The player has finished the first tutorial.
             GameSession.CompleteFirstTutorial();
-            game.Forms.RegisterForm(FormType.RouletteForm);
 
             // What the scene selector's daily bonus button does.
             game.Forms.MoveToScene(CameraPositions.Bonus);

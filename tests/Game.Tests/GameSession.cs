@@ -103,13 +103,15 @@ internal sealed class GameSession : IDisposable
 
     /// <summary>
     /// The settings menu, which FormManager asks every frame whether it is moving and hides while
-    /// an attack, theft or arena form is open: its entries' panel under its content, which is
-    /// handed back.
+    /// an attack, theft or arena form is open: its entries' panel and the player's name under its
+    /// content, which is handed back.
     /// </summary>
     public static Transform SettingsMenu(Transform root)
     {
         var content = Node("Content", Node("SettingsForm", root, typeof(SettingsFormController)).transform).transform;
         Node("ButtonsPanel", content);
+        Node("NameText_tmpro", content, typeof(TextMeshProUGUI));
+        Node("NameText_text", content, typeof(Text));
         return content;
     }
 
@@ -147,6 +149,47 @@ internal sealed class GameSession : IDisposable
         Node("BaseImage", content, typeof(Image));
         Node("FrameRoot", content);
         Node("Backs", box, typeof(FadeSpriteEffect));
+    }
+
+    /// <summary>
+    /// The roulette form: the wheel with its twelve sectors, the start button and the spin bar,
+    /// and its frame templates; its content is handed back.
+    /// </summary>
+    public static Transform RouletteForm(Transform root, Transform frames)
+    {
+        var content = Node("Content", Node("RouletteForm", root).transform).transform;
+        var wheel = Node("Roulette", content).transform;
+        Node("StartBtn", content, typeof(Button), typeof(RedButtonOnDownController));
+        var sectors = Node("SectorPanel", wheel).transform;
+        var smooth = Node("SmoothSectorPanel", wheel, typeof(FadeSpriteEffect)).transform;
+        for (int i = 0; i < 12; i++)
+        {
+            Node("sec_" + i, sectors);
+            Node("sec_" + i, smooth, typeof(Image));
+        }
+        Node("SpinsBonusText", content, typeof(TextMeshProUGUI), typeof(TimerController), typeof(VertexAttributeUIModifier));
+        Node("SpinsBonusTextInfinity", content, typeof(TextMeshProUGUI), typeof(TimerController), typeof(VertexAttributeUIModifier));
+        Node("SpinsBonusTextExtra", content, typeof(TextMeshProUGUI), typeof(VertexAttributeUIModifier));
+        Node("Paws", content, typeof(ScaleControlEffect));
+        Nodes(content, typeof(FadeSpriteEffect), "WindEffect", "HighlightBtn", "HighlightMiddleBtn", "ButtonDragonIcon");
+        Nodes(content, null, "AutoSpinEffectHolder", "GoldEffectHolder", "CenterArrow", "SpinsPanel");
+        Node("BottleClicker", content, typeof(Button));
+
+        var sector = Node("RouletteSectorFrame", frames).transform;
+        Nodes(sector, typeof(TextMeshProUGUI), "TitleText", "PercentText");
+        Node("Icon", sector, typeof(Image));
+
+        var autoSpin = Node("RouletteAutoSpinFrame", frames).transform;
+        Node("ContentHolder", autoSpin, typeof(ScaleControlEffect), typeof(FadeSpriteEffect));
+        Nodes(autoSpin, typeof(MoveControlEffect), "LeftHolder", "RightHolder");
+
+        var spinBar = Node("SpinBarFrame", frames).transform;
+        Nodes(spinBar, typeof(Image), "CropPanel", "SpinsBarHot");
+        Nodes(spinBar, null, "CropCenter", "SpinsBarEdge");
+        Node("FrostImage", spinBar, typeof(FadeSpriteEffect));
+        Node("SpinsBarCold", spinBar, typeof(Image), typeof(FadeSpriteEffect));
+        Node("CountText", spinBar, typeof(TextMeshProUGUI));
+        return content;
     }
 
     /// <summary>
@@ -210,6 +253,62 @@ internal sealed class GameSession : IDisposable
     }
 
     /// <summary>
+    /// FormManager registers every lobby form, also those this small scene leaves out, which are
+    /// never initialised; the game's scene has them all. A restart unloads the forms and the game
+    /// data goes to each, which an uninitialised one can't take, so they are dropped, as if the
+    /// scene held just the forms built here.
+    /// </summary>
+    public static void DropFormsNotInScene(FormManager forms)
+    {
+        var registered = (IDictionary)typeof(FormManager).GetField("forms", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(forms);
+        foreach (var type in registered.Keys.Cast<FormType>().ToList())
+        {
+            if (GameObject.Find(forms.Get(type).PrefabName) == null)
+            {
+                registered.Remove(type);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Plays the engine's part in loading the lobby's 3D scene, which is not in this build: the
+    /// cameras, the island slots and the effect roots, handed to SceneLoadingManager as once the
+    /// scene is loaded. The effects bundle is not in the stand-in either; the effects the roulette,
+    /// attack, theft and arena play are handed to FxManager as prefabs, the way it takes them from the
+    /// bundle, and those placed in the scene are pooled from it.
+    /// </summary>
+    public static void LobbyScene(params string[] effects)
+    {
+        new GameObject("Camera", typeof(Camera));
+        new GameObject("UICamera", typeof(Camera));
+        new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+        Node("FxCamera", new GameObject("FxCameraRig").transform, typeof(Camera));
+        var lobby = new GameObject("lobby").transform;
+        Nodes(lobby, null, "FX", "FXPool", "TransitionBack", "damage_smoke");
+        Node("main_root", lobby);
+        var attack = Node("attack_root", lobby).transform;
+        Nodes(attack, null, "island_0", "clouds_back");
+        var steal = Node("steal_root", lobby, typeof(Animator)).transform;
+        for (int i = 0; i < 3; i++)
+        {
+            Nodes(Node("island_" + i, steal).transform, null, "steal_button_holder", "steal_count_holder", "steal_avatar_holder");
+        }
+        Node("clouds_back", steal);
+        Node("island_0", Node("coliseum_root", lobby).transform);
+
+        typeof(SceneLoadingManager).GetField("levelName", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(SceneLoadingManager.Instance, "lobby");
+        typeof(SceneLoadingManager).GetMethod("OnLobbyReady", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(SceneLoadingManager.Instance, new object[] { null });
+
+        var fx = IslandCollection.Instance.fxManager;
+        var descriptions = (IDictionary)typeof(FxManager).GetField("fxDescriptionList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fx);
+        Xunit.Assert.True(EngineLoop.RunUntil(() => descriptions.Count > 0, 5f));
+        var instantiate = typeof(FxManager).GetMethod("InstattiateEffect", BindingFlags.NonPublic | BindingFlags.Instance);
+        instantiate.Invoke(fx, new object[] { "TransitionBack", null });
+        instantiate.Invoke(fx, new object[] { "damage_smoke", null });
+        FakeEffects(fx, new[] { "Transition" }.Concat(effects).ToArray());
+    }
+
+    /// <summary>
     /// Hands FxManager the named effects as prefabs, the way it takes them from the effects bundle,
     /// which the stand-in does not have: each an inactive object of that name.
     /// </summary>
@@ -230,7 +329,7 @@ internal sealed class GameSession : IDisposable
     /// Plays the engine's part in loading the lobby's GUI scene, which is not in this build: build
     /// makes the scene's objects under its root (the forms' objects) and under FrameRoot (the frame
     /// templates), and FormManager initialises the scene as it does once the scene is loaded,
-    /// creating the forms that find their objects.
+    /// creating the forms that find their objects, and counts it ready.
     /// </summary>
     public FormManager Lobby(Action<Transform, Transform> build)
     {
@@ -244,6 +343,9 @@ internal sealed class GameSession : IDisposable
         sceneType.GetProperty("Type").SetValue(scene, GuiSceneType.Lobby);
         typeof(FormManager).GetMethod("Initialize", BindingFlags.NonPublic | BindingFlags.Instance)
             .Invoke(Forms, new[] { resources.GetSceneAssetBundle("guiscene", "guiscene"), root, scene });
+        var state = sceneType.GetProperty("State");
+        state.SetValue(scene, Enum.Parse(state.PropertyType, "Ready"));
+        ((IDictionary)typeof(FormManager).GetField("scenes", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Forms))["guiscene"] = scene;
         return Forms;
     }
 

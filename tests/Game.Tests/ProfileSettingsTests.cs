@@ -160,23 +160,6 @@ public class ProfileSettingsTests
         }
     }
 
-    /// <summary>
-    /// FormManager registers every lobby form, also those this small scene leaves out, which are
-    /// never initialised; the game's scene has them all. A restart unloads the forms, which an
-    /// uninitialised one can't, so they are dropped, as if the scene held just the forms built here.
-    /// </summary>
-    private static void DropFormsNotInScene(FormManager forms)
-    {
-        var registered = (IDictionary)typeof(FormManager).GetField("forms", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(forms);
-        foreach (var type in registered.Keys.Cast<FormType>().ToList())
-        {
-            if (GameObject.Find(forms.Get(type).PrefabName) == null)
-            {
-                registered.Remove(type);
-            }
-        }
-    }
-
     [Fact]
     public void FacebookConnectRestartsTheGameLinkedToTheFacebookAccount()
     {
@@ -189,7 +172,7 @@ public class ProfileSettingsTests
                     GameSession.MessageBoxLobby(root, frames);
                     GameSession.Node("LoginButton", GameSession.Node("FacebookConnectFrame", frames).transform, typeof(Button));
                 });
-                DropFormsNotInScene(forms);
+                GameSession.DropFormsNotInScene(forms);
                 forms.Get(FormType.SettingsForm).Show();
                 // Inviting friends without a social login offers to connect.
                 Click(GameObject.Find("ButtonsPanel").transform.GetChild((int)SettingsMenuEnum.InviteFriends));

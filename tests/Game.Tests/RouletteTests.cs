@@ -9,29 +9,8 @@ using Xunit;
 
 public class RouletteTests
 {
-    /// <summary>
-    /// Plays the engine's part in loading the lobby's 3D scene, which is not in this build: the
-    /// cameras and the effect roots that FxManager starts on. The effects bundle is not in the
-    /// stand-in either, so its load fails; the effects the roulette creates are handed to
-    /// FxManager as prefabs, the way it takes them from the bundle.
-    /// </summary>
-    private static void LobbyScene()
-    {
-        CameraBehaviour.Instance = new GameObject("Camera", typeof(Camera)).AddComponent<CameraBehaviour>();
-        new GameObject("UICamera", typeof(Camera));
-        new GameObject("FxCamera", typeof(Camera)).transform.SetParent(new GameObject("FxCameraRig").transform, false);
-        var lobby = new GameObject("lobby").transform;
-        var fxRoot = new GameObject("FX").transform;
-        var fxPool = new GameObject("FXPool").transform;
-        fxRoot.SetParent(lobby, false);
-        fxPool.SetParent(lobby, false);
-
-        var fx = IslandCollection.Instance.fxManager;
-        fx.Init(fxRoot, fxPool, lobby);
-        var descriptions = (IDictionary)typeof(FxManager).GetField("fxDescriptionList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fx);
-        Assert.True(EngineLoop.RunUntil(() => descriptions.Contains("coins1"), 5f));
-        GameSession.FakeEffects(fx, "spin_coin_fly", "spin2", "coins1", "coins2", "coins3", "coins4");
-    }
+    /// <summary>The effects the roulette plays.</summary>
+    internal static readonly string[] Effects = { "spin_coin_fly", "spin2", "coins1", "coins2", "coins3", "coins4" };
 
     [Fact]
     public void SpinSpendsASpinAndTheGoldSectorItStopsOnPaysItsGold()
@@ -40,43 +19,9 @@ public class RouletteTests
         {
             // A player past the first tutorial, who collects each spin's reward.
             GameSession.CompleteFirstTutorial();
-            LobbyScene();
+            GameSession.LobbyScene(Effects);
             Transform content = null;
-            game.Lobby((root, frames) =>
-            {
-                content = GameSession.Node("Content", GameSession.Node("RouletteForm", root).transform).transform;
-                var wheel = GameSession.Node("Roulette", content).transform;
-                GameSession.Node("StartBtn", content, typeof(Button), typeof(RedButtonOnDownController));
-                var sectors = GameSession.Node("SectorPanel", wheel).transform;
-                var smooth = GameSession.Node("SmoothSectorPanel", wheel, typeof(FadeSpriteEffect)).transform;
-                for (int i = 0; i < 12; i++)
-                {
-                    GameSession.Node("sec_" + i, sectors);
-                    GameSession.Node("sec_" + i, smooth, typeof(Image));
-                }
-                GameSession.Node("SpinsBonusText", content, typeof(TextMeshProUGUI), typeof(TimerController), typeof(VertexAttributeUIModifier));
-                GameSession.Node("SpinsBonusTextInfinity", content, typeof(TextMeshProUGUI), typeof(TimerController), typeof(VertexAttributeUIModifier));
-                GameSession.Node("SpinsBonusTextExtra", content, typeof(TextMeshProUGUI), typeof(VertexAttributeUIModifier));
-                GameSession.Node("Paws", content, typeof(ScaleControlEffect));
-                GameSession.Nodes(content, typeof(FadeSpriteEffect), "WindEffect", "HighlightBtn", "HighlightMiddleBtn", "ButtonDragonIcon");
-                GameSession.Nodes(content, null, "AutoSpinEffectHolder", "GoldEffectHolder", "CenterArrow", "SpinsPanel");
-                GameSession.Node("BottleClicker", content, typeof(Button));
-
-                var sector = GameSession.Node("RouletteSectorFrame", frames).transform;
-                GameSession.Nodes(sector, typeof(TextMeshProUGUI), "TitleText", "PercentText");
-                GameSession.Node("Icon", sector, typeof(Image));
-
-                var autoSpin = GameSession.Node("RouletteAutoSpinFrame", frames).transform;
-                GameSession.Node("ContentHolder", autoSpin, typeof(ScaleControlEffect), typeof(FadeSpriteEffect));
-                GameSession.Nodes(autoSpin, typeof(MoveControlEffect), "LeftHolder", "RightHolder");
-
-                var spinBar = GameSession.Node("SpinBarFrame", frames).transform;
-                GameSession.Nodes(spinBar, typeof(Image), "CropPanel", "SpinsBarHot");
-                GameSession.Nodes(spinBar, null, "CropCenter", "SpinsBarEdge");
-                GameSession.Node("FrostImage", spinBar, typeof(FadeSpriteEffect));
-                GameSession.Node("SpinsBarCold", spinBar, typeof(Image), typeof(FadeSpriteEffect));
-                GameSession.Node("CountText", spinBar, typeof(TextMeshProUGUI));
-            });
+            game.Lobby((root, frames) => content = GameSession.RouletteForm(root, frames));
             var roulette = (RouletteForm)game.Forms.Get(FormType.RouletteForm);
             var count = content.Find("SpinsPanel").GetComponentsInChildren<TextMeshProUGUI>(true).Single(t => t.name == "CountText");
             roulette.Show();
@@ -91,6 +36,48 @@ public class RouletteTests
             Assert.Equal(150f, content.Find("Roulette").localRotation.eulerAngles.z, 1);
             Assert.Equal(new[] { "rotate", "getroulettereward" }, game.Server.Received.Where(c => c == "rotate" || c == "getroulettereward"));
             Assert.Equal(49, game.Forms.Spins);
+        }
+    }
+
+    /// <summary>
+    /// The last spin spent, the next press of the start button opens the out-of-spins box in the
+    /// small message box, with the spins on offer.
+    /// </summary>
+    [Fact]
+    public void SpendingTheLastSpinOpensTheOutOfSpinsBox()
+    {
+        using (var game = GameSession.Start())
+        {
+            GameSession.CompleteFirstTutorial();
+            GameSession.LobbyScene(Effects);
+            Transform content = null;
+            game.Lobby((root, frames) =>
+            {
+                content = GameSession.RouletteForm(root, frames);
+                GameSession.MessageBoxForm("MessageBox", root);
+                GameSession.MessageBoxForm("MessageBoxSmall", root);
+                GameSession.Node("AvatarRoot", GameSession.SettingsMenu(root));
+                GameSession.Node("AvatarFrame", frames);
+                var frame = GameSession.Node("OutOfSpinsFrame", frames).transform;
+                GameSession.Nodes(frame, typeof(TextMeshProUGUI), "offerText", "TitleText", "spinsText", "buyButtonText");
+                GameSession.Node("TimerText", frame, typeof(TextMeshProUGUI), typeof(TimerController));
+                GameSession.Node("BuyButton", frame, typeof(Button));
+                GameSession.Node("LimitOffer", frame, typeof(Animator));
+            });
+            GameSession.DropFormsNotInScene(game.Forms);
+            // The player has one spin left, which the roulette shows once it opens.
+            game.Player().Spins = 1;
+            var roulette = (RouletteForm)game.Forms.Get(FormType.RouletteForm);
+            var count = content.Find("SpinsPanel").GetComponentsInChildren<TextMeshProUGUI>(true).Single(t => t.name == "CountText");
+            roulette.Show();
+            Assert.True(EngineLoop.RunUntil(() => count.text == "1/50", 5f));
+            var start = content.Find("StartBtn").GetComponent<Button>();
+            start.onClick.Invoke();
+            Assert.True(EngineLoop.RunUntil(() => count.text == "0/50" && !roulette.IsInAnimation, 30f));
+
+            start.onClick.Invoke();
+            Assert.True(EngineLoop.RunUntil(() => GameObject.Find("OutOfSpinsFrame(Clone)") != null, 2f));
+            Assert.Equal("+100", GameObject.Find("spinsText").GetComponent<TextMeshProUGUI>().text);
         }
     }
 }
