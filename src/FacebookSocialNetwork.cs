@@ -3,8 +3,9 @@ using System.Collections.Generic;
 using Facebook.Unity;
 
 /// <summary>
-/// Facebook login. After logging in it reads the user's name, then their friends who play; the
-/// login is reported once the name is known. Invites are sent as app requests.
+/// Facebook login. After logging in it reads the user's name, then their friends who play and those
+/// who may be invited; the login is reported once the name is known. Invites are sent as app
+/// requests to the invitable friends' tickets.
 /// </summary>
 internal class FacebookSocialNetwork : ISocialNetwork
 {
@@ -13,6 +14,7 @@ internal class FacebookSocialNetwork : ISocialNetwork
 
     private readonly ILogger logger;
     private readonly List<string> friends = new List<string>();
+    private readonly List<FriendInviteData> invitableFriends = new List<FriendInviteData>();
 
     public FacebookSocialNetwork(ILogger logger)
     {
@@ -46,11 +48,17 @@ internal class FacebookSocialNetwork : ISocialNetwork
         SocialName = null;
         SocialAvatar = null;
         friends.Clear();
+        invitableFriends.Clear();
     }
 
     public override List<string> GetFriends()
     {
         return friends;
+    }
+
+    public override List<FriendInviteData> GetInvitableFriends()
+    {
+        return invitableFriends;
     }
 
     public override bool IsFriend(string id)
@@ -113,11 +121,36 @@ internal class FacebookSocialNetwork : ISocialNetwork
         onLoginSuccess(this, new SocialEventArgs { LoginId = SocialId, Type = SocialNetworkType.Facebook });
 
         FB.API("me/friends", HttpMethod.GET, OnFriends);
+        FB.API("me/invitable_friends", HttpMethod.GET, OnInvitableFriends);
     }
 
     private void OnFriends(IGraphResult result)
     {
         friends.Clear();
+        foreach (IDictionary<string, object> fields in FriendFields(result))
+        {
+            friends.Add(fields["id"].ToString());
+        }
+        OnGetFriends();
+    }
+
+    /// <summary>
+    /// The id of an invitable friend is the ticket an invite goes to; each is offered selected.
+    /// </summary>
+    private void OnInvitableFriends(IGraphResult result)
+    {
+        invitableFriends.Clear();
+        foreach (IDictionary<string, object> fields in FriendFields(result))
+        {
+            object name;
+            fields.TryGetValue("name", out name);
+            invitableFriends.Add(new FriendInviteData(true, fields["id"].ToString(), name == null ? string.Empty : name.ToString()));
+        }
+    }
+
+    /// <summary>The entries with an id in a Graph friend list's "data".</summary>
+    private static IEnumerable<IDictionary<string, object>> FriendFields(IGraphResult result)
+    {
         object data;
         if (result.ResultDictionary != null && result.ResultDictionary.TryGetValue("data", out data) && data is List<object>)
         {
@@ -126,10 +159,9 @@ internal class FacebookSocialNetwork : ISocialNetwork
                 IDictionary<string, object> fields = friend as IDictionary<string, object>;
                 if (fields != null && fields.ContainsKey("id"))
                 {
-                    friends.Add(fields["id"].ToString());
+                    yield return fields;
                 }
             }
         }
-        OnGetFriends();
     }
 }

@@ -72,15 +72,30 @@ namespace GameServer
         /// The rating server: a form post whose "command" header names the list, after the path
         /// (rating/command). The lists hold every player, the current tournament's the players in
         /// it; a list inside "ratingList" goes as JSON text, as the client decodes it again. The
-        /// friends' lists are not asked for here: the social network's stand-in has no friends.
+        /// friends' list holds the players whose Facebook id is in the posted "friends", and the
+        /// player's own entry: for the special event's rating (which posts the event's "id") among
+        /// them, for the players' rating under "my".
         /// </summary>
         [Route("rating")]
         private string Rating(string path, string body)
         {
-            var me = Players.Values.FirstOrDefault(p => p.Uid == HttpUtility.ParseQueryString(body)["loginname"]);
+            var form = HttpUtility.ParseQueryString(body);
+            var me = Players.Values.FirstOrDefault(p => p.Uid == form["loginname"]);
             JsonObject answer;
             switch (path.Substring(path.IndexOf('/') + 1))
             {
+                case "friendsrating":
+                    var ids = (form["friends"] ?? string.Empty).Split(',').Select(id => id.Trim()).ToList();
+                    var friends = Players.Values.Where(p => p.FacebookId != null && ids.Contains(p.FacebookId)).ToList();
+                    if (form["id"] != null)
+                    {
+                        answer = new JsonObject { ["gameeventratings"] = new JsonObject { ["ratingList"] = Ratings(friends.Append(me), p => Rating(p, "progress", p.EventProgress)).ToJsonString() } };
+                    }
+                    else
+                    {
+                        answer = new JsonObject { ["friendratinglist"] = new JsonObject { ["ratings"] = Ratings(friends, p => Rating(p, "points", p.Level)), ["my"] = me == null ? null : Rating(me, "points", me.Level) } };
+                    }
+                    break;
                 case "topratinglist":
                     answer = new JsonObject { ["ratinglist"] = new JsonObject { ["ratings"] = Ratings(Players.Values, p => Rating(p, "points", p.Level)) } };
                     break;

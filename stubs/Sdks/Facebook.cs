@@ -1,4 +1,5 @@
-// Stand-in for the Facebook SDK (Facebook.Unity): a plain local sign-in with one fixed local user.
+// Stand-in for the Facebook SDK (Facebook.Unity): a plain local sign-in with one fixed local user
+// and a few friends of theirs.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -71,6 +72,20 @@ namespace Facebook.Unity
         public const string LocalUserId = "10000000000001";
         public const string LocalUserName = "Local Player";
 
+        // The local user's friends who play the game, by id, as "me/friends" lists them.
+        public static readonly Dictionary<string, string> LocalUserFriends = new Dictionary<string, string>
+        {
+            ["10000000000002"] = "Dana Reed",
+            ["10000000000003"] = "Eric Hart"
+        };
+
+        // The local user's friends who don't play it yet, by invite token, as "me/invitable_friends" lists them.
+        public static readonly Dictionary<string, string> LocalUserInvitableFriends = new Dictionary<string, string>
+        {
+            ["invite-token-1"] = "Fay Moss",
+            ["invite-token-2"] = "Gus Lane"
+        };
+
         static int requestCount;
 
         public static bool IsInitialized { get; private set; }
@@ -116,7 +131,7 @@ namespace Facebook.Unity
             AccessToken.CurrentAccessToken = null;
         }
 
-        // Answers the local user for "me" and an empty list for "me/friends"; other paths get an empty object.
+        // Answers the local user for "me", and their friends for "me/friends" and "me/invitable_friends"; other paths get an empty object.
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
         {
             Debug.Log("Facebook: " + method + " " + query);
@@ -128,7 +143,11 @@ namespace Facebook.Unity
             }
             else if (path == "me/friends")
             {
-                raw = "{\"data\":[],\"summary\":{\"total_count\":0}}";
+                raw = FriendList(LocalUserFriends);
+            }
+            else if (path == "me/invitable_friends")
+            {
+                raw = FriendList(LocalUserInvitableFriends);
             }
             else
             {
@@ -141,6 +160,16 @@ namespace Facebook.Unity
                     callback(new Result(raw));
                 }
             });
+        }
+
+        static string FriendList(Dictionary<string, string> friends)
+        {
+            List<string> data = new List<string>();
+            foreach (KeyValuePair<string, string> friend in friends)
+            {
+                data.Add("{\"id\":\"" + friend.Key + "\",\"name\":\"" + friend.Value + "\"}");
+            }
+            return "{\"data\":[" + string.Join(",", data) + "],\"summary\":{\"total_count\":" + friends.Count + "}}";
         }
 
         // An invite: sent to the recipients given (none chosen when no list is given).

@@ -350,6 +350,28 @@ internal sealed class GameSession : IDisposable
     }
 
     /// <summary>
+    /// The Facebook connect, as the player makes it on a small lobby: inviting friends from the
+    /// settings menu without a social login offers to connect, and the box's login button restarts
+    /// the game, which signs in to Facebook and logs in to the lobby again. Runs until the game data
+    /// has come.
+    /// </summary>
+    public void ConnectFacebook()
+    {
+        Lobby((root, frames) =>
+        {
+            MessageBoxLobby(root, frames);
+            Node("LoginButton", Node("FacebookConnectFrame", frames).transform, typeof(Button));
+        });
+        DropFormsNotInScene(Forms);
+        Forms.Get(FormType.SettingsForm).Show();
+        GameObject.Find("ButtonsPanel").transform.GetChild((int)SettingsMenuEnum.InviteFriends).GetComponent<Button>().onClick.Invoke();
+        Transform page = null;
+        Xunit.Assert.True(EngineLoop.RunUntil(() => (page = GameObject.Find("FacebookConnectFrame(Clone)")?.transform) != null, 5));
+        page.Find("LoginButton").GetComponent<Button>().onClick.Invoke();
+        RunUntilReceived("gameData");
+    }
+
+    /// <summary>
     /// Runs frames until the lobby has got the command once more than when the session started or
     /// this was last asked for it, so a command sent before the call counts, and a bit more for the
     /// reply to be handled.

@@ -165,32 +165,13 @@ public class ProfileSettingsTests
     {
         using (var game = GameSession.Start())
         {
-            try
-            {
-                var forms = game.Lobby((root, frames) =>
-                {
-                    GameSession.MessageBoxLobby(root, frames);
-                    GameSession.Node("LoginButton", GameSession.Node("FacebookConnectFrame", frames).transform, typeof(Button));
-                });
-                GameSession.DropFormsNotInScene(forms);
-                forms.Get(FormType.SettingsForm).Show();
-                // Inviting friends without a social login offers to connect.
-                Click(GameObject.Find("ButtonsPanel").transform.GetChild((int)SettingsMenuEnum.InviteFriends));
-                Transform page = null;
-                Assert.True(EngineLoop.RunUntil(() => (page = GameObject.Find("FacebookConnectFrame(Clone)")?.transform) != null, 5));
-                var sent = game.Server.Received.Count;
-                Click(page.Find("LoginButton"));
-                game.RunUntilReceived("gameData");
+            var sent = game.Server.Received.Count;
+            game.ConnectFacebook();
 
-                // Once the box has closed, the game logs in to the lobby again, links the account and enters.
-                Assert.True(SocialNetworkManager.Instance.IsLoginned);
-                Assert.Equal(new[] { "login", "ppoints", "fblogin", "gameData" }, game.Server.Received.Skip(sent));
-                Assert.Equal(Facebook.Unity.FB.LocalUserId, game.Server.Players.Values.Single().FacebookId);
-            }
-            finally
-            {
-                SocialNetworkManager.Instance.LogOut();
-            }
+            // Once the box has closed, the game logs in to the lobby again, links the account and enters.
+            Assert.True(SocialNetworkManager.Instance.IsLoginned);
+            Assert.Equal(new[] { "login", "ppoints", "fblogin", "gameData" }, game.Server.Received.Skip(sent));
+            Assert.Equal(Facebook.Unity.FB.LocalUserId, game.Server.Players.Values.Single().FacebookId);
         }
     }
 }

@@ -132,4 +132,33 @@ public class RatingsTests
             Assert.Equal(new[] { "1", "2" }, rows().Select(row => GameSession.Text(row, "lblPosition")));
         }
     }
+
+    [Fact]
+    public void TheRatingsFriendsTabListsTheFacebookFriendsPlayersWithThePlayer()
+    {
+        using (var game = GameSession.Start())
+        {
+            // Dana, a Facebook friend of the player's, plays here; Gil, who plays better, is no friend.
+            game.Server.Players["dana-device"] = new GameServer.Player("dana-device", 2) { Name = "Dana", Level = 7, FacebookId = Facebook.Unity.FB.LocalUserFriends.Keys.First() };
+            game.Server.Players["gil-device"] = new GameServer.Player("gil-device", 3) { Name = "Gil", Level = 9 };
+            game.ConnectFacebook();
+            Transform list = null;
+            var forms = game.Lobby((root, frames) =>
+            {
+                GameSession.MessageBoxLobby(root, frames);
+                list = GameSession.RatingForm("RatingForm", root, frames);
+            });
+
+            // What the menu's leaderboards entry does: the form opens on everyone's rating. The
+            // friends' tab then shows the friends' list the rating server answered when the game
+            // was entered.
+            forms.HideSceneForms(FormType.RatingForm);
+            Func<Transform[]> rows = () => list.Cast<Transform>().Where(row => row.gameObject.activeSelf).ToArray();
+            Assert.True(EngineLoop.RunUntil(() => rows().Length == 3, 5));
+            GameObject.Find("FriendsRatingToggle").GetComponent<Toggle>().isOn = true;
+            Assert.True(EngineLoop.RunUntil(() => rows().Length == 2, 5));
+            Assert.Equal(new[] { "Dana", "" }, rows().Select(row => GameSession.Text(row, "lblName")));
+            Assert.Equal(new[] { "7", "1" }, rows().Select(row => GameSession.Text(row, "lblScore")));
+        }
+    }
 }

@@ -105,6 +105,37 @@ public class SocialTests
         }
     }
 
+    /// <summary>
+    /// After the Facebook connect, the menu's invite entry opens the list of the friends who may be
+    /// invited, all chosen; once they are invited, the spins for it are collected.
+    /// </summary>
+    [Fact]
+    public void FriendsInvitedAfterTheFacebookConnectGiveTheirSpins()
+    {
+        using (var game = GameSession.Start())
+        {
+            game.ConnectFacebook();
+            Lobby(game, (root, frames) =>
+            {
+                FriendListFrame(frames);
+                var row = GameSession.Node("FriendFrame", frames).transform;
+                GameSession.Node("NameText", row, typeof(TextMeshProUGUI));
+                GameSession.Node("Toggle", row, typeof(Toggle));
+            });
+
+            Menu(SettingsMenuEnum.InviteFriends).GetComponent<Button>().onClick.Invoke();
+            game.RunUntilReceived("invitetime");
+            var list = Shown("MessageBox", "FriendListFrame", "ContentStandart");
+            Assert.Equal(Facebook.Unity.FB.LocalUserInvitableFriends.Values, GameSession.ActiveRows(list.FindTransformByName("ItemsRoot")).Select(r => GameSession.Text(r, "NameText")));
+
+            Click(list, "InviteButton");
+            Assert.True(EngineLoop.RunUntil(() => list.Find("ContentSpinsCollect").gameObject.activeSelf, 5));
+            Click(list, "CollectButton");
+            game.RunUntilReceived("invitespins");
+            Assert.Equal(60, game.Forms.Spins);
+        }
+    }
+
     /// <summary>The friend list's objects that its InitFormControls looks up: its four panels and their controls.</summary>
     private static void FriendListFrame(Transform frames)
     {

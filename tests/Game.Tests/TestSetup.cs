@@ -17,7 +17,8 @@ internal static class TestSetup
 
     /// <summary>
     /// Starts a test on an empty scene: the engine's objects are gone, and so are the managers'
-    /// static instances and their event subscriptions, which in the game live as long as the app.
+    /// static instances and their event subscriptions and the Facebook sign-in, which in the game
+    /// live as long as the app.
     /// </summary>
     internal static void Reset()
     {
@@ -28,5 +29,6 @@ internal static class TestSetup
         ClientTransportManager.TransportInited = false;
         var buildState = typeof(IslandBuildingManager).GetField("State", BindingFlags.NonPublic | BindingFlags.Static);
         buildState.SetValue(null, Enum.Parse(buildState.FieldType, "Finish"));
+        Facebook.Unity.FB.LogOut();
     }
 }
