@@ -47,7 +47,7 @@ namespace GameServer
             return Reply("dailyBonusDataAnswer", DailyBonusData(player));
         }
 
-        /// <summary>A key opens a chest that is not open yet; args: the chest type.</summary>
+        /// <summary>A key opens a chest that is not open yet, and the keys left are sent; args: the chest type.</summary>
         [Command("getDailyBonusChest")]
         private JsonArray GetDailyBonusChest(Player player, JsonArray args)
         {
@@ -63,6 +63,7 @@ namespace GameServer
             GrantDailyBonus(player, reward.type, reward.count);
             return Reply(
                 ("getDailyBonusChest", new JsonObject { ["result"] = true, ["bonusType"] = reward.type, ["count"] = reward.count, ["chestType"] = chest }),
+                ("dailyBonusDataAnswer", DailyBonusData(player)),
                 ("gameData", GameData(player)));
         }
 

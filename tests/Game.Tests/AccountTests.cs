@@ -120,16 +120,20 @@ public class AccountTests
     }
 
     [Fact]
-    public void ANewPlayersNameAvatarAndEmblemComeBackAfterARestartIntoTheLobby()
+    public void ANewPlayersNameAvatarEmblemAndColourComeBackAfterARestartIntoTheLobby()
     {
         using (var game = GameSession.Start())
         {
             PlayerForm player = null;
             PlayerForm emblem = null;
+            PlayerForm color = null;
+            GameSession.LobbyScene("DragonColorSelect");
             game.Lobby((root, frames) =>
             {
                 player = BuildPlayerForm(root, "CreatePlayerForm", "AvatarHolder");
                 emblem = BuildPlayerForm(root, "EmblemSelectForm", "EmblemHolder");
+                color = BuildPlayerForm(root, "ColorDragonSelectForm", "ColorHolder");
+                GameSession.Node("Avatar", GameSession.Node("AvatarFrame", frames).transform, typeof(Image));
             });
 
             // A player with no name gets the player form instead of the lobby.
@@ -154,6 +158,19 @@ public class AccountTests
             game.RunUntilReceived("savePlayerData");
             var shield = PlayerData.shield;
 
+            // The dragon's colour, as the tutorial opens its form: the arrows step through the 24
+            // colours from the random one it starts on, each shown on the dragon, and the player
+            // picks colour 4.
+            game.Forms.Get(FormType.ColorSelectForm).Show();
+            EngineLoop.Run(0.5f);
+            var picked = game.Forms.GetDragonColorByType((DragonColorType)4).BaseColor;
+            var dragon = color.Content.transform.Find("ColorHolder").GetComponentInChildren<Image>();
+            for (var i = 0; i < 24 && dragon.color != picked; i++)
+                color.Right.onClick.Invoke();
+            color.Save.onClick.Invoke();
+            game.RunUntilReceived("savePlayerData");
+            Assert.Equal(4, game.Player().Color);
+
             // The game restarts, as the Facebook connect does, with the client's memory of the
             // player gone: the lobby logs the player in with the choices and the first tutorial done.
             PlayerData.playerName = string.Empty;
@@ -175,6 +192,7 @@ public class AccountTests
                 Assert.Equal("Ann", PlayerData.playerName);
                 Assert.Equal(avatar, PlayerData.avatarId);
                 Assert.Equal(shield, PlayerData.shield);
+                Assert.Equal((DragonColorType)4, game.Forms.DragonColor);
                 Assert.Equal(TutorialState.Complete, TutorialManager.Instance.GetCurrentState());
 
                 // Once the lobby's scenes and the GUI items' sprites are in (the engine's part: no scene

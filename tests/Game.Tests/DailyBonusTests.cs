@@ -1,7 +1,7 @@
 using System;
+using System.Reflection;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -22,16 +22,15 @@ public class DailyBonusTests
     /// <summary>
     /// Moving to the bonus island shows the keys and offers the day's free key; taking it counts
     /// one key, and the free key gives way to buying one while the next free key is waited for.
+    /// The key opens the gold chest, whose gold the result shows.
     /// </summary>
     [Fact]
-    public void FreeKeyIsCountedAndThenBuyingIsOffered()
+    public void FreeKeyIsCountedAndThenBuyingIsOfferedAndTheKeyOpensAChest()
     {
         using (var game = GameSession.Start())
         {
             Transform content = null;
-            // The lobby scene's camera and event system.
-            GameSession.LobbyCamera();
-            new GameObject("EventSystem", typeof(EventSystem));
+            GameSession.LobbyScene("building_shine", "coins1");
             game.Lobby((root, frames) =>
             {
                 GameSession.Node("SoundRoot", root);
@@ -39,6 +38,7 @@ public class DailyBonusTests
                 GameSession.Node("buyButtonText", GameSession.Node("BuyKeyButton", Panel("buyKeysPanel", content), typeof(Button), typeof(ScaleControlEffect)).transform, typeof(TextMeshProUGUI));
                 GameSession.Node("GetFreeKeyButton", Panel("freeKeysPanel", content), typeof(Button), typeof(ScaleControlEffect));
                 GameSession.Node("DailyBonusButton", Panel("dailyBonusPanel", content), typeof(Button));
+                GameSession.Node("GoldFakeButton", content, typeof(Button));
                 GameSession.Node("ButtonPanel", content, typeof(FadeSpriteEffect), typeof(ScaleControlEffect));
                 GameSession.Node("keyCountText", GameSession.Node("KeyCountPanel", content, typeof(FadeSpriteEffect), typeof(ScaleControlEffect)).transform, typeof(TextMeshProUGUI));
                 var safe = GameSession.Node("SafeTimerPanel", content, typeof(FadeSpriteEffect), typeof(ScaleControlEffect)).transform;
@@ -69,6 +69,19 @@ public class DailyBonusTests
             Assert.Equal("x1", keys.text);
             Assert.False(content.Find("freeKeysPanel").gameObject.activeSelf);
             Assert.True(content.Find("buyKeysPanel").gameObject.activeSelf);
+
+            // The bonus island as its bundle brings it, which this build does not have: the gold
+            // chest, which IslandCollection keeps.
+            var island = new GameObject("island_bonus");
+            GameSession.Node("chest_gold", island.transform);
+            typeof(IslandCollection).GetField("dailyBonusIsland", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(IslandCollection.Instance, new DailyBonusIsland(island.transform, null, IslandCollection.Instance.fxManager));
+            content.Find("GoldFakeButton").GetComponent<Button>().onClick.Invoke();
+            game.RunUntilReceived("getDailyBonusChest");
+            var result = content.Find("ResultContent/ResultText").GetComponent<TextMeshProUGUI>();
+            Assert.True(EngineLoop.RunUntil(() => result.text.Length > 0, 5f));
+            Assert.Equal("You got 3000 gold", result.text);
+            Assert.Equal("x0", keys.text);
         }
     }
 }

@@ -1,5 +1,7 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -7,19 +9,45 @@ using Xunit;
 
 public class IslandTests
 {
+    private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+
+    /// <summary>
+    /// Plays the engine's part in loading island 0's bundle, which is not in this build: the island
+    /// with each building's models of its levels and the star's holder, registered as
+    /// IslandCollection registers a main island from the bundle's prefab.
+    /// </summary>
+    private static void MainIsland()
+    {
+        var collection = IslandCollection.Instance;
+        var pathBuilder = (IPathBuilder)typeof(IslandCollection).GetField("pathBuilder", Private).GetValue(collection);
+        var go = GameSession.Node("island_0", GameObject.Find("main_root").transform);
+        for (var type = BuildingType.Kingdom; type < BuildingType.Count; type++)
+        {
+            var building = GameSession.Node(pathBuilder.GetBuildingName(type), go.transform).transform;
+            for (var level = 0; level <= 5; level++)
+                GameSession.Node(pathBuilder.GetBuildingUniq(0, type, level), building);
+        }
+        GameSession.Node("star_holder", go.transform);
+        var island = new Island(go.transform, pathBuilder, collection.fxManager) { Data = collection.islandDataList[0] };
+        ((IDictionary)typeof(IslandCollection).GetField("mainIslandsList", Private).GetValue(collection)).Add(0, island);
+    }
+
     /// <summary>
     /// The island shop lists each building's five levels with their prices; tapping the gun's next
     /// level sends the purchase, and the lobby's answer takes the price from the gold and ticks the
-    /// level off, offering the one after it.
+    /// level off, offering the one after it. The island then plays the build to its end: dust and
+    /// the builder, the new level with its shine, and the medal.
     /// </summary>
     [Fact]
     public void BuyingABuildingsNextLevelPaysItsPriceAndTicksItOff()
     {
         using (var game = GameSession.Start())
         {
+            GameSession.LobbyScene("building_dust", "builder", "building_shine", "get_medal");
             Transform slots = null;
             game.Lobby((root, frames) =>
             {
+                GameSession.SettingsMenu(root);
                 var content = GameSession.Node("Content", GameSession.Node("ShopForm", root).transform).transform;
                 slots = GameSession.Node("ItemsBox", content).transform;
                 GameSession.Node("Loading", content);
@@ -33,6 +61,7 @@ public class IslandTests
                 GameSession.Node("DisabledPriceText", item, typeof(TextMeshProUGUI));
                 GameSession.Node("AvailablePriceText", item, typeof(TextMeshProUGUI));
             });
+            GameSession.DropFormsNotInScene(game.Forms);
             // What island 0's bundle hands the shop once it has loaded: a picture of each building's levels.
             var pictures = new List<Sprite>();
             foreach (var building in new[] { "kingdom", "zappelin", "bank", "spin", "gun" })
@@ -45,6 +74,7 @@ public class IslandTests
             // The island list comes unasked, with the lobby's answer to a ping.
             Assert.True(EngineLoop.RunUntil(() => Price(slots, BuildingType.Gun, 1) != string.Empty, 15f));
             Assert.Equal("100", Price(slots, BuildingType.Gun, 1));
+            MainIsland();
 
             Slot(slots, BuildingType.Gun, 1).Find("ClickHandler").GetComponent<Button>().onClick.Invoke();
             game.RunUntilReceived("buyitem");
@@ -52,6 +82,13 @@ public class IslandTests
             Assert.Equal(900, game.Forms.Gold);
             Assert.True(Slot(slots, BuildingType.Gun, 1).Find("Tick").GetComponent<Image>().enabled);
             Assert.Equal("300", Price(slots, BuildingType.Gun, 2));
+
+            // The build plays: dust and the builder, then the gun's new level with its shine, and
+            // the medal that flies to the player's stars.
+            GetMedalFxBehaviour medal = null;
+            Assert.True(EngineLoop.RunUntil(() => (medal = Object.FindObjectOfType<GetMedalFxBehaviour>()) != null, 5f));
+            Assert.True(GameObject.Find("gun_1").activeSelf);
+            Assert.True(EngineLoop.RunUntil(() => medal.IsFinished, 5f));
         }
     }
 

@@ -62,13 +62,14 @@ public class LobbyTests
             game.Forms.OpenMessageBox(MessageBoxType.FreeSpinFrame);
             Assert.True(EngineLoop.RunUntil(() => GameObject.Find("FreeSpinFrame(Clone)") != null && GameObject.Find("FreeSpinFrame(Clone)").activeInHierarchy, 2));
             Assert.Equal("x5", Find<TextMeshProUGUI>("SpinAmountText").text);
+            Assert.Equal("Views left: 3", Find<TextMeshProUGUI>("AdsLeftText").text);
 
             Find<Button>("GetSpinButton").onClick.Invoke();
             game.RunUntilReceived("getviewadsreward");
 
             Assert.Equal(55, game.Forms.Spins);
             Assert.True(GameObject.Find("NotifyForm").transform.Find("Content").gameObject.activeSelf);
-            Assert.Equal("5 " + LocalizationManager.Instance.Translate("spin_ads"), Find<TextMeshProUGUI>("RewardText").text);
+            Assert.Equal("5 spins", Find<TextMeshProUGUI>("RewardText").text);
         }
     }
 

@@ -87,13 +87,14 @@ public class ProfileSettingsTests
             profile.FindTransformByName("ShieldToggle").GetComponent<Toggle>().isOn = true;
             Click(profile.FindTransformByName("ShieldRoot").GetChild(3));
             profile.FindTransformByName("ColorToggle").GetComponent<Toggle>().isOn = true;
-            Click(profile.FindTransformByName("ColorRoot").GetChild(2));
+            Click(profile.FindTransformByName("ColorRoot").GetChild(9));
             Click(profile.FindTransformByName("SaveButton"));
             game.RunUntilReceived("editprofile");
 
             Assert.Equal("5", PlayerData.avatarId);
             Assert.Equal(3, PlayerData.shield);
-            Assert.Equal((DragonColorType)2, forms.DragonColor);
+            Assert.Equal((DragonColorType)9, forms.DragonColor);
+            Assert.Equal(9, game.Player().Color);
             Assert.False(profile.FindTransformByName("ChoosePanel").gameObject.activeSelf);
         }
     }

@@ -42,7 +42,7 @@ public class ResourceLoadingTests
         Assert.Equal("The server is overloaded, come back later", localization.Translate("max_lobby_online"));
         Assert.Equal("Connect to Facebook", string.Format(localization.Translate("settings_connect"), localization.GetSocialNetwork()));
         Assert.Equal("no_such_key", localization.Translate("no_such_key"));
-        Assert.Equal("news_message_1", localization.Translate("news_message_1"));
+        Assert.Equal("news_message_9", localization.Translate("news_message_9"));
     }
 
     [Fact]
