@@ -71,6 +71,9 @@ namespace GameServer
         public Rival ArenaTarget { get; set; }
 
         public DragonState ArenaDragon { get; set; }
+
+        /// <summary>The extra strikes at the same island the player has, which the attack result offers.</summary>
+        public int ExtraAttacks { get; set; }
     }
 
     public partial class Server
@@ -102,6 +105,12 @@ namespace GameServer
                 ["levels"] = string.Join(",", rival.Levels),
                 ["broken"] = string.Join(",", rival.Broken.Select(b => b ? 1 : 0))
             };
+        }
+
+        /// <summary>The player of this server that a rival is, if any, whose statistics count what is done to them.</summary>
+        private Player Victim(Rival rival)
+        {
+            return Players.Values.FirstOrDefault(p => p.Id == rival.Login);
         }
 
         /// <summary>The player named by the login: one of the rivals, or a friend, who then becomes one.</summary>
@@ -166,6 +175,7 @@ namespace GameServer
             var target = player.AttackTarget ?? player.Rivals[0];
             var building = (int)args[0];
             var result = target.Shield == 0 ? 1 : 0;
+            var victim = Victim(target);
             long money = 0;
             if (result == 1)
             {
@@ -175,11 +185,27 @@ namespace GameServer
                     money *= 2;
                     target.Levels[building] = 0;
                     target.Broken[building] = false;
+                    player.Count("my_destroyed");
+                    victim?.Count("destroy_me");
                 }
                 else
                 {
                     target.Broken[building] = true;
+                    player.Count("my_damaged");
+                    victim?.Count("damage_me");
                 }
+
+                player.Count("totaldamage", money);
+            }
+            else
+            {
+                player.Count("my_blocked");
+                victim?.Count("blocked_me");
+            }
+
+            if (player.Friends.Any(f => f["loginname"]?.ToString() == target.Login))
+            {
+                player.Count("friendsattacked");
             }
 
             target.Shield = 0;
@@ -193,16 +219,22 @@ namespace GameServer
                     ["money"] = money,
                     ["result"] = result,
                     ["targetinfo"] = RivalProfile(target),
-                    ["additionalAttacks"] = 0,
+                    ["additionalAttacks"] = player.ExtraAttacks,
                     ["source"] = "roulette"
                 }),
                 ("gameData", GameData(player)));
         }
 
-        /// <summary>Another strike at the same island.</summary>
+        /// <summary>Another strike at the same island spends an extra one; without one the result is 1.</summary>
         [Command("repeatAttack")]
         private JsonArray RepeatAttack(Player player, JsonArray args)
         {
+            if (player.ExtraAttacks == 0)
+            {
+                return Reply("repeatAttack", new JsonObject { ["result"] = 1 });
+            }
+
+            player.ExtraAttacks--;
             return Reply("repeatAttack", new JsonObject { ["result"] = 0 });
         }
 
@@ -246,17 +278,25 @@ namespace GameServer
             var cashKing = targets.OrderByDescending(r => StealCount(player, r)).First();
             var result = target.Shield == 0 ? 1 : 0;
             var reward = result == 1 ? StealCount(player, target) / 10 : 0;
+            var victim = Victim(target);
             target.Shield = 0;
             if (player.StealSlot == 3)
             {
                 target.Gold -= reward;
                 player.Gold += reward;
+                player.Count("my_stealgold", reward);
+                victim?.Count("stealgold_me", reward);
             }
             else
             {
                 target.Spins -= (int)reward;
                 player.Spins += (int)reward;
+                player.Count("my_stealspin", reward);
+                victim?.Count("stealspin_me", reward);
             }
+
+            player.Count(result == 1 ? "my_steal" : "my_steal_blocked");
+            victim?.Count(result == 1 ? "steal_me" : "steal_blocked_me");
 
             var list = new JsonArray();
             foreach (var rival in targets)

@@ -140,9 +140,10 @@ namespace GameServer
             };
         }
 
-        /// <summary>Adds a bonus of the kinds the player's counters hold: spins, eggs or gold.</summary>
+        /// <summary>Adds a bonus of the kinds the player's counters hold (spins, eggs or gold), and counts it.</summary>
         private static void GrantDailyBonus(Player player, int type, int count)
         {
+            player.Count("db_total");
             switch (type)
             {
                 case 1:
@@ -153,6 +154,7 @@ namespace GameServer
                     break;
                 case 6:
                     player.Gold += count;
+                    player.Count("db_gold", count);
                     break;
             }
         }

@@ -143,6 +143,7 @@ namespace GameServer
 
             player.Keys--;
             dragon.LockedUntil = DateTime.UtcNow;
+            player.Count("tc_unlocks");
             return Reply(("unlockdragon", new JsonObject { ["success"] = true, ["id"] = dragonId }), ("dailyBonusDataAnswer", DailyBonusData(player)));
         }
 

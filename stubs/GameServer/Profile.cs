@@ -1,4 +1,5 @@
 // Stand-in for the game's servers: the profile, settings and social connect commands.
+using System.Collections.Generic;
 using System.Text.Json.Nodes;
 
 namespace GameServer
@@ -9,6 +10,14 @@ namespace GameServer
         public bool GeneralNotification { get; set; }
         public bool AttackNotification { get; set; }
         public bool NotificationDialogShowed { get; set; }
+
+        /// <summary>The counts the profile's statistics show, by their names; one not counted yet is 0.</summary>
+        public Dictionary<string, long> Statistics { get; } = new Dictionary<string, long>();
+
+        public void Count(string name, long amount = 1)
+        {
+            Statistics[name] = Statistics.GetValueOrDefault(name) + amount;
+        }
     }
 
     public partial class Server
@@ -30,14 +39,17 @@ namespace GameServer
             return Reply("editprofile", new JsonObject { ["avatar"] = player.Avatar, ["shield"] = player.Shield, ["color"] = player.Color });
         }
 
-        /// <summary>The stand-in counts none of these, so each is 0.</summary>
+        /// <summary>
+        /// What the player's attacks, thefts, daily bonuses and dragon unlocks have counted, and
+        /// the attacks and thefts on the player; nothing is paid here, so totalcash stays 0.
+        /// </summary>
         [Command("statistics")]
         private JsonArray Statistics(Player player, JsonArray args)
         {
             var statistics = new JsonObject();
             foreach (var name in StatisticsNames)
             {
-                statistics[name] = 0;
+                statistics[name] = player.Statistics.GetValueOrDefault(name);
             }
 
             return Reply("statistics", statistics);

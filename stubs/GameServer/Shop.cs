@@ -14,7 +14,8 @@ namespace GameServer
         /// The "ppoints" answer as InAppPurchaseManager reads it: the points (gold, spin and egg
         /// packs for the shop's tabs, the attack and spin offers, the starter pack and the daily
         /// bonus keys) and the base ids of the offers. Each point's store product is its
-        /// "externPoint"; buying one is up to the store, which here answers unpaid.
+        /// "externPoint"; buying one is up to the store, which here answers unpaid. So no player has
+        /// bought the starter pack, which is offered to each.
         /// </summary>
         private JsonObject PaymentPointsList(Player player)
         {
@@ -33,7 +34,8 @@ namespace GameServer
                     PaymentPoint(DailyBonusKeysBaseId, "keys", 3, "0.99")),
                 ["attackOfferBaseId"] = AttackOfferBaseId,
                 ["spinOfferBaseId"] = SpinOfferBaseId,
-                ["starterPackBaseId"] = StarterPackBaseId
+                ["starterPackBaseId"] = StarterPackBaseId,
+                ["starterPack"] = true
             };
         }
 

@@ -1,4 +1,6 @@
 // Stand-in for the game's servers: the commands the client sends at start.
+using System;
+using System.Linq;
 using System.Text.Json.Nodes;
 
 namespace GameServer
@@ -37,7 +39,25 @@ namespace GameServer
                     ["uid"] = player.Uid
                 }),
                 ("getTutorialStates", new JsonObject { ["condList"] = new JsonArray(), ["initialState"] = player.DataSaved ? TutorialComplete : 0 }),
-                ("ResourceUrls", new JsonArray(Prefix + "resources")));
+                ("ResourceUrls", new JsonArray(Prefix + "resources")),
+                ("achievementsStatistics", Achievements(player)));
+        }
+
+        /// <summary>
+        /// The achievements as the player's state stands, as GCAchievmentsManager reads them: the
+        /// levels reached and the building levels bought, each with its steps done and the steps
+        /// it takes, and the first building, done once one is bought.
+        /// </summary>
+        private static JsonObject Achievements(Player player)
+        {
+            var built = player.Islands.Sum(island => island.Levels.Sum());
+            return new JsonObject
+            {
+                ["achievements"] = new JsonArray(
+                    new JsonObject { ["id"] = "level_10", ["current"] = Math.Min(player.Level, 10), ["total"] = 10 },
+                    new JsonObject { ["id"] = "first_building", ["current"] = Math.Min(built, 1), ["total"] = 1 },
+                    new JsonObject { ["id"] = "builder_100", ["current"] = Math.Min(built, 100), ["total"] = 100 })
+            };
         }
 
         /// <summary>

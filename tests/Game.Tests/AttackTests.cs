@@ -84,6 +84,14 @@ public class AttackTests
         loaded?.Invoke(null, EventArgs.Empty);
     }
 
+    /// <summary>The profile, as the settings menu's avatar opens it, once it has the player's statistics.</summary>
+    private static Transform Profile(GameSession game)
+    {
+        game.Forms.OpenMessageBox(MessageBoxType.Profile);
+        game.RunUntilReceived("statistics");
+        return GameObject.Find("MessageBox").transform.FindTransformByName("ProfileFrame(Clone)");
+    }
+
     /// <summary>Hands a reply to the client's transport as it hands on what the lobby answers.</summary>
     private static void Receive(System.Text.Json.Nodes.JsonArray reply)
     {
@@ -122,7 +130,7 @@ public class AttackTests
     }
 
     [Fact]
-    public void RevengeOnThePlayerWhoAttackedDamagesHisBuildingAndPaysGold()
+    public void RevengeOnThePlayerWhoAttackedDamagesHisBuildingAndPaysGoldAndAnExtraAttackDestroysIt()
     {
         using (var game = GameSession.Start())
         {
@@ -135,6 +143,8 @@ public class AttackTests
                 GameSession.Nodes(content, null, "kingdomHolder", "bankHolder", "gunHolder", "spinHolder", "zappelinHolder", "TargetAvatarHolder");
                 GameSession.Node("OkButton", content, typeof(Button), typeof(ScaleControlEffect));
                 GameSession.Node("ResultText", content, typeof(TextMeshProUGUI));
+                GameSession.Node("AdditionalAttackHolder", content, typeof(ScaleControlEffect));
+                GameSession.Node("Count", GameSession.Node("BonusButtonFrame", frames, typeof(Button)).transform, typeof(TextMeshProUGUI));
                 var choose = GameSession.Node("ChoosePanel", content).transform;
                 GameSession.Node("CloseButton", choose, typeof(Button));
                 GameSession.Node("RibbonText", choose, typeof(TextMeshProUGUI));
@@ -157,8 +167,11 @@ public class AttackTests
                 GameSession.Nodes(revenge, null, "AvatarRoot", "Content");
                 AvatarFrames(frames);
                 GameSession.SettingsMenu(root);
+                GameSession.MessageBoxForm("MessageBox", root);
+                GameSession.ProfileFrame(frames);
             });
             var player = game.Server.Players.Values.Single();
+            player.ExtraAttacks = 1;
 
             // The spin stops on the attack sector: its reply names a random island to attack.
             Receive(game.Server.SectorTarget(player, (int)SectorType.Attack));
@@ -187,6 +200,23 @@ public class AttackTests
             Assert.True(EngineLoop.RunUntil(() => island.Data.GetBuilding(BuildingType.Bank).broken, 5f));
             Assert.Equal("Bob's Bank is damaged: you got 5,000 gold", content.Find("ResultText").GetComponent<TextMeshProUGUI>().text);
             Assert.Equal(1000 + 5000, game.Forms.Gold);
+
+            // The player's extra attack: its button comes up once the result has shown, and a
+            // second strike at the same island destroys the damaged bank.
+            var extra = content.Find("AdditionalAttackHolder");
+            Assert.True(EngineLoop.RunUntil(() => extra.gameObject.activeSelf, 5f));
+            Assert.Equal("1", GameSession.Text(extra, "Count"));
+            extra.GetChild(0).GetComponent<Button>().onClick.Invoke();
+            game.RunUntilReceived("repeatAttack");
+            Assert.True(EngineLoop.RunUntil(() => bank.GetChild(0).gameObject.activeSelf && bank.GetChild(0).localPosition.y < 1000, 5f));
+            bank.GetChild(0).Find("AttackButton").GetComponent<Button>().onClick.Invoke();
+            game.RunUntilReceived("attackbuildingtype");
+            Assert.True(EngineLoop.RunUntil(() => island.Data.GetBuilding(BuildingType.Bank).level == 0, 5f));
+            Assert.Equal(1000 + 5000 + 10000, game.Forms.Gold);
+
+            // The profile counts the two strikes.
+            var profile = Profile(game);
+            Assert.Equal(new[] { "1", "1", "15,000$" }, new[] { "DamagedValue", "DestroyedValue", "TotalDamageValue" }.Select(name => GameSession.Text(profile.Find("MyAttacksPanel"), name)));
         }
     }
 
@@ -225,6 +255,8 @@ public class AttackTests
                 GameSession.Node("numberRoot", button, typeof(Image));
                 AvatarFrames(frames);
                 GameSession.SettingsMenu(root);
+                GameSession.MessageBoxForm("MessageBox", root);
+                GameSession.ProfileFrame(frames);
             });
             var player = game.Server.Players.Values.Single();
 
@@ -245,6 +277,10 @@ public class AttackTests
             Assert.Equal("9,000", panel.Find("StealText").GetComponent<TextMeshProUGUI>().text);
             Assert.Equal("You stole 9,000 gold from Ann", content.Find("ResultText").GetComponent<TextMeshProUGUI>().text);
             Assert.Equal(1000 + 9000, game.Forms.Gold);
+
+            // The profile counts the theft.
+            var profile = Profile(game);
+            Assert.Equal(new[] { "1", "9,000$" }, new[] { "TotalStealsValue", "TotalCashStoleValue" }.Select(name => GameSession.Text(profile.Find("MyStealsPanel"), name)));
         }
     }
 

@@ -193,6 +193,46 @@ internal sealed class GameSession : IDisposable
     }
 
     /// <summary>
+    /// The profile page of the message box: the player's panel with its edit button, and the
+    /// choice of avatars, shields and colours with its tiles; the dragons' row below, and the
+    /// statistics of the player's attacks and thefts.
+    /// </summary>
+    public static void ProfileFrame(Transform frames)
+    {
+        var frame = Node("ProfileFrame", frames).transform;
+        Node("AvatarFrameRoot", frame);
+        foreach (var text in new[] { "NameText_tmpro", "UserIdText", "LevelText", "GoldText", "DragonText" })
+            Node(text, frame, typeof(TextMeshProUGUI));
+        Node("EditButton", Node("InfoPanel", frame).transform, typeof(Button));
+        var choose = Node("ChoosePanel", frame).transform;
+        foreach (var root in new[] { "AvatarRoot", "ShieldRoot", "ColorRoot" })
+            Node(root, choose);
+        foreach (var toggle in new[] { "AvatarToggle", "ShieldToggle", "ColorToggle" })
+            Node(toggle, choose, typeof(Toggle));
+        foreach (var button in new[] { "SaveButton", "CancelButton", "LeftArrow", "RightArrow" })
+            Node(button, choose, typeof(Button));
+        Node("DragonGridPanel", frame, typeof(GridLayoutGroup));
+        Nodes(Node("MyAttacksPanel", frame).transform, typeof(TextMeshProUGUI), "DamagedValue", "DestroyedValue", "TotalDamageValue");
+        Nodes(Node("MyStealsPanel", frame).transform, typeof(TextMeshProUGUI), "TotalStealsValue", "TotalCashStoleValue");
+        Node("Connected", frame);
+        Node("Disconnected", frame);
+
+        var tile = Node("ProfileAvatarFrame", frames, typeof(Button)).transform;
+        Node("Avatar", tile, typeof(Image));
+        Node("Select", tile, typeof(Image));
+        tile = Node("ProfileShieldFrame", frames, typeof(Button)).transform;
+        Node("Shield", tile, typeof(Image));
+        Node("Select", tile, typeof(Image));
+        tile = Node("ProfileColorFrame", frames, typeof(Button)).transform;
+        Node("IconImage", tile, typeof(Image));
+        Node("DragonImage", tile, typeof(Image));
+        Node("Select", tile, typeof(Image));
+        var dragon = Node("DragonProfileFrame", frames).transform;
+        Node("AvatarDefaultPanel", dragon);
+        Node("Avatar", dragon, typeof(Image));
+    }
+
+    /// <summary>
     /// A dragon's tile, as DragonItemFrame looks it up, without the level-up text; the tile is
     /// handed back.
     /// </summary>

@@ -18,43 +18,6 @@ public class ProfileSettingsTests
         button.GetComponent<Button>().onClick.Invoke();
     }
 
-    /// <summary>
-    /// The profile page of the message box: the player's panel with its edit button, and the
-    /// choice of avatars, shields and colours with its tiles; the dragons' row below.
-    /// </summary>
-    private static void ProfileFrame(Transform frames)
-    {
-        var frame = GameSession.Node("ProfileFrame", frames).transform;
-        GameSession.Node("AvatarFrameRoot", frame);
-        foreach (var text in new[] { "NameText_tmpro", "UserIdText", "LevelText", "GoldText", "DragonText" })
-            GameSession.Node(text, frame, typeof(TextMeshProUGUI));
-        GameSession.Node("EditButton", GameSession.Node("InfoPanel", frame).transform, typeof(Button));
-        var choose = GameSession.Node("ChoosePanel", frame).transform;
-        foreach (var root in new[] { "AvatarRoot", "ShieldRoot", "ColorRoot" })
-            GameSession.Node(root, choose);
-        foreach (var toggle in new[] { "AvatarToggle", "ShieldToggle", "ColorToggle" })
-            GameSession.Node(toggle, choose, typeof(Toggle));
-        foreach (var button in new[] { "SaveButton", "CancelButton", "LeftArrow", "RightArrow" })
-            GameSession.Node(button, choose, typeof(Button));
-        GameSession.Node("DragonGridPanel", frame, typeof(GridLayoutGroup));
-        GameSession.Node("Connected", frame);
-        GameSession.Node("Disconnected", frame);
-
-        var tile = GameSession.Node("ProfileAvatarFrame", frames, typeof(Button)).transform;
-        GameSession.Node("Avatar", tile, typeof(Image));
-        GameSession.Node("Select", tile, typeof(Image));
-        tile = GameSession.Node("ProfileShieldFrame", frames, typeof(Button)).transform;
-        GameSession.Node("Shield", tile, typeof(Image));
-        GameSession.Node("Select", tile, typeof(Image));
-        tile = GameSession.Node("ProfileColorFrame", frames, typeof(Button)).transform;
-        GameSession.Node("IconImage", tile, typeof(Image));
-        GameSession.Node("DragonImage", tile, typeof(Image));
-        GameSession.Node("Select", tile, typeof(Image));
-        var dragon = GameSession.Node("DragonProfileFrame", frames).transform;
-        GameSession.Node("AvatarDefaultPanel", dragon);
-        GameSession.Node("Avatar", dragon, typeof(Image));
-    }
-
     [Fact]
     public void ProfileSavesTheAvatarShieldAndColourChosenOnItsTiles()
     {
@@ -63,7 +26,7 @@ public class ProfileSettingsTests
             var forms = game.Lobby((root, frames) =>
             {
                 GameSession.MessageBoxLobby(root, frames);
-                ProfileFrame(frames);
+                GameSession.ProfileFrame(frames);
             });
             // The lobby's 3D scene is not in this build: FxManager is started on its roots as its
             // loading does, which reads the dragons' colours; the player's dragons, which the

@@ -54,6 +54,44 @@ public class ShopTests
         }
     }
 
+    /// <summary>
+    /// A player past the first tutorial, who like every player here hasn't bought the starter pack,
+    /// is offered it in the sale box when the lobby answers the login; the buy goes to the store,
+    /// whose answer here is unpaid, so nothing is granted.
+    /// </summary>
+    [Fact]
+    public void TheStarterPackIsOfferedAfterLoginAndItsBuyIsAnsweredUnpaid()
+    {
+        using (var game = GameSession.Start())
+        {
+            game.Player().Name = "Ann";
+            game.Player().DataSaved = true;
+            // The next login, as the game's restart makes it, answered once the lobby's message
+            // box is loaded (the engine's part, played here before the login).
+            StartGameManager.Instance.Restart();
+            game.Lobby((root, frames) =>
+            {
+                GameSession.MessageBoxLobby(root, frames);
+                var sale = GameSession.Node("SaleFrame", frames).transform;
+                GameSession.Node("imgSale", sale, typeof(Image), typeof(UrlImageLoader));
+                GameSession.Node("LoadingIndicator", sale, typeof(MoveControlEffect));
+                GameSession.Node("tryButtonText", GameSession.Node("btnBuyNow", sale, typeof(Button), typeof(ScaleControlEffect)).transform, typeof(TextMeshProUGUI));
+            });
+            var failed = false;
+            game.Forms.InAppManager.OnPurchaseFailed += () => failed = true;
+            LobbyManager.Instance.Start(LoginManager.Instance.Login);
+            game.RunUntilReceived("ppoints");
+
+            Transform buy = null;
+            Assert.True(EngineLoop.RunUntil(() => (buy = GameObject.Find("MessageBox").transform.FindTransformByName("btnBuyNow")) != null && buy.gameObject.activeInHierarchy, 5f));
+            Assert.Equal(MessageBoxType.Sale, ((MessageBox)game.Forms.Get(FormType.MessageBox)).MessageBoxType);
+            buy.GetComponent<Button>().onClick.Invoke();
+            Assert.True(EngineLoop.RunUntil(() => failed, 2f));
+            EngineLoop.Run(1f);
+            Assert.Equal(1000, game.Forms.Gold);
+        }
+    }
+
     /// <summary>The value texts of the tiles on show.</summary>
     private static string[] Shown(Transform tiles)
     {

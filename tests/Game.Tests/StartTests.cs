@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -12,6 +13,26 @@ public class StartTests
             Assert.Equal("1", PlayerData.login);
             Assert.Equal(1000, game.Forms.Gold);
             Assert.Equal(50, game.Forms.Spins);
+        }
+    }
+
+    /// <summary>The lobby's achievements, as the player's level stands, go on to Google Play once signed in.</summary>
+    [Fact]
+    public void TheLobbysAchievementsReachGooglePlay()
+    {
+        var log = new List<string>();
+        Application.LogCallback onLog = (message, stack, type) => log.Add(message);
+        Application.logMessageReceived += onLog;
+        try
+        {
+            using (var game = GameSession.Start())
+            {
+                Assert.True(EngineLoop.RunUntil(() => log.Contains("GooglePlayManager: achievement level_10 steps 1"), 5f));
+            }
+        }
+        finally
+        {
+            Application.logMessageReceived -= onLog;
         }
     }
 }
