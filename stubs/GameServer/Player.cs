@@ -22,7 +22,7 @@ namespace GameServer
         public int Level { get; set; } = 1;
         public int Eggs { get; set; }
 
-        /// <summary>The player's data was saved at the first tutorial's colour step.</summary>
+        /// <summary>The player's choices have been saved (savePlayerData, which the first tutorial's steps send).</summary>
         public bool DataSaved { get; set; }
     }
 }

@@ -89,7 +89,7 @@ namespace GameServer
                     var friends = Players.Values.Where(p => p.FacebookId != null && ids.Contains(p.FacebookId)).ToList();
                     if (form["id"] != null)
                     {
-                        answer = new JsonObject { ["gameeventratings"] = new JsonObject { ["ratingList"] = Ratings(friends.Append(me), p => Rating(p, "progress", p.EventProgress)).ToJsonString() } };
+                        answer = new JsonObject { ["gameeventratings"] = new JsonObject { ["ratingList"] = Ratings(me == null ? friends : friends.Append(me), p => Rating(p, "progress", p.EventProgress)).ToJsonString() } };
                     }
                     else
                     {

@@ -1,7 +1,4 @@
-using System;
-using System.Collections;
 using System.Linq;
-using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
