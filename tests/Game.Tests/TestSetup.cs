@@ -24,6 +24,7 @@ internal static class TestSetup
     {
         UnityEngine.EngineLoop.Reset();
         ((IDictionary)typeof(Events.EventDispatcher).GetField("subscriptions", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+        typeof(SaleManager).GetField("OnPaymentPointParsed", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         FormManager.Set(null);
         ClientTransportManager.Set(null);
         ClientTransportManager.TransportInited = false;
