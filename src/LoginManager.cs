@@ -39,6 +39,9 @@ internal class LoginManager
     {
         if (formManager.isTutorialComplete)
         {
+            // The boxes are in now: the one queued before them opens, and those the lobby opens
+            // next show over it.
+            formManager.IsMessageBoxReady = true;
             formManager.ShowLobbyForms();
             return;
         }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -206,8 +205,7 @@ public class AccountTests
                     GameSession.Node("AvatarFrame", frames);
                 });
                 GameSession.DropFormsNotInScene(game.Forms);
-                var sprites = (System.Collections.IDictionary)typeof(FormManager).GetField("spriteItems", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game.Forms);
-                sprites.Add("icon", new Sprite());
+                GameSession.LobbyItems(game.Forms);
                 Assert.True(EngineLoop.RunUntil(() => game.Forms.GetCurrentForm() == FormType.RouletteForm && FormManager.GetEventSystem().enabled, 5f));
                 Assert.True(roulette.gameObject.activeSelf);
                 Assert.Empty(exceptions);

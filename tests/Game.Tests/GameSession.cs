@@ -390,6 +390,16 @@ internal sealed class GameSession : IDisposable
     }
 
     /// <summary>
+    /// Plays the engine's part in loading the GUI items' sprites, which are not in this build: one
+    /// blank sprite, so FormManager counts the lobby's items ready.
+    /// </summary>
+    public static void LobbyItems(FormManager forms)
+    {
+        var sprites = (IDictionary)typeof(FormManager).GetField("spriteItems", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(forms);
+        sprites.Add("icon", new Sprite());
+    }
+
+    /// <summary>
     /// The Facebook connect, as the player makes it on a small lobby: inviting friends from the
     /// settings menu without a social login offers to connect, and the box's login button restarts
     /// the game, which signs in to Facebook and logs in to the lobby again. Runs until the game data

@@ -56,8 +56,8 @@ public class ShopTests
 
     /// <summary>
     /// A player past the first tutorial, who like every player here hasn't bought the starter pack,
-    /// is offered it in the sale box when the lobby answers the login; the buy goes to the store,
-    /// whose answer here is unpaid, so nothing is granted.
+    /// is offered it in the sale box that the login's answer asks for, which opens once the lobby is
+    /// entered; the buy goes to the store, whose answer here is unpaid, so nothing is granted.
     /// </summary>
     [Fact]
     public void TheStarterPackIsOfferedAfterLoginAndItsBuyIsAnsweredUnpaid()
@@ -66,9 +66,17 @@ public class ShopTests
         {
             game.Player().Name = "Ann";
             game.Player().DataSaved = true;
-            // The next login, as the game's restart makes it, answered once the lobby's message
-            // box is loaded (the engine's part, played here before the login).
+            // The next login, as the game's restart makes it: its ppoints answer comes before the
+            // lobby's scenes are loaded.
             StartGameManager.Instance.Restart();
+            var failed = false;
+            game.Forms.InAppManager.OnPurchaseFailed += () => failed = true;
+            LobbyManager.Instance.Start(LoginManager.Instance.Login);
+            game.RunUntilReceived("ppoints");
+
+            // Then the lobby's scenes and the GUI items' sprites are in (the engine's part), and
+            // the lobby is entered.
+            GameSession.LobbyScene();
             game.Lobby((root, frames) =>
             {
                 GameSession.MessageBoxLobby(root, frames);
@@ -77,10 +85,7 @@ public class ShopTests
                 GameSession.Node("LoadingIndicator", sale, typeof(MoveControlEffect));
                 GameSession.Node("tryButtonText", GameSession.Node("btnBuyNow", sale, typeof(Button), typeof(ScaleControlEffect)).transform, typeof(TextMeshProUGUI));
             });
-            var failed = false;
-            game.Forms.InAppManager.OnPurchaseFailed += () => failed = true;
-            LobbyManager.Instance.Start(LoginManager.Instance.Login);
-            game.RunUntilReceived("ppoints");
+            GameSession.LobbyItems(game.Forms);
 
             Transform buy = null;
             Assert.True(EngineLoop.RunUntil(() => (buy = GameObject.Find("MessageBox").transform.FindTransformByName("btnBuyNow")) != null && buy.gameObject.activeInHierarchy, 5f));
