@@ -264,13 +264,15 @@ namespace Ads
                     break;
             }
 
-            OnAdResult(AdsShowResult.Failed, adFormat);
+            if (!IsAdsActive)
+                OnAdResult(AdsShowResult.Failed, adFormat);
         }
 
         public void OnRequestError(RequestError error)
         {
             logger.Send("FyberAdsManager, OnRequestError: " + error.Description, ErrorLevel.error);
-            OnAdResult(AdsShowResult.Failed, requestedFormat);
+            if (!IsAdsActive)
+                OnAdResult(AdsShowResult.Failed, requestedFormat);
         }
 
         private void OnAdStarted(Ad ad)
