@@ -52,6 +52,11 @@ namespace Ads
         void OnLocalAutoPrecache(bool value)
         {
             logger.Send("Iron OnLocalAutoPrecache");
+            if (!value)
+            {
+                OnAdResult(AdsShowResult.Failed);
+                return;
+            }
             ShowOfferWall(completeAdsCallback);
         }
 
