@@ -33,6 +33,7 @@ namespace Ads
             {
                 IsAdsActive = false;
                 NativeXPlugin.FetchAd(placement, null);
+                OnAdResult(AdsShowResult.Failed);
             }
         }
 
