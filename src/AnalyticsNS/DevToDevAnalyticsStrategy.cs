@@ -99,7 +99,7 @@ namespace AnalyticsNS
                     dict.AddParam(key.ToString(), (double)value);
                 }
                 else {
-                    dict.AddParam(key.ToString(), value.ToString());
+                    dict.AddParam(key.ToString(), Convert.ToString(value));
                 }
             }
 			return dict;
@@ -132,7 +132,7 @@ namespace AnalyticsNS
                     dict.AddParam(f.Name, (double)value);
                 }
 				else {
-					dict.AddParam(f.Name, value.ToString());
+					dict.AddParam(f.Name, Convert.ToString(value));
 				}
 			}
 			return dict;
