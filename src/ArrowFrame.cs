@@ -59,6 +59,9 @@ internal class ArrowFrame : GuiFrame
         if (waitTime < Time.time && !isInAnimation)
         {
             arrowMoveCount = 0;
+            // Disable drops the finish handler, so it is attached again before each burst.
+            arrowMoveEffect.OnMoveFinish -= ArrowMoveFinish;
+            arrowMoveEffect.OnMoveFinish += ArrowMoveFinish;
             moveButton *= MULTIPLIER;
             PlayArrowMoveAnimation();
         }
@@ -99,6 +102,9 @@ internal class ArrowFrame : GuiFrame
     {
         arrowMoveEffect.Reset();
         arrowMoveEffect.OnMoveFinish -= ArrowMoveFinish;
+        isInAnimation = false;
+        arrowImage.transform.localPosition = arrowOriginPosition;
+        moveButton = new Vector3(0, -20f, 0);
         base.Disable();
     }
 
