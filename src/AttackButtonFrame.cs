@@ -389,6 +389,7 @@ internal class AttackButtonFrame : GuiFrameActivated
         scaleEffect.Reset();
         fadeEffect.Reset();
         fadeEffect.SetAlpha(0f);
+        IsHided = true;
         PlayScaleAnim(0.1f);
         Enable();
     }
