@@ -710,7 +710,7 @@ class AttackForm : GuiForm
                 }
 
                 List<AvatarFrameData> prefferedFrameData = new List<AvatarFrameData>();
-                ArrayList revengeInfo = hash.TryGet<ArrayList>("revenge", null);
+                ArrayList revengeInfo = hash.TryGet<ArrayList>("revenge", null) ?? new ArrayList();
                 foreach (object itemRevenge in revengeInfo)
                 {
                     Hashtable value = itemRevenge as Hashtable;
@@ -720,7 +720,7 @@ class AttackForm : GuiForm
                     }
                 }
 
-                ArrayList friendInfo = hash.TryGet<ArrayList>("friends", null);
+                ArrayList friendInfo = hash.TryGet<ArrayList>("friends", null) ?? new ArrayList();
                 foreach (object item in friendInfo)
                 {
                     Hashtable friend = item as Hashtable;
