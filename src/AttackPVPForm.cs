@@ -56,6 +56,7 @@ internal class AttackPVPForm : GuiForm
 
     private AvatarFrame avatarFrame;
     private AvatarFrame targetAvatarFrame;
+    private AvatarFrame ownAvatarFrame;
     private DragonItemFrame dragonItemFrame;
     private DragonItemFrame targetDragonItemFrame;
     private PVPDragonFrame pvpDragonFrame;
@@ -424,17 +425,20 @@ internal class AttackPVPForm : GuiForm
         }
 
         // This block runs on both passes of Show, not only the second one. The dragon grid is
-        // refilled and a new own-avatar frame is built each time it runs.
+        // refilled and the own-avatar frame, built once, gets fresh data each time it runs.
         if (!isMainEnemyDragonAttack)
         {
             dragonAlreadySelected = false;
             FillDragonsData();
             ShowDragonFrames();
-            AvatarFrame oneFrame = new AvatarFrame(formManager, localizationManager);
-            oneFrame.SetItemFrame(AvatarRoot.Transform);
-            oneFrame.ShowNameEnabled = false;
-            oneFrame.Data = new AvatarFrameData(PlayerData.avatarId, PlayerData.shield, formManager.Level, PlayerData.playerName, PlayerData.login);
-            oneFrame.Enable();
+            if (ownAvatarFrame == null)
+            {
+                ownAvatarFrame = new AvatarFrame(formManager, localizationManager);
+                ownAvatarFrame.SetItemFrame(AvatarRoot.Transform);
+                ownAvatarFrame.ShowNameEnabled = false;
+            }
+            ownAvatarFrame.Data = new AvatarFrameData(PlayerData.avatarId, PlayerData.shield, formManager.Level, PlayerData.playerName, PlayerData.login);
+            ownAvatarFrame.Enable();
         }
     }
 
@@ -642,10 +646,16 @@ internal class AttackPVPForm : GuiForm
         // again.
         if (!isClosingActive)
         {
-            pvpDragonFrame.SetState(PVPDragonState.Default);
-            targetPvpDragonFrame.SetState(PVPDragonState.Default);
-            pvpDragonFrame.ResetPrizeAnimation();
-            targetPvpDragonFrame.ResetPrizeAnimation();
+            if (pvpDragonFrame != null)
+            {
+                pvpDragonFrame.SetState(PVPDragonState.Default);
+                pvpDragonFrame.ResetPrizeAnimation();
+            }
+            if (targetPvpDragonFrame != null)
+            {
+                targetPvpDragonFrame.SetState(PVPDragonState.Default);
+                targetPvpDragonFrame.ResetPrizeAnimation();
+            }
             if (confettiFx != null)
                 confettiFx.Stop();
 
@@ -1143,8 +1153,10 @@ internal class AttackPVPForm : GuiForm
                     }
                     else
                     {
-                        targetDragonItemFrame.Disable();
-                        targetPvpDragonFrame.Disable();
+                        if (targetDragonItemFrame != null)
+                            targetDragonItemFrame.Disable();
+                        if (targetPvpDragonFrame != null)
+                            targetPvpDragonFrame.Disable();
                         PlayNoDragonsEffect();
                     }
                 }

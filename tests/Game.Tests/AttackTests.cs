@@ -323,6 +323,8 @@ public class AttackTests
             var grid = content.Find("DragonGridPanel");
             OpenScene(game, CameraPositions.PvP, "roulette_coliseum_start", "roulette_coliseum_end", content);
             Assert.Equal(2, grid.childCount);
+            // The player's own avatar is shown once, however often Show runs.
+            Assert.Equal(1, content.Find("BasePanel/AvatarRoot").childCount);
 
             grid.GetChild(0).Find("ClickHandler").GetComponent<Button>().onClick.Invoke();
             game.RunUntilReceived("pvpgetargetinfo");
