@@ -53,7 +53,7 @@ class BuildVersionReader
             }
         }
 
-        return 0;
+        return res;
     }
 
     public static int easyVersionCompare(string ver1, string ver2)
