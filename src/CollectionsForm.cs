@@ -325,6 +325,10 @@ internal class CollectionsForm : GuiForm
 		// equals the page fill frames, so page 2 shows entries 20 to 29.
 		for (int i = 0; i < evilDragonsList.Count; i++)
 		{
+			if (evilDragonsList[i].Active)
+			{
+				this.enemyDragonsCount++;
+			}
 			if (num / 10 != this.enemyPage)
 			{
 				num++;
@@ -348,6 +352,15 @@ internal class CollectionsForm : GuiForm
 		{
 			this.enemyFrames[j].Disable();
 		}
+		if (PlayerPrefs.HasKey("EnemyDragonsInCollection"))
+		{
+			this.newEnemyDragons = this.enemyDragonsCount - PlayerPrefs.GetInt("EnemyDragonsInCollection", 0);
+		}
+		else
+		{
+			this.newEnemyDragons = 0;
+		}
+		this.SetNewsNotification();
 	}
 
 	private void OnDragonsData(Dictionary<int, Dragon.DragonData> dragons, Dragon.DragonData data)
