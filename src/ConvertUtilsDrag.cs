@@ -75,7 +75,7 @@ public static class ConvertUtilsDrag
             return new int[0];
         }
 
-        string[] svalues = values.Split(caSplitChars);
+        string[] svalues = values.Split(caSplitChars, StringSplitOptions.RemoveEmptyEntries);
         int[] lvalues = new int[svalues.Length];
         int val;
         for (int index = 0; index < svalues.Length; index++)
@@ -207,10 +207,10 @@ public static class ConvertUtilsDrag
         {
             if (month > 1)
             {
-                return month + min;
+                return month + "mo";
             }
 
-            return month + min;
+            return month + "mo";
         }
 
         long day2 = seconds / 86400;
