@@ -1210,6 +1210,10 @@ internal class DailyBonusForm : GuiForm
                     }
                 }
                 safeActivated = true;
+                if (safeReward == null)
+                {
+                    isEffectStarted = false;
+                }
             }
             else
             {
