@@ -279,15 +279,15 @@ internal class DragonDefenseForm : GuiForm
                         friendFrames[i].ActivateContent(show);
                         length++;
                     }
+                }
 
-                    if (inviteFrames != null && inviteFrames.Count > 0)
+                if (inviteFrames != null && inviteFrames.Count > 0)
+                {
+                    for (int i = 0; i < inviteFrames.Count; i++)
                     {
-                        for (int i = 0; i < inviteFrames.Count; i++)
-                        {
-                            var show = length >= rootTopOffset && length < rootTopOffset + padding;
-                            inviteFrames[i].ActivateContent(show);
-                            length++;
-                        }
+                        var show = length >= rootTopOffset && length < rootTopOffset + padding;
+                        inviteFrames[i].ActivateContent(show);
+                        length++;
                     }
                 }
             }
@@ -465,10 +465,11 @@ internal class DragonDefenseForm : GuiForm
                     // FriendsItemsRoot is destroyed, invite frames included. Both lists are then
                     // cleared so they are rebuilt below. For example, 20 pooled frames and 4
                     // friends leave 4 friend frames and a fresh set of invite frames.
-                    if (friendFrames.Count > 0 && Friends[battleInfo.Id].Count != friendFrames.Count)
+                    if (Friends[battleInfo.Id].Count != friendFrames.Count)
                     {
                         foreach (Transform child in FriendsItemsRoot.Transform)
                         {
+                            child.gameObject.SetActive(false);
                             UnityEngine.Object.Destroy(child.gameObject);
                         }
 
