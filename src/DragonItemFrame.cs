@@ -341,7 +341,7 @@ internal class DragonItemFrame : GuiFrameActivated
             LevelRoot.SetActive(true);
 
             //UnlockLevelText
-            UnlockLevelRoot.SetActive(false);
+            if (UnlockLevelRoot != null) UnlockLevelRoot.SetActive(false);
             
             DefenceRoot.SetActive(true);
             AttackRoot.SetActive(true);
@@ -400,7 +400,7 @@ internal class DragonItemFrame : GuiFrameActivated
         }
         else
         {
-            if(data.AbilityUnlockLevel > 0)
+            if(data.AbilityUnlockLevel > 0 && UnlockLevelRoot != null)
             {
                 UnlockLevelRoot.SetActive(true);
                 UnlockLevelText.text = this.data.AbilityUnlockLevel.ToString();
@@ -441,7 +441,7 @@ internal class DragonItemFrame : GuiFrameActivated
                     SetFrameAlpha(SEMITRANSPARENT_ALPHA);
                     // Applied after the frame-wide alpha so the unlock level stays at full opacity
                     // while the rest of the tile sits at SEMITRANSPARENT_ALPHA.
-                    if(this.data.AbilityUnlockLevel > 0)
+                    if(this.data.AbilityUnlockLevel > 0 && this.UnlockLevelRoot != null)
                     {
                         SetParentAlpha(1.0f, this.UnlockLevelRoot);
                     }
@@ -612,6 +612,7 @@ internal class DragonItemFrame : GuiFrameActivated
             case DragonItemIconState.AbilityIcon:
                 {
                     Avatar.sprite = formManager.GetAbilitySprite(data.Ability.AbilityType);
+                    addLockDragon.gameObject.SetActive(false);
                     avatarDefaultContent.gameObject.SetActive(false);
                     yellowPlusDragon.gameObject.SetActive(false);
                     FrameOutline.gameObject.SetActive(false);
