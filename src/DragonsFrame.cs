@@ -1687,7 +1687,8 @@ internal class DragonsFrame : GuiFrame
 
         if (data != null)
         {
-            Dragon.DragonData dragon = new List<DragonsFrameItemData>(data.DragonsDictionary.Values).Find(d => d.Dragon != null && d.Dragon.Id == dragonId).Dragon;
+            DragonsFrameItemData foundItem = new List<DragonsFrameItemData>(data.DragonsDictionary.Values).Find(d => d.Dragon != null && d.Dragon.Id == dragonId);
+            Dragon.DragonData dragon = foundItem != null ? foundItem.Dragon : null;
             // The cast makes this a plain reference check, bypassing any == overload on the type.
             if ((object) dragon != null)
             {
