@@ -14,7 +14,6 @@ public class DragonsManager {
 		// Every assignment notifies listeners, even when the same instance is assigned again.
 		private set {
 			_dragonsDictionary = value;
-			this.OnDragonsDataEvent();
 			
 			if (this.OnDragonsData != null) {
 				OnDragonsData.Invoke(_dragonsDictionary, DragonEgg);
