@@ -21,7 +21,7 @@ class ExternalInterface : MonoBehaviour
     private ILogger logger;
 
     bool _isAvailable;
-	Dictionary<string, ExternalInterfaceCallback> _callbacks;
+	Dictionary<string, ExternalInterfaceCallback> _callbacks = new Dictionary<string, ExternalInterfaceCallback>();
 
     public ExternalInterface()
 	{
@@ -38,7 +38,7 @@ class ExternalInterface : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-
+        _isAvailable = true;
     }
 
     // Update is called once per frame
