@@ -1080,7 +1080,7 @@ internal class FormManager : IGameManager
                 if (material != null)
                 {
                     spriteMaterials.Add(material.name, material);
-                    material.mainTexture = textures[0];
+                    material.mainTexture = items.OfType<Texture2D>().First();
                 }
                 else
                 {
@@ -4174,6 +4174,8 @@ internal class FormManager : IGameManager
         if (IslandCollection.Instance.IsIslandLoaded(islandIdx))
         {
             OnMoveToIsland(islandIdx, instant);
+            moveToIslandId = -1;
+            moveToIslandInstant = false;
         }
 
         LoadAllNearestIslands(islandIdx, false);
