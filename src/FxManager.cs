@@ -416,8 +416,9 @@ class FxManager : IGameManager
     }
 
     /// <summary>
-    /// Adds one pooled instance for the name. Returns false for an unknown name, or for a non-scene
-    /// effect with no prefab. Otherwise returns true, even when no behaviour was attached.
+    /// Adds one pooled instance for the name. Returns false for an unknown name, a missing scene
+    /// object, or a non-scene effect with no prefab. Otherwise returns true, even when no behaviour
+    /// was attached.
     /// </summary>
     private bool InstattiateEffect(string name, GameObject effectGO)
     {
@@ -428,11 +429,14 @@ class FxManager : IGameManager
 
         if (fxDescriptionList[name].InScene)
         {
-            go = Utils3D.FindTransformByName(lobbyRoot, name).gameObject;
+            Transform sceneTr = Utils3D.FindTransformByName(lobbyRoot, name);
+            go = sceneTr != null ? sceneTr.gameObject : null;
             if (go != null)
             {
                 Utils3D.SetLayerRecursively(go, LayerMask.NameToLayer(fxDescriptionList[name].LayerName));
             }
+            else
+                return false;
         }
         else
         {
@@ -604,7 +608,7 @@ class FxManager : IGameManager
             return fxBeh;
         }
         else
-            if (InstattiateEffect(name, fxList[name]))
+            if (fxList.ContainsKey(name) && InstattiateEffect(name, fxList[name]))
             return CreateEffect(name, pos);
 
         return null;
@@ -635,7 +639,7 @@ class FxManager : IGameManager
             return fxBeh;
         }
         else
-            if (InstattiateEffect(name, fxList[name]))
+            if (fxList.ContainsKey(name) && InstattiateEffect(name, fxList[name]))
             return CreateUIEffect(name, root);
 
         return null;

@@ -90,6 +90,7 @@ public class FxTests
         var bank = Node("bank", islandRoot);
         var built = Node("bank_3", bank).gameObject;
         var lot = Node("bank_0", bank).gameObject;
+        var gun = Node("gun", islandRoot);
 
         var data = new IslandData();
         var buildings = data.GetAllBuildings();
@@ -105,6 +106,12 @@ public class FxTests
         island.Attack(BuildingType.Bank);
         var smoke = bank.GetComponentInChildren<SmokeFxBehaviour>();
         Assert.NotNull(smoke);
+        Assert.False(smoke.IsFinished);
+
+        // The lobby holds one smoke, in use at the bank: a second building attacked meanwhile
+        // gets none, and the attack still goes through.
+        island.Attack(BuildingType.Gun);
+        Assert.Null(gun.GetComponentInChildren<SmokeFxBehaviour>());
         Assert.False(smoke.IsFinished);
 
         island.Destroy(BuildingType.Bank);
