@@ -42,8 +42,8 @@ class GameAnalytics : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// A ping is queued once sixty seconds pass without a request starting, since _prevSendTime is
-	/// reset only when a queued track begins sending.
+	/// A ping is queued once sixty seconds pass without a request starting or a ping being queued;
+	/// _prevSendTime is reset at both.
 	/// </summary>
 	const float _PING_SEND_TIMEOUT = 60f;
 	/// <summary>
@@ -201,6 +201,7 @@ class GameAnalytics : MonoBehaviour
 		if(_startPinging && Time.time - _prevSendTime > _PING_SEND_TIMEOUT)
 		{
 			sendEvent(EventTypes.Ping, null);
+			_prevSendTime = Time.time;
 		}
 		
 	}
@@ -296,7 +297,7 @@ class GameAnalytics : MonoBehaviour
 	private void sendEvent(EventTypes eType,Dictionary<string, string> properties)
 	{	
 		// Events raised while the component is disabled are dropped, not queued.
-		if(!this.enabled)
+		if(!this.enabled || !_eneable)
 		{
 			return;
 		}
@@ -319,7 +320,7 @@ class GameAnalytics : MonoBehaviour
 		// whatever id is current when they leave.
 		if(!string.IsNullOrEmpty(_sessionId))
 		{
-			properties.Add("sessionId", _sessionId);	
+			properties["sessionId"] = _sessionId;	
 		}
 		
 		
