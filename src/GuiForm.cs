@@ -259,8 +259,8 @@ abstract class GuiForm
         
     }
     /// <summary>
-    /// True while a trigger is still pending or while layer 0 reports normalizedTime below its
-    /// length.
+    /// True while a trigger is still pending or while layer 0 reports normalizedTime below 1,
+    /// the end of its clip.
     /// </summary>
     public virtual bool IsInAnimation
     {
@@ -268,7 +268,7 @@ abstract class GuiForm
         {
             if (formAnimator != null)
                 return IsAnimationTriggered || formAnimator.GetCurrentAnimatorStateInfo(0).normalizedTime <
-                    formAnimator.GetCurrentAnimatorStateInfo(0).length;
+                    1f;
             else return false;
         }
     }
