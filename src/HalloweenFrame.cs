@@ -260,6 +260,7 @@ class HalloweenFrame : GuiFrame
     public override void Dispose()
     {
         loadingEffect = null;
+        ClientTransportManager.Instance.Transport.RemoveCallback("specialEventProgress", OnSpecialEventProgress);
         imageLoader.OnLoadingComplete -= HalloweenImageLoaded;
         base.Dispose();
     }
