@@ -59,9 +59,8 @@ internal class HalloweenPrizeFrame : GuiFrame
                     bool questCondition = SpecialEventManager.Instance.Progress >= data.MaxProgress;
 					CheckMarkIcon.gameObject.SetActive(questCondition);
 					ProgressText.text = SpecialEventManager.Instance.Progress + "/" + data.MaxProgress;
-					// Icons and counts are filled in only when MaxProgress is above 10. Otherwise
-					// the previous sprites and text stay.
-					if (data.MaxProgress > 10 && data.prizeList.Count > 1)
+					// Icons and counts are filled in for each prize in the list.
+					if (data.prizeList.Count > 1)
 					{
 						foreach (KeyValuePair<DailyBonusType, int> keyPair in data.prizeList)
 						{
