@@ -31,7 +31,7 @@ class HandFrame : GuiFrame
 		this.fadeFx = this.RootControl.GetComponent<FadeSpriteEffect>();
 	}
 
-    public virtual void Enable()
+    public override void Enable()
     {
         base.Enable();
 
@@ -91,6 +91,7 @@ class HandFrame : GuiFrame
 
 	public void MoveTo(Vector3 pos, float time)
 	{
+		this.moveFx.OnMoveFinish -= this.onMoveComplete;
 		this.moveFx.OnMoveFinish += this.onMoveComplete;
 		this.moveFx.Move(pos, time);
 	}
