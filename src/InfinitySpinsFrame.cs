@@ -175,7 +175,8 @@ class InfinitySpinsFrame : GuiFrame
         // This runs whether or not the load succeeded, so the buy button appears either way.
         loadingEffect.gameObject.SetActive(false);
 
-		dragonImage.gameObject.SetActive (false);
+		if (dragonImage != null)
+			dragonImage.gameObject.SetActive (false);
 
 		btnBuyNow.gameObject.SetActive (true);
     }
