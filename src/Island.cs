@@ -195,6 +195,8 @@ class Island
     public bool HaveBuilding(BuildingType buildingType)
     {
         // Level 0 means the building is not built.
+        if (!buildingList.ContainsKey(buildingType))
+            return false;
         var chk = buildingList[buildingType].Data.level == 0? false: true;
         return chk;
     }
