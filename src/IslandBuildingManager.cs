@@ -524,9 +524,9 @@ class IslandBuildingManager : IGameManager
     // Таск 13. Проверка, что мы закончили постройку на предпоследнем острове и потому показывать анимацию перехода нужно отложить
     private void CheckDeferredIslandShow()
     {
-        // The move is deferred unless the current island is the one before LastIslandId; when
-        // LastIslandId is 10, only island 9 moves on at once.
-        if (this.goToIslandIndex > 0 && IslandCollection.Instance.GetCurrentIslandIndex() != IslandCollection.Instance.LastIslandId - 1)
+        // The move is deferred only when the current island is the one before LastIslandId; when
+        // LastIslandId is 10, only island 9 waits for the delayed show.
+        if (this.goToIslandIndex > 0 && IslandCollection.Instance.GetCurrentIslandIndex() == IslandCollection.Instance.LastIslandId - 1)
         {
             this.showDelayedNewIsland = true;
         }
