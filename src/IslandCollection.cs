@@ -422,10 +422,8 @@ internal class IslandCollection
 
     public void LoadIslandDeferred(IslandData data)
     {
-        // Data is queued at request time but resources are queued when each load finishes.
-        // InstantiateDeferredIslands pairs the two lists by index, so they line up only when every
-        // request finishes in request order.
-        deferredIslandDataList.Add(data);
+        // Data and resource are queued together when each load finishes, so
+        // InstantiateDeferredIslands pairs them by index whatever order the requests finish in.
         IResource res = resourceManager.GetAssetBundle(pathBuilder.GetIslandsPath(data.Id));
         res.OnReady += OnIslandDeferredLoadReady;
         res.OnError += OnIslandDeferredLoadError;
@@ -664,6 +662,7 @@ internal class IslandCollection
         // InstantiateDeferredIslands. The ready event still fires now, before the island object
         // exists.
         deferredIslandList.Add(ab);
+        deferredIslandDataList.Add(ab.CustomData as IslandData);
 
         if (onIslandLoadReady != null)
         {
