@@ -130,7 +130,8 @@ internal class IslandRewardForm : GuiForm
 		// First hint appears WAIT_HAND_TIME seconds after showing; e.g. shown at t=10 gives the
 		// hand at t=15.
 		handWaitTime = UnityEngine.Time.time + WAIT_HAND_TIME;
-		// Subscribed on every Show; Dispose removes only one subscription.
+		// Subscribed on every Show; any earlier subscription is removed first so only one is active.
+		RootGuiControl.OnUpdate -= OnUpdate;
 		RootGuiControl.OnUpdate += OnUpdate;
 	}
 
@@ -147,6 +148,7 @@ internal class IslandRewardForm : GuiForm
 		{
 			// frameHand is dereferenced without a null check, so Hide and OnUpdate assume
 			// HandHolder was found.
+			RootGuiControl.OnUpdate -= OnUpdate;
 			frameHand.Disable();
 			closingActive = true;
 			base.Hide();
