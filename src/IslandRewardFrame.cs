@@ -103,11 +103,12 @@ internal class IslandRewardFrame : GuiFrame
 
 		alreadyClicked = false;
 		starBlinkFadeEffect.AlphaShow (true, 0.5f, 2);
-		// Subscribed on every show without unsubscribing first, so each extra show adds another
-		// handler.
+		// Unsubscribed first so repeated shows keep a single handler.
+		starBlinkFadeEffect.OnFadeFinish -= OnStarBlickFadeFinish;
 		starBlinkFadeEffect.OnFadeFinish += OnStarBlickFadeFinish;
 
 		spinButtonScaleEffect.PlayForceBreathingAnimation ();
+		spinButtonScaleEffect.OnScaleFinish -= onRewardButtonScaleFinish;
 		spinButtonScaleEffect.OnScaleFinish += onRewardButtonScaleFinish;
 	}
 
