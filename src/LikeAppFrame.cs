@@ -121,17 +121,28 @@ internal class LikeAppFrame : GuiFrame
             loadingEffect.Rotate(-240);
             imageLoader.Url = formManager.GetBannerImagePath("like_app");
         }
+        else
+        {
+            yesButton.gameObject.SetActive(true);
+            noButton.gameObject.SetActive(true);
+        }
 
         formManager.CallTutorialAdvancedEventState(AdvancedTutorialStates.LikeGameForm, true);
     }
 
     /// <summary>
-    /// Runs on every hide, whichever button closed the frame. It plays the tap sound, sets
-    /// IsRateApp, sends "rateapp" and fires the RateforeGameFormNot tutorial state.
+    /// Runs on every hide unless the Yes button led on to the rate-app box. It plays the tap
+    /// sound, sets IsRateApp, sends "rateapp" and fires the RateforeGameFormNot tutorial state.
     /// </summary>
     public override void Disable()
     {
+        bool goingToRateApp = nextMessageBox == MessageBoxType.RateApp;
         base.Disable();
+
+        if (goingToRateApp)
+        {
+            return;
+        }
 
         formManager.PlaySound("tap");
         formManager.IsRateApp = true;

@@ -308,10 +308,18 @@ public class SocialTests
 
             // The rating box follows, its five stars shown one by one once its banner has loaded.
             var rateApp = Shown("MessageBox", "RateAppFrame", "RateButton");
+            // Liking the game is not yet rating it.
+            Assert.False(game.Forms.IsRateApp);
             Assert.True(EngineLoop.RunUntil(() => Enumerable.Range(0, 5).All(i => rateApp.FindTransformByName("star_" + i).GetChild(0).gameObject.activeSelf), 5));
             Click(rateApp, "RateButton");
             game.RunUntilReceived("rateapp");
             Assert.True(game.Forms.IsRateApp);
+            Assert.True(Closed(game));
+
+            // Opened again, with their banners already in, the box offers its buttons at once.
+            game.Forms.OpenMessageBox(MessageBoxType.LikeApp);
+            Shown("MessageBox", "LikeAppFrame", "NoButton");
+            Box(game).OnCloseClick();
             Assert.True(Closed(game));
 
             game.Forms.OpenMessageBox(MessageBoxType.JoinCommunity);
