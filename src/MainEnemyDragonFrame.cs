@@ -112,7 +112,7 @@ class MainEnemyDragonFrame : GuiFrame
 
     private void BigImageLoaded(bool success) {
         loadingEffect.gameObject.SetActive(false);
-        dragonLoadingImage.gameObject.SetActive(false);
+        if (dragonLoadingImage != null) dragonLoadingImage.gameObject.SetActive(false);
 
         collectionsButton.gameObject.SetActive(true);
         infoText.gameObject.SetActive(true);
