@@ -391,7 +391,7 @@ internal class MapForm : GuiForm
     private void OnIslandClick(int id)
     {
         isIslandClicked = true;
-        formManager.moveToIsland(Id, true);
+        formManager.moveToIsland(id, true);
         CloseButtonClick();
     }
 
