@@ -252,7 +252,7 @@ internal class MoveControlEffect : MonoBehaviour
 
     public void Slowdown(float speed)
     {
-        if (!inTransition)
+        if (!constantSpeedInTransition)
         {
             return;
         }
