@@ -372,7 +372,7 @@ internal class NewsFrame : GuiFrame
 
 		if (formManager.AttackCount > 0)
 		{
-			if (AvatarFrame != null)
+			if (AvatarFrame != null && !data.IsDragon)
 			{
 				formManager.BonusButtonClicked(true);
 				ClientTransportManager.SendCommand("applygamebonuses", "attack", AvatarFrame.Data.Login);
