@@ -49,8 +49,8 @@ class OfferWallFrame : GuiFrame
 
 		if (!formManager.Adsmanager.IsOfferWallAvailable (type)) 
 		{
-			// The message box stays up while precaching runs; the callback hides it only when the
-			// wall opens.
+			// The message box stays up while precaching runs; the callback hides it once precaching
+			// finishes.
 			hideMessageBox = false;
 			ILogger.Instance.Send ("Ads :: OnOfferButtonClick " + type.ToString () + ", IsOfferWallAvailable false, call precaching..");
 
@@ -66,6 +66,12 @@ class OfferWallFrame : GuiFrame
 					formManager.Adsmanager.ShowOfferWall (delegate(AdsShowResult result) {
 						DisplayEnded (result);
 					},type);
+					formManager.HideMessageBox ();
+				}
+				else
+				{
+					isButtonClicked = false;
+					SetButtonsVisible (true);
 					formManager.HideMessageBox ();
 				}
 
