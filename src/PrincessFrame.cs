@@ -130,6 +130,10 @@ internal class PrincessFrame : GuiFrame
 			loadingEffect.Rotate(-240);
 			imageLoader.Url = formManager.GetBannerImagePath(imageName);
 		}
+		else
+		{
+			ImageLoaded(true);
+		}
 
 		scale.RemoveAllListeners();
 		scale.OnScaleFinish += (s, a) =>
