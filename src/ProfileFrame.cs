@@ -608,6 +608,9 @@ internal class ProfileFrame : GuiFrame
 			ChoosePanel.gameObject.SetActive (!ChoosePanel.gameObject.activeSelf);
 		}
 		if (InfoPanel.gameObject.activeSelf) {
+			avatarStartId = 0;
+			shieldStartId = 0;
+			colorStartId = 0;
 			SetChoosePanel (0);
 		}
 	}
@@ -1037,6 +1040,7 @@ internal class ProfileFrame : GuiFrame
 	public override void HideReady ()
 	{
 		if (connectFB) {
+			connectFB = false;
 			formManager.ShowEmptyLoginForm ();
 			StartGameManager.Instance.Restart ();
 			SocialNetworkManager.Instance.Login (OnLoginSuccess, OnLoginFailure);
