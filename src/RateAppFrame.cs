@@ -190,6 +190,10 @@ using System.Collections.Generic;
                 loadingEffect.Rotate(-240.0f);
                 imageLoader.Url = formManager.GetBannerImagePath("rate_app");
             }
+            else
+            {
+                ImageLoaded(true);
+            }
             // Reset on each showing, so every opening is counted as yes or no on its own.
             didRateClick = false;
             AnalyticsManager.instance.SendGoogleEvent("Gameplay", "RatingDialogShow", string.Empty, 0L);

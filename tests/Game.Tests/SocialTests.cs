@@ -316,7 +316,11 @@ public class SocialTests
             Assert.True(game.Forms.IsRateApp);
             Assert.True(Closed(game));
 
-            // Opened again, with their banners already in, the box offers its buttons at once.
+            // Opened again, with their banners already in, the boxes offer their buttons at once.
+            game.Forms.OpenMessageBox(MessageBoxType.RateApp);
+            Shown("MessageBox", "RateAppFrame", "RateButton");
+            Box(game).OnCloseClick();
+            Assert.True(Closed(game));
             game.Forms.OpenMessageBox(MessageBoxType.LikeApp);
             Shown("MessageBox", "LikeAppFrame", "NoButton");
             Box(game).OnCloseClick();
