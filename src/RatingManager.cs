@@ -44,6 +44,10 @@ class RatingManager : MonoBehaviour
 
 	void OnDestroy()
 	{
+		if (Instance != this)
+		{
+			return;
+		}
 		Instance = null;
 		// The config is static, so it has to be set again through SetConfig before a new instance
 		// sends requests.
