@@ -1213,6 +1213,12 @@ internal class RouletteForm : GuiForm
 		}
 
 		ClientTransportManager.Instance.Transport.RemoveCallback("rotate", OnRotate);
+		ClientTransportManager.Instance.Transport.RemoveCallback("getroulettereward", OnRotateReady);
+		ClientTransportManager.Instance.Transport.RemoveCallback("getRouletteRewardInfo", OnRotateInfoReady);
+		ClientTransportManager.Instance.Transport.RemoveCallback("useability", OnUseAbility);
+		ClientTransportManager.Instance.Transport.RemoveCallback("guestlogindata", OnGuestLoginData);
+		ClientTransportManager.Instance.Transport.RemoveCallback("roulettegoldcounts", OnRouletteGoldCounts);
+		ClientTransportManager.Instance.Transport.RemoveCallback("eggdropprize", OnEggDropPrize);
 		startBtnController = null;
 
 		base.Dispose();
