@@ -155,7 +155,7 @@ internal class SaleManager : IGameManager
             double time = offer.TryGet("TimeSec", 0.0);
             saleItemId = offer.TryGet("PointId", 0);
             SaleType = offer.TryGet("type", string.Empty);
-            SaleEnabled = (saleItemId <= 0 || !string.IsNullOrEmpty(SaleType));
+            SaleEnabled = (saleItemId > 0 || !string.IsNullOrEmpty(SaleType));
             pointItem = offer.TryGet("PointItem", string.Empty);
             pointSum = offer.TryGet("PointSumm", 0);
 
