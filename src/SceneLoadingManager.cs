@@ -112,7 +112,7 @@ class SceneLoadingManager
 	
 		if (lobby != null && fxManager != null)
         {
-			Transform fxRoot 		= lobby.transform.FindChild("FX");
+			fxRoot 					= lobby.transform.FindChild("FX");
 			Transform fxPoolRoot 	= lobby.transform.FindChild("FXPool");
 
             if(fxManager != null)
