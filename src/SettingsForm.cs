@@ -343,7 +343,9 @@ class SettingsForm : GuiForm
 			if (summaryValue > 0)
 			{
 				this.notificationScale.PlayBreathingAnimation();
+				this.RootGuiControl.OnUpdate -= Update;
 				this.RootGuiControl.OnUpdate += Update;
+				this.notificationScale.OnScaleFinish -= NotificationScaleFinish;
 				this.notificationScale.OnScaleFinish += NotificationScaleFinish;
 				// Pulses now, then again five seconds after each pulse ends: finishing at t=12
 				// schedules the next at t=17 or later.
