@@ -438,6 +438,7 @@ class SettingsFrame : GuiFrame
 		// Login takes precedence over the promo code request. base.HideReady runs last in both
 		// cases.
 		if (connectFB) {
+			connectFB = false;
 			formManager.ShowEmptyLoginForm ();
 			StartGameManager.Instance.Restart ();
 			// Shows the empty login form and restarts before logging in, so the result callbacks
