@@ -1045,7 +1045,7 @@ internal class ShopForm : GuiForm
 		formManager.SettingsFormController.OnCollapse += TryShowAvatar;
 		formManager.SettingsFormController.OnRelease += TryHideAvatar;
 		Island island = IslandCollection.Instance.GetIsland(currentIslandId, IslandType.Main);
-		Vector3 position = island.Root.position;
+		Vector3 position = island != null ? island.Root.position : Vector3.zero;
 		ShowAvatarFrame();
 		base.Show();
 		if (OpenShopOnShow)
