@@ -78,6 +78,7 @@ internal class SkipAnimationForm : GuiForm
             // Scale-in starts from zero size. The button becomes pressable only when the scale-in
             // finishes.
             scaleAnim.transform.localScale = Vector3.zero;
+            scaleAnim.OnScaleFinish -= OnScaleHideFinish;
             scaleAnim.OnScaleFinish += OnScaleShowFinish;
             scaleAnim.SimpleShowAnimation();
         }
@@ -95,6 +96,8 @@ internal class SkipAnimationForm : GuiForm
             isSkipInited = true;
             SkipButton.interactable = false;
         }
+        else if (scaleAnim == null)
+            base.Hide();
     }
 
     private void OnScaleShowFinish(object sender, EventArgs eventArgs)
