@@ -78,9 +78,9 @@ internal class SmartNick
                 }
             }
 
-            // Assigns the backing field, not CurrentType, so neither label is activated or
+            // Assigns through CurrentType, so the matching label is activated and the other
             // deactivated here.
-            currentType = hasNotContain ? TypeText.UnityText : TypeText.TmProText;
+            CurrentType = hasNotContain ? TypeText.UnityText : TypeText.TmProText;
 
             if (currentType == TypeText.TmProText)
                 TmText.text = lastText;

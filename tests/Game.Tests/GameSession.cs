@@ -203,6 +203,7 @@ internal sealed class GameSession : IDisposable
         Node("AvatarFrameRoot", frame);
         foreach (var text in new[] { "NameText_tmpro", "UserIdText", "LevelText", "GoldText", "DragonText" })
             Node(text, frame, typeof(TextMeshProUGUI));
+        Node("NameText_text", frame, typeof(Text));
         Node("EditButton", Node("InfoPanel", frame).transform, typeof(Button));
         var choose = Node("ChoosePanel", frame).transform;
         foreach (var root in new[] { "AvatarRoot", "ShieldRoot", "ColorRoot" })
@@ -265,6 +266,7 @@ internal sealed class GameSession : IDisposable
 
         var row = Node("NewsFrame", frames).transform;
         Nodes(row, typeof(TextMeshProUGUI), "NameText_tmpro", "NewsText", "NewsTextCut", "TimerText", "TimerTextLine", "IconText");
+        Node("NameText_text", row, typeof(Text));
         Nodes(row, typeof(Image), "Icon", "GoldIcon");
         Nodes(row, typeof(Button), "HelpButton", "RevengeButton");
         Node("AvatarRoot", row);
