@@ -103,7 +103,9 @@ internal static class Sos
         // sending them.
         _enabled = true;
 
-        foreach(string message in messages)
+        List<string> pending = messages;
+        messages = new List<string>();
+        foreach(string message in pending)
             LogMessage(message);
     }
 
