@@ -44,7 +44,15 @@ internal class SosListener
 		// The socket comes from the state passed to BeginConnect. EndConnect throws on failure, in
 		// which case onConnected is not raised.
 		Socket clientLocal = (Socket)ar.AsyncState;
-		clientLocal.EndConnect(ar);
+		try
+		{
+			clientLocal.EndConnect(ar);
+		}
+		catch (Exception)
+		{
+			clientLocal.Close();
+			return;
+		}
 
 		if (onConnected != null)
 			onConnected(null, EventArgs.Empty);
