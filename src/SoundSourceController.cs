@@ -247,8 +247,13 @@ internal class SoundSourceController : MonoBehaviour
                 {
                     source = SetAudioSource();
                     if (source != null && soundEnable) {
+                        source.clip = clip;
+                        source.loop = true;
                         source.volume = source.volume;
 						source.Play();						
+                        if (!playingSoundDictionary.ContainsKey(sound)) {
+                            playingSoundDictionary.Add(sound, source);
+                        }
                     }
                 }
             }
