@@ -181,7 +181,7 @@ class SpecialEventRatingForm : GuiForm
             {
                 // Only the first ratignsCount frames are touched. Pooled frames past that count
                 // were disabled by RefreshFrames and keep their old content state.
-                for (int i = 0; i < ratignsCount; i++)
+                for (int i = 0; i < ratignsCount && i < frames.Count; i++)
                 {
                     bool show = n >= shift && n < shift + maxItemCount;
                     frames[i].ActivateContent(show);
@@ -308,7 +308,7 @@ class SpecialEventRatingForm : GuiForm
         // its full length. Only then does it swap content and re-enable input.
         if (!IsAnimationTriggered && formAnimator != null)
         {
-            if (formAnimator.GetCurrentAnimatorStateInfo(0).normalizedTime >= formAnimator.GetCurrentAnimatorStateInfo(0).length)
+            if (formAnimator.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1f)
             {
                 RootGuiControl.OnUpdate -= UpdateTransition;
 
