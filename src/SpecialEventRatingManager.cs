@@ -58,6 +58,8 @@ internal class SpecialEventRatingManager : MonoBehaviour
 
     private void OnDestroy()
     {
+        if (Instance != this)
+            return;
         Instance = null;
         // The config is static, so it is cleared here as well and SetConfig must run again before
         // the next requests.
