@@ -277,8 +277,8 @@ class SpinGoldShop : GuiForm
 
     /// <summary>
     /// Runs every frame during a tab switch. It waits until IsAnimationTriggered is false again and
-    /// normalizedTime of layer 0 reaches the state's length. With a length of 0.5, it fires once
-    /// normalizedTime is 0.5 or more.
+    /// normalizedTime of layer 0 reaches 1, meaning the state has played through once, whatever
+    /// its length.
     /// </summary>
     private void UpdateTransition(object sender, System.EventArgs e)
     {
@@ -286,8 +286,7 @@ class SpinGoldShop : GuiForm
         {
             if (formAnimator != null)
             {
-                if (formAnimator.GetCurrentAnimatorStateInfo(0).normalizedTime >=
-            formAnimator.GetCurrentAnimatorStateInfo(0).length)
+                if (formAnimator.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1f)
                 {
                     // Unsubscribes first so the redraw and re-enabling input happen only once per
                     // switch.
