@@ -303,7 +303,7 @@ class TournamentsForm : GuiForm
         {
             // The frames are refilled only after the Collapse state has played out. Then this
             // handler unsubscribes itself and input is restored.
-            if (formAnimator.GetCurrentAnimatorStateInfo(0).normalizedTime >= formAnimator.GetCurrentAnimatorStateInfo(0).length)
+            if (formAnimator.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1f)
             {
                 this.RootGuiControl.OnUpdate -= UpdateTransition;
                 RefreshModeSwitcher();
@@ -353,10 +353,10 @@ class TournamentsForm : GuiForm
     /// </summary>
     private IEnumerator RefreshFrames()
     {
-        // Only one refresh runs at a time. A refresh requested while another is in progress does
-        // nothing, so the frames keep the ratings read when the running refresh started.
-        if (framesRefreshing)
-            yield break;
+        // Only one refresh runs at a time. A refresh requested while another is in progress waits
+        // for it to finish and then reads the ratings again.
+        while (framesRefreshing)
+            yield return null;
         framesRefreshing = true;
         if (currentTournamentsRatingType == TournamentsManager.TournamentsRatingType.Total)
         {
@@ -463,6 +463,8 @@ class TournamentsForm : GuiForm
 
         // This returns the index of the first prize range containing the 1-based place. With
         // ranges 1-1, 2-3 and 4-10, place 3 gives 1. A place outside every range gives -1.
+        if (prizesData == null || prizesData.CupPrizes == null)
+            return -1;
         int count = prizesData.CupPrizes.Count;
         for (int i = 0; i < count; i++)
         {
