@@ -38,6 +38,10 @@ internal class TournamentsManager : MonoBehaviour
 
     void OnDestroy()
     {
+        if (Instance != this)
+        {
+            return;
+        }
         Instance = null;
         // The static config is cleared as well, so a later instance needs SetConfig before
         // StartRequests, which reads config.RatingServerUrl.
