@@ -38,6 +38,7 @@ internal class Transport : MonoBehaviour
 
 	private Queue<Command> commandQueue;
     private Dictionary<string, byte[]> failedCommandList = new Dictionary<string, byte[]>();
+    private Dictionary<WWW, KeyValuePair<string, byte[]>> pendingSends = new Dictionary<WWW, KeyValuePair<string, byte[]>>();
 
 	private float last_command = -1.0f;
 	private float last_received_command = -1.0f;
@@ -172,6 +173,13 @@ internal class Transport : MonoBehaviour
             // Stops stale sends and pings before resending, so a request does not go out twice
             // from both the old coroutine and the resend.
             StopAllCoroutines();
+            foreach (var pending in pendingSends)
+            {
+                if (!failedCommandList.ContainsKey(pending.Value.Key))
+                    failedCommandList[pending.Value.Key] = pending.Value.Value;
+                pending.Key.Dispose();
+            }
+            pendingSends.Clear();
             ResendFailedCommand();
 	    }
 	}
@@ -215,6 +223,7 @@ internal class Transport : MonoBehaviour
 	private IEnumerator SendWWW(byte[] post, Dictionary<string, string> header)
 	{
 		var www = new WWW(_login.ServerUrl, post, header);
+		pendingSends[www] = new KeyValuePair<string, byte[]>(header["command"], post);
 
 		if (_logger != null)
 			_logger.Send("[<-] " + header["command"], Encoding.UTF8.GetString(post), ErrorLevel.info);
@@ -232,15 +241,16 @@ internal class Transport : MonoBehaviour
 	        if (_logger != null)
 	        {
                 _logger.Send("!!! " + www.error, ErrorLevel.info);
-                failedCommandList[header["command"]] = post;
-                sendCommandError = true;
 	        }
+            failedCommandList[header["command"]] = post;
+            sendCommandError = true;
 	    }
 	    else
 	    {
             AddToQueue(www.text);
 	    }
 
+		pendingSends.Remove(www);
 		www.Dispose();
 	}
 
@@ -326,8 +336,8 @@ internal class Transport : MonoBehaviour
             if (_logger != null)
             {
                 _logger.Send("!!! " + www.error, ErrorLevel.info);
-                sendCommandError = true;
             }
+            sendCommandError = true;
         }
         else
         {
