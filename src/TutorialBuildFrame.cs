@@ -145,7 +145,10 @@ internal class TutorialBuildFrame : GuiFrame
     {
         loadingEffect.gameObject.SetActive(false);
         
-        dragonImage.gameObject.SetActive(false);
+        if (dragonImage != null)
+        {
+            dragonImage.gameObject.SetActive(false);
+        }
         btnBuyNow.gameObject.SetActive(true);
         infoText.gameObject.SetActive(true);
     }
