@@ -448,10 +448,10 @@ internal class TutorialForm : GuiForm
                     rouletteFrm.InTutorialLock = false;
                 }
                 break;
-            // The click catcher is shown on the first tick that still has the roulette locked. A
-            // click recorded before such a tick goes straight to HideOfferTutorial.
+            // The click catcher is shown on the first tick, one second after the message appears. A
+            // click recorded before a later tick goes straight to HideOfferTutorial.
             case AdvancedTutorialStates.ShowOfferMemberMessage:
-                if (rouletteFrm.InTutorialLock && Time.fixedTime - advLastTime > TIMEOUT_1_SEC)
+                if (Time.fixedTime - advLastTime > TIMEOUT_1_SEC)
                 {
                     advLastTime = Time.fixedTime;
                     rouletteFrm.InTutorialLock = false;
