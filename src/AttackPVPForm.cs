@@ -935,7 +935,7 @@ internal class AttackPVPForm : GuiForm
     {
         if (!IsAnimationTriggered)
         {
-            if (formAnimator != null && formAnimator.GetCurrentAnimatorStateInfo(0).normalizedTime >= formAnimator.GetCurrentAnimatorStateInfo(0).length)
+            if (formAnimator != null && formAnimator.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1f)
             {
                 RootGuiControl.OnUpdate -= UpdateTransition;
                 FormManager.GetEventSystem().enabled = true;

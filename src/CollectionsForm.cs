@@ -231,7 +231,7 @@ internal class CollectionsForm : GuiForm
 	{
 		// Polled every frame; once the trigger flag is cleared and the clip has played through, it
 		// unhooks itself, swaps the tab and restores input.
-		if (!this.IsAnimationTriggered && this.formAnimator != null && this.formAnimator.GetCurrentAnimatorStateInfo(0).normalizedTime >= this.formAnimator.GetCurrentAnimatorStateInfo(0).length)
+		if (!this.IsAnimationTriggered && this.formAnimator != null && this.formAnimator.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1f)
 		{
 			this.RootGuiControl.OnUpdate -= new EventHandler(this.UpdateTransition);
 			this.ShowCurrentTab();

@@ -323,11 +323,10 @@ internal class DragonDefenseForm : GuiForm
     private void UpdateTransition(object sender, EventArgs e)
     {
         // The wait has two stages. First it waits while IsAnimationTriggered is set, then until
-        // the current state's normalizedTime reaches its length.
+        // the current state's normalizedTime reaches 1, the end of its clip.
         if (!IsAnimationTriggered && formAnimator != null)
         {
-            if (formAnimator.GetCurrentAnimatorStateInfo(0).normalizedTime >=
-                formAnimator.GetCurrentAnimatorStateInfo(0).length)
+            if (formAnimator.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1f)
             {
                 RootGuiControl.OnUpdate -= UpdateTransition;
                 SetData();

@@ -862,7 +862,7 @@ internal class ShopForm : GuiForm
 			AnimatorStateInfo currentAnimatorStateInfo = formAnimator.GetCurrentAnimatorStateInfo(0);
 			// Nothing happens while IsAnimationTriggered is still set. The form is hidden, or the
 			// scene is moved, only once the current state has played out.
-			if (!(currentAnimatorStateInfo.normalizedTime < currentAnimatorStateInfo.length))
+			if (!(currentAnimatorStateInfo.normalizedTime < 1f))
 			{
 				_upState = false;
 				RootGuiControl.OnUpdate -= UpdateDown;
@@ -884,7 +884,7 @@ internal class ShopForm : GuiForm
 		if (!IsAnimationTriggered && formAnimator != null)
 		{
 			AnimatorStateInfo currentAnimatorStateInfo = formAnimator.GetCurrentAnimatorStateInfo(0);
-			if (!(currentAnimatorStateInfo.normalizedTime < currentAnimatorStateInfo.length))
+			if (!(currentAnimatorStateInfo.normalizedTime < 1f))
 			{
 				RootGuiControl.OnUpdate -= UpdateUp;
 				if (formAnimator != null)
