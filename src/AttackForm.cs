@@ -766,9 +766,9 @@ class AttackForm : GuiForm
 
     private IEnumerator RefreshFrames(List<AvatarFrameData> data, AttackBasePanelType type)
     {
-        // A refresh that starts while another is running is dropped, not queued.
-        if (framesRefreshing)
-            yield break;
+        // A refresh that starts while another is running waits for it to finish.
+        while (framesRefreshing)
+            yield return null;
 
         framesRefreshing = true;
         int i = 0;

@@ -162,9 +162,9 @@ class RatingForm : GuiForm
 
     private IEnumerator RefreshFrames()
     {
-        // One refresh at a time; one asked for meanwhile does nothing.
-        if (framesRefreshing)
-            yield break;
+        // One refresh at a time; one asked for meanwhile waits for it.
+        while (framesRefreshing)
+            yield return null;
         framesRefreshing = true;
 
         if (lblRibbon != null)

@@ -357,9 +357,10 @@ class SpecialEventRatingForm : GuiForm
     private IEnumerator RefreshFrames()
     {
         // This flag keeps a second refresh from running while one is still spreading work over
-        // frames. A ratings event can start one through StartGameManager alongside the form's own.
-        if (framesRefreshing)
-            yield break;
+        // frames. A ratings event can start one through StartGameManager alongside the form's own;
+        // it waits for the running one to finish and then reads the ratings again.
+        while (framesRefreshing)
+            yield return null;
 
         framesRefreshing = true;
 
