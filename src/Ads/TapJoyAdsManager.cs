@@ -109,8 +109,8 @@ namespace Ads
         }
 
         /// <summary>
-        /// The callback is stored only when content is available, and is otherwise dropped
-        /// uncalled. The outcome arrives through HandlePlacementContentShow (Finished) or
+        /// The callback is stored only when content is available, and otherwise gets Failed at
+        /// once. The outcome arrives through HandlePlacementContentShow (Finished) or
         /// HandlePlacementContentDismiss (Skipped).
         /// </summary>
         public override void ShowOfferWall(Action<AdsShowResult> callback)
@@ -120,6 +120,10 @@ namespace Ads
             {
                 completeAdsCallback = callback;
                 offerwallPlacement.ShowContent();
+            }
+            else if (callback != null)
+            {
+                callback(AdsShowResult.Failed);
             }
         }
 
