@@ -64,6 +64,7 @@ class FacebookConnectFrame : GuiFrame
     {
         if (this.connect)
         {
+            this.connect = false;
             formManager.ResetAdvencedStates();
             formManager.ShowEmptyLoginForm();
             StartGameManager.Instance.Restart();
