@@ -374,18 +374,18 @@ internal class ShopForm : GuiForm
 			islandShopInfo = cmd;
 			return;
 		}
-		int num = -1;
+		int lastIslandIndex = -1;
 		if (cmd != null && !string.IsNullOrEmpty(cmd.Json))
 		{
 			Hashtable hashtable = cmd.Body as Hashtable;
-			int num2 = hashtable.TryGet("count", 0);
-			for (int i = 0; i < num2; i++)
+			int count = hashtable.TryGet("count", 0);
+			for (int i = 0; i < count; i++)
 			{
 				// Entries are keyed by their index as a string, "0" up to count-1, and the index
-				// is used as the island id. A missing entry is skipped, so num ends as the highest
-				// index that had data, or -1 when count is 0 or every entry is missing.
-				Hashtable hashtable2 = (Hashtable)hashtable[i.ToString()];
-				if (hashtable2 == null)
+				// is used as the island id. A missing entry is skipped, so lastIslandIndex ends as the
+				// highest index that had data, or -1 when count is 0 or every entry is missing.
+				Hashtable islandTable = (Hashtable)hashtable[i.ToString()];
+				if (islandTable == null)
 				{
 					continue;
 				}
@@ -394,8 +394,8 @@ internal class ShopForm : GuiForm
 					islandInfo = new IslandData();
 					IslandCollection.Instance.islandDataList[i] = islandInfo;
 				}
-				islandInfo.Read(hashtable2);
-				num = i;
+				islandInfo.Read(islandTable);
+				lastIslandIndex = i;
 			}
 			// Being on the island just before the last one means the server has just added an
 			// island. The shop is marked as getting a new island and folded down, and while that
@@ -410,7 +410,7 @@ internal class ShopForm : GuiForm
 			}
 			if (firstShow || IslandCollection.Instance.CurrentIslandId == IslandCollection.Instance.LastIslandId - 1)
 			{
-				currentIslandId = num;
+				currentIslandId = lastIslandIndex;
 				RefreshData();
 			}
 			if (!firstShow)
@@ -442,21 +442,21 @@ internal class ShopForm : GuiForm
 		if (cmd != null && !string.IsNullOrEmpty(cmd.Json))
 		{
 			Hashtable hashtable = cmd.Body as Hashtable;
-			int num = hashtable.TryGet("buildingtype", -1);
+			int buildingType = hashtable.TryGet("buildingtype", -1);
 			if (hashtable != null)
 			{
 				// This runs before the error code is read, so the building manager is marked
 				// uninitialised even when the purchase failed.
 				islandBuildingManager.IsInited = false;
-				int num2 = hashtable.TryGet("error", 0);
-				if (num2 == 0)
+				int error = hashtable.TryGet("error", 0);
+				if (error == 0)
 				{
-					if (num != -1)
+					if (buildingType != -1)
 					{
-						Hashtable hashtable2 = hashtable["islandinfo"] as Hashtable;
-						if (hashtable2 != null)
+						Hashtable islandTable = hashtable["islandinfo"] as Hashtable;
+						if (islandTable != null)
 						{
-							int id = hashtable2.TryGet("id", -1);
+							int id = islandTable.TryGet("id", -1);
 							IslandData dataValue;
 							if (!IslandCollection.Instance.islandDataList.TryGetValue(id, out dataValue))
 							{
@@ -464,9 +464,9 @@ internal class ShopForm : GuiForm
 								IslandCollection.Instance.islandDataList[id] = dataValue;
 							}
 							formManager.PlaySound("buy");
-							dataValue.Read(hashtable2);
+							dataValue.Read(islandTable);
 							RefreshData();
-							islandBuildingManager.StartBuild(dataValue, (BuildingType)num);
+							islandBuildingManager.StartBuild(dataValue, (BuildingType)buildingType);
 						}
 					}
 					if (this.onBuyItemCallback != null)
@@ -476,11 +476,11 @@ internal class ShopForm : GuiForm
 					OnClickHead(true);
 					CheckBuildings();
 				}
-				else if (num2 == 5)
+				else if (error == 5)
 				{
 					// The price list is indexed by the current level, which gives the cost of the
 					// next level. At level 2 the message shows prices[2].
-					int required = islandInfo.GetBuilding((BuildingType)num).prices[islandInfo.GetBuilding((BuildingType)num).level];
+					int required = islandInfo.GetBuilding((BuildingType)buildingType).prices[islandInfo.GetBuilding((BuildingType)buildingType).level];
 					formManager.OpenMessageBox(MessageBoxType.OutOfGold, required);
 					OnClickHead(true);
 				}
@@ -496,27 +496,27 @@ internal class ShopForm : GuiForm
 			if (hashtable != null)
 			{
 				islandBuildingManager.IsInited = false;
-				int num = hashtable.TryGet("error", 0);
-				int num2 = hashtable.TryGet("buildingtype", -1);
-				if (num == 0)
+				int error = hashtable.TryGet("error", 0);
+				int buildingType = hashtable.TryGet("buildingtype", -1);
+				if (error == 0)
 				{
-					if (num2 != -1)
+					if (buildingType != -1)
 					{
-						Hashtable hashtable2 = hashtable["islandinfo"] as Hashtable;
-						if (hashtable2 != null)
+						Hashtable islandTable = hashtable["islandinfo"] as Hashtable;
+						if (islandTable != null)
 						{
-							int id = hashtable2.TryGet("id", -1);
+							int id = islandTable.TryGet("id", -1);
 							IslandData dataValue;
 							if (!IslandCollection.Instance.islandDataList.TryGetValue(id, out dataValue))
 							{
 								dataValue = new IslandData();
 								IslandCollection.Instance.islandDataList[id] = dataValue;
 							}
-							attackFrameDictionary[(BuildingType)num2].Disable();
-							dataValue.Read(hashtable2);
+							attackFrameDictionary[(BuildingType)buildingType].Disable();
+							dataValue.Read(islandTable);
 							currentIslandId = id;
 							RefreshData();
-							islandBuildingManager.StartRepair(dataValue, (BuildingType)num2);
+							islandBuildingManager.StartRepair(dataValue, (BuildingType)buildingType);
 							TryShowAvatar();
 						}
 					}
@@ -528,10 +528,10 @@ internal class ShopForm : GuiForm
 						OnClickHead(true);
 					}
 				}
-				else if (num == 5)
+				else if (error == 5)
 				{
 					int required = -1;
-					BuildingData building = islandInfo.GetBuilding((BuildingType)num2);
+					BuildingData building = islandInfo.GetBuilding((BuildingType)buildingType);
 					if (building != null)
 					{
 						// The repair cost is the price paid for the current level times
@@ -540,7 +540,7 @@ internal class ShopForm : GuiForm
 						// -1.
 						required = (int)(building.prices[building.level - 1] * building.repairCoef);
 					}
-					attackFrameDictionary[(BuildingType)num2].NotEnoughMoneyForRepair();
+					attackFrameDictionary[(BuildingType)buildingType].NotEnoughMoneyForRepair();
 					formManager.OpenMessageBox(MessageBoxType.OutOfGold, required);
 					if (!repairButtonClick)
 					{
@@ -602,7 +602,7 @@ internal class ShopForm : GuiForm
 		{
 			try
 			{
-				int num = 0;
+				int buyableCount = 0;
 				// Frame i shows the building whose BuildingType value is i, so the five slots
 				// depend on the enum values 0-4 matching these buildings.
 				for (int i = 0; i < 5; i++)
@@ -611,12 +611,12 @@ internal class ShopForm : GuiForm
 					frames[i].Enable();
 					if (frames[i].IsBuyingAvailable)
 					{
-						num++;
+						buyableCount++;
 					}
 				}
 				// The shop notification badge counts the buildings that can be bought now, from 0
 				// to 5.
-				formManager.SetNotification(SettingsMenuEnum.IslandShop, num);
+				formManager.SetNotification(SettingsMenuEnum.IslandShop, buyableCount);
 			}
 			catch (Exception ex)
 			{
@@ -903,7 +903,7 @@ internal class ShopForm : GuiForm
 
 	private void AddAttackButtonFrame()
 	{
-		float num = 0f;
+		float delay = 0f;
 		Island island = IslandCollection.Instance.GetIsland(IslandCollection.Instance.CurrentIslandId, IslandType.Main);
 		if (island == null)
 		{
@@ -927,27 +927,27 @@ internal class ShopForm : GuiForm
 					attackHoldersDictionary[current].transform.localPosition = guiScreenPosition;
 					// Each button starts 0.1 later than the one before, so five buttons get delays
 					// of 0, 0.1, 0.2, 0.3 and 0.4.
-					attackButtonFrame.PlayScaleAnim(num);
-					num += 0.1f;
+					attackButtonFrame.PlayScaleAnim(delay);
+					delay += 0.1f;
 				}
 				return;
 			}
 		}
-		using (Dictionary<BuildingType, GuiControl>.KeyCollection.Enumerator enumerator2 = attackHoldersDictionary.Keys.GetEnumerator())
+		using (Dictionary<BuildingType, GuiControl>.KeyCollection.Enumerator enumerator = attackHoldersDictionary.Keys.GetEnumerator())
 		{
-			while (enumerator2.MoveNext())
+			while (enumerator.MoveNext())
 			{
-				BuildingType current2 = enumerator2.Current;
-				AttackButtonFrame attackButtonFrame2 = new AttackButtonFrame(formManager, islandBuildingManager);
-				attackButtonFrame2.SetItemFrame(attackHoldersDictionary[current2].transform);
-				Vector3 guiScreenPosition2 = GetGuiScreenPosition(island.GetAttackHolder(current2).position);
-				attackButtonFrame2.OnButtonClick += OnRepairButtonClick;
-				attackHoldersDictionary[current2].transform.localPosition = guiScreenPosition2;
-				attackButtonFrame2.SetData(current2, IslandCollection.Instance.islandDataList[IslandCollection.Instance.CurrentIslandId], AttackButtonType.Repair);
-				attackButtonFrame2.Enable();
-				attackButtonFrame2.PlayScaleAnim(num);
-				num += 0.1f;
-				attackFrameDictionary.Add(current2, attackButtonFrame2);
+				BuildingType current = enumerator.Current;
+				AttackButtonFrame attackButtonFrame = new AttackButtonFrame(formManager, islandBuildingManager);
+				attackButtonFrame.SetItemFrame(attackHoldersDictionary[current].transform);
+				Vector3 guiScreenPosition = GetGuiScreenPosition(island.GetAttackHolder(current).position);
+				attackButtonFrame.OnButtonClick += OnRepairButtonClick;
+				attackHoldersDictionary[current].transform.localPosition = guiScreenPosition;
+				attackButtonFrame.SetData(current, IslandCollection.Instance.islandDataList[IslandCollection.Instance.CurrentIslandId], AttackButtonType.Repair);
+				attackButtonFrame.Enable();
+				attackButtonFrame.PlayScaleAnim(delay);
+				delay += 0.1f;
+				attackFrameDictionary.Add(current, attackButtonFrame);
 			}
 		}
 	}
@@ -1097,20 +1097,21 @@ internal class ShopForm : GuiForm
 
 	public void CheckBuildings()
 	{
-		// flag is true when the player is on the last island, and flag2 is true on island 20.
-		bool flag = IslandCollection.Instance.CurrentIslandId == IslandCollection.Instance.LastIslandId;
-		bool flag2 = IslandCollection.Instance.CurrentIslandId == 20;
-		if (formManager.CheckCurrentCameraPosition(CameraPositions.Island) && (!IslandCollection.Instance.checkAllObjectsInIslands() || IslandCollection.Instance.checkLevelBuildings(false)) && flag)
+		// onLastIsland is true when the player is on the last island, and onIsland20 is true on
+		// island 20.
+		bool onLastIsland = IslandCollection.Instance.CurrentIslandId == IslandCollection.Instance.LastIslandId;
+		bool onIsland20 = IslandCollection.Instance.CurrentIslandId == 20;
+		if (formManager.CheckCurrentCameraPosition(CameraPositions.Island) && (!IslandCollection.Instance.checkAllObjectsInIslands() || IslandCollection.Instance.checkLevelBuildings(false)) && onLastIsland)
 		{
-			if (!flag2)
+			if (!onIsland20)
 			{
 				formManager.CallTutorialAdvancedEventState(AdvancedTutorialStates.CantBuildIsland, false);
 			}
 		}
 		else
 		{
-			bool flag3 = true;
-			if (flag && IslandCollection.Instance.haveAllBaseIslands && IslandCollection.Instance.checkLevelBuildings(true))
+			bool hideCantBuildMessage = true;
+			if (onLastIsland && IslandCollection.Instance.haveAllBaseIslands && IslandCollection.Instance.checkLevelBuildings(true))
 			{
 				List<Dragon.EvilDragonInfo> evilDragonsList = DragonsManager.Instance.EvilDragonsList;
 				// One inactive evil dragon is enough to show the can't-build-super-island message
@@ -1119,17 +1120,17 @@ internal class ShopForm : GuiForm
 				{
 					if (!evilDragonsList[i].Active)
 					{
-						flag3 = false;
+						hideCantBuildMessage = false;
 						break;
 					}
 				}
 			}
-			if (flag3)
+			if (hideCantBuildMessage)
 			{
 				formManager.CallTutorialAdvancedEventState(AdvancedTutorialStates.CantBuildIslandHideMsg, false);
 				// isIslandReady is only ever set here, never cleared. It is cleared after the
 				// crest animation.
-				formManager.isIslandReady = formManager.isIslandReady || (getNewIsland && flag);
+				formManager.isIslandReady = formManager.isIslandReady || (getNewIsland && onLastIsland);
 			}
 			else
 			{
