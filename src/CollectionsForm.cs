@@ -6,12 +6,13 @@ using UnityEngine.UI;
 internal class CollectionsForm : GuiForm
 {
 	/// <summary>
-	/// Page size of the enemy grid; the loops below use the literal 10 for it.
+	/// Page size of the enemy grid.
 	/// </summary>
 	private const int DRAGONS_IN_PAGE = 10;
 
 	/// <summary>
-	/// Enemy pages run from 0 to 4, so the clamp and arrow checks use 4 as the last page.
+	/// Enemy pages run from 0 to 4, so the clamp and arrow checks use TOTAL_ENEMY_PAGES - 1 as the
+	/// last page.
 	/// </summary>
 	private const int TOTAL_ENEMY_PAGES = 5;
 
@@ -168,9 +169,9 @@ internal class CollectionsForm : GuiForm
 			CollectionDragonFrame collectionDragonFrame = new CollectionDragonFrame(this.formManager, this.localizationManager);
 			collectionDragonFrame.SetItemFrame(this.myDragonsGrid.transform);
 			this.myDragonsFrames.Add(collectionDragonFrame);
-			CollectionDragonFrame collectionDragonFrame2 = new CollectionDragonFrame(this.formManager, this.localizationManager);
-			collectionDragonFrame2.SetItemFrame(this.enemyGrid.transform);
-			this.enemyFrames.Add(collectionDragonFrame2);
+			CollectionDragonFrame enemyDragonFrame = new CollectionDragonFrame(this.formManager, this.localizationManager);
+			enemyDragonFrame.SetItemFrame(this.enemyGrid.transform);
+			this.enemyFrames.Add(enemyDragonFrame);
 		}
 	}
 
@@ -194,9 +195,9 @@ internal class CollectionsForm : GuiForm
 	private void EnemyListPage(bool left)
 	{
 		// Step one page and clamp to 0..4; "right" on page 4 stays on 4.
-		this.enemyPage = Mathf.Clamp(this.enemyPage + ((!left) ? 1 : -1), 0, 4);
+		this.enemyPage = Mathf.Clamp(this.enemyPage + ((!left) ? 1 : -1), 0, TOTAL_ENEMY_PAGES - 1);
 		this.FillEnemyGrid();
-		this.rightEnemyButton.gameObject.SetActive(this.enemyPage < 4);
+		this.rightEnemyButton.gameObject.SetActive(this.enemyPage < TOTAL_ENEMY_PAGES - 1);
 		this.leftEnemyButton.gameObject.SetActive(this.enemyPage > 0);
 	}
 
@@ -260,16 +261,16 @@ internal class CollectionsForm : GuiForm
 		this.myDragonsCount = 0;
 		// One frame per Dragon.Element value, capped at ten frames.
 		Array values = Enum.GetValues(typeof(Dragon.Element));
-		int num = 0;
+		int frameIndex = 0;
 		foreach (object obj in values)
 		{
 			Dragon.Element element = (Dragon.Element)obj;
-			if (num == 10)
+			if (frameIndex == MY_DRAGONS_COUNT)
 			{
 				break;
 			}
 			CollectionDragonFrame collectionDragonFrame;
-			if (this.myDragonsFrames.Count == num)
+			if (this.myDragonsFrames.Count == frameIndex)
 			{
 				collectionDragonFrame = new CollectionDragonFrame(this.formManager, this.localizationManager);
 				collectionDragonFrame.SetItemFrame(this.myDragonsGrid.transform);
@@ -277,7 +278,7 @@ internal class CollectionsForm : GuiForm
 			}
 			else
 			{
-				collectionDragonFrame = this.myDragonsFrames[num];
+				collectionDragonFrame = this.myDragonsFrames[frameIndex];
 			}
 			collectionDragonFrame.SetData(element, 5, true, false);
 			bool visible = this.DragonInCollection(dragons, element);
@@ -288,7 +289,7 @@ internal class CollectionsForm : GuiForm
 			{
 				this.myDragonsCount++;
 			}
-			num++;
+			frameIndex++;
 		}
 		// Without a saved baseline no dragon counts as new. Example: saved 3, now 5, gives 2 new.
 		if (PlayerPrefs.HasKey("MyDragonsInCollection"))
@@ -319,36 +320,36 @@ internal class CollectionsForm : GuiForm
 	{
 		List<Dragon.EvilDragonInfo> evilDragonsList = DragonsManager.Instance.EvilDragonsList;
 		this.enemyDragonsCount = 0;
-		int num = 0;
-		int num2 = 0;
-		// num counts every list entry and num2 counts the frames filled; entries whose num / 10
-		// equals the page fill frames, so page 2 shows entries 20 to 29.
+		int entryIndex = 0;
+		int filledCount = 0;
+		// entryIndex counts every list entry and filledCount counts the frames filled; entries whose
+		// entryIndex / DRAGONS_IN_PAGE equals the page fill frames, so page 2 shows entries 20 to 29.
 		for (int i = 0; i < evilDragonsList.Count; i++)
 		{
 			if (evilDragonsList[i].Active)
 			{
 				this.enemyDragonsCount++;
 			}
-			if (num / 10 != this.enemyPage)
+			if (entryIndex / DRAGONS_IN_PAGE != this.enemyPage)
 			{
-				num++;
+				entryIndex++;
 			}
 			else
 			{
-				if (this.enemyFrames.Count == num2)
+				if (this.enemyFrames.Count == filledCount)
 				{
 					this.enemyFrames.Add(new CollectionDragonFrame(this.formManager, this.localizationManager));
-					this.enemyFrames[num2].SetItemFrame(this.enemyGrid.transform);
+					this.enemyFrames[filledCount].SetItemFrame(this.enemyGrid.transform);
 				}
 				Dragon.EvilDragonInfo evilDragonInfo = evilDragonsList[i];
-				this.enemyFrames[num2].SetData(evilDragonInfo.Element, evilDragonInfo.View, evilDragonInfo.Active, true);
-				this.enemyFrames[num2].Enable();
-				num++;
-				num2++;
+				this.enemyFrames[filledCount].SetData(evilDragonInfo.Element, evilDragonInfo.View, evilDragonInfo.Active, true);
+				this.enemyFrames[filledCount].Enable();
+				entryIndex++;
+				filledCount++;
 			}
 		}
 		// Hide the frames left over on a short page; 3 entries on a page leaves 7 disabled.
-		for (int j = num2; j < this.enemyFrames.Count; j++)
+		for (int j = filledCount; j < this.enemyFrames.Count; j++)
 		{
 			this.enemyFrames[j].Disable();
 		}
