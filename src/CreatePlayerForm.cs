@@ -244,8 +244,8 @@ internal class CreatePlayerForm : GuiForm
 			if (hashtable != null)
 			{
 				// A respCode of 0 is success; only then is the name committed to PlayerData.
-				int num = hashtable.TryGet("respCode", 0);
-				if (num != 0)
+				int respCode = hashtable.TryGet("respCode", 0);
+				if (respCode != 0)
 				{
 					ILogger.Instance.Send("Error on rename params");
 				}
@@ -373,9 +373,9 @@ internal class CreatePlayerForm : GuiForm
 	{
 		System.Random random = new System.Random();
 		// Picks from 0 to 19; even ids get a male name, odd ids a female name.
-		int num = random.Next(20);
-		this.SetAvatarIndex(num, false);
-		this.inputNameField.text = this.GenerateRandomName(num);
+		int avatarIndex = random.Next(AVA_COUNT);
+		this.SetAvatarIndex(avatarIndex, false);
+		this.inputNameField.text = this.GenerateRandomName(avatarIndex);
 	}
 
 	private string GenerateRandomName(int val)
@@ -410,16 +410,16 @@ internal class CreatePlayerForm : GuiForm
 	private void OnLeftClick()
 	{
 		this.formManager.PlaySound("tutorial_list_flag");
-		int num = this.avatarId - 1;
+		int avatarIndex = this.avatarId - 1;
 		// Going left from 0 wraps to 19.
-		if (num < 0)
+		if (avatarIndex < 0)
 		{
-			num = 19;
+			avatarIndex = AVA_COUNT - 1;
 		}
-		this.SetAvatarIndex(num, false);
+		this.SetAvatarIndex(avatarIndex, false);
 		if (!this.generatedNameChanged)
 		{
-			this.inputNameField.text = this.GenerateRandomName(num);
+			this.inputNameField.text = this.GenerateRandomName(avatarIndex);
 		}
 		if (this.inBreath)
 		{
@@ -436,16 +436,16 @@ internal class CreatePlayerForm : GuiForm
 	private void OnRightClick()
 	{
 		this.formManager.PlaySound("tutorial_list_flag");
-		int num = this.avatarId + 1;
+		int avatarIndex = this.avatarId + 1;
 		// Going right from 19 wraps to 0.
-		if (num >= 20)
+		if (avatarIndex >= AVA_COUNT)
 		{
-			num = 0;
+			avatarIndex = 0;
 		}
-		this.SetAvatarIndex(num, false);
+		this.SetAvatarIndex(avatarIndex, false);
 		if (!this.generatedNameChanged)
 		{
-			this.inputNameField.text = this.GenerateRandomName(num);
+			this.inputNameField.text = this.GenerateRandomName(avatarIndex);
 		}
 		if (this.inBreath)
 		{
