@@ -247,10 +247,10 @@ class SettingsFrame : GuiFrame
 		}
 
 		//ползунок Звуки
-		GuiControl obj3 = RootControl.Find("SoundSlider");
-		if (obj3 != null)
+		GuiControl soundSliderControl = RootControl.Find("SoundSlider");
+		if (soundSliderControl != null)
 		{
-			SoundSlider = obj3.GetComponent<Slider>();
+			SoundSlider = soundSliderControl.GetComponent<Slider>();
 			if (SoundSlider != null)
 			{
 				SoundSlider.onValueChanged.AddListener(delegate(float value)
@@ -271,10 +271,10 @@ class SettingsFrame : GuiFrame
 		}
 
 		//ползунок Музыка
-		GuiControl obj4 = RootControl.Find("MusicSlider");
-		if (obj4 != null)
+		GuiControl musicSliderControl = RootControl.Find("MusicSlider");
+		if (musicSliderControl != null)
 		{
-			MusicSlider = obj4.GetComponent<Slider>();
+			MusicSlider = musicSliderControl.GetComponent<Slider>();
 			if (MusicSlider != null)
 			{
 				MusicSlider.onValueChanged.AddListener(delegate(float value)
@@ -291,10 +291,10 @@ class SettingsFrame : GuiFrame
 		}
 
 		//переключатель нападений на вас
-		GuiControl obj5 = RootControl.Find("AttackStealSwitcher");
-		if (obj5 != null)
+		GuiControl attackStealSwitcherControl = RootControl.Find("AttackStealSwitcher");
+		if (attackStealSwitcherControl != null)
 		{
-			AttackStealSwitcher = obj5.GetComponent<Slider>();
+			AttackStealSwitcher = attackStealSwitcherControl.GetComponent<Slider>();
 			if (AttackStealSwitcher != null)
 			{
 				AttackStealSwitcher.onValueChanged.AddListener(delegate(float value)
@@ -311,10 +311,10 @@ class SettingsFrame : GuiFrame
 		}
 
 		//переключатель общих PUSH-настроек
-		GuiControl obj6 = RootControl.Find("GeneralSwitcher");
-		if (obj6 != null)
+		GuiControl generalSwitcherControl = RootControl.Find("GeneralSwitcher");
+		if (generalSwitcherControl != null)
 		{
-			GeneralSwitcher = obj6.GetComponent<Slider>();
+			GeneralSwitcher = generalSwitcherControl.GetComponent<Slider>();
 			if (GeneralSwitcher != null)
 			{
 				GeneralSwitcher.onValueChanged.AddListener(delegate(float value)
