@@ -157,7 +157,7 @@ internal class DragonArenaUnlockFrame : GuiFrame
             // key can be claimed now.
             currentKeyCount = hashtable.TryGet("keyCount", 0);
             getKeySeconds = hashtable.TryGet("getKeySeconds", 0);
-            bool flag = hashtable.TryGet<bool>("canBuyKey", false);
+            bool canBuyKey = hashtable.TryGet<bool>("canBuyKey", false);
             // On these two networks the buy button shows the store price; elsewhere it shows a
             // translated label.
             if (config.NetworkType == SocialNetworks.Mixi || config.NetworkType == SocialNetworks.Mobage)
@@ -181,7 +181,7 @@ internal class DragonArenaUnlockFrame : GuiFrame
                 buyKeysPanel.gameObject.SetActive(false);
                 freeKeysPanel.gameObject.SetActive(true);
             }
-            else if (flag)
+            else if (canBuyKey)
             {
                 buyKeysPanel.gameObject.SetActive(true);
                 freeKeysPanel.gameObject.SetActive(false);

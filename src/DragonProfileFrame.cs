@@ -63,12 +63,12 @@ internal class DragonProfileFrame : GuiFrame
 	/// </summary>
 	private Sprite GetDragonSprite(Dragon.Element element, int level)
 	{
-		int num = Mathf.Min(level, 4);
+		int stage = Mathf.Min(level, 4);
 		if (level == 10)
 		{
-			num = 5;
+			stage = 5;
 		}
-		Sprite sprite = this.formManager.GetItemSprite(string.Format("Dragon_{0}{1}", element.ToString(), num.ToString()));
+		Sprite sprite = this.formManager.GetItemSprite(string.Format("Dragon_{0}{1}", element.ToString(), stage.ToString()));
 		if (sprite == null)
 		{
 			sprite = this.formManager.GetItemSprite("ability");

@@ -538,9 +538,9 @@ internal class FriendListFrame : GuiFrame
 		{
 			current.SetSelect(select);
 		}
-		foreach (FriendInviteData current2 in this.friends)
+		foreach (FriendInviteData friendData in this.friends)
 		{
-			current2.Selected = select;
+			friendData.Selected = select;
 		}
 		this.SetSelectButtonType(select);
 		if (select)

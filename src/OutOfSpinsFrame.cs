@@ -172,10 +172,10 @@ internal class OutOfSpinsFrame : GuiFrame
   {
     if (SocialNetworkManager.Instance.ExistFriendPermission() && !isClickOnBuySpinButton && SocialNetworkManager.Instance.IsLoginned)
     {
-      bool flag = false;
+      bool collectedRecently = false;
       if (PlayerPrefs.HasKey("InvitesSpinsCollectTime"))
-        flag = ConvertUtilsDrag.GetEpochDate(long.Parse(PlayerPrefs.GetString("InvitesSpinsCollectTime"))).AddDays(1.0) >= System.DateTime.Now;
-      if (flag || !config.InviteBonus)
+        collectedRecently = ConvertUtilsDrag.GetEpochDate(long.Parse(PlayerPrefs.GetString("InvitesSpinsCollectTime"))).AddDays(1.0) >= System.DateTime.Now;
+      if (collectedRecently || !config.InviteBonus)
       {
         if (formManager.Spins != 0)
           return;

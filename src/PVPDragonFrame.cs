@@ -123,8 +123,8 @@ internal class PVPDragonFrame : GuiFrame
       float height = rectTransform.rect.height;
       // In non-HD the native size is doubled, for example a 128x96 sprite becomes 256x192. In HD
       // it stays native.
-      int num = formManager.guiResHD ? 1 : 2;
-      dragonImage.rectTransform.sizeDelta = new Vector2(width * num, height * num);
+      int scale = formManager.guiResHD ? 1 : 2;
+      dragonImage.rectTransform.sizeDelta = new Vector2(width * scale, height * scale);
     }
     if (mirrorGui != null)
     {

@@ -903,8 +903,8 @@ internal class TutorialForm : GuiForm
                 mf.SetHighlightState(true, false, false, true);
                 // A non-negative result jumps to the invite-friends message. A negative one steps
                 // to the next state.
-                int num = DragonsManager.Instance.GetDragonPositionByIslandId(IslandCollection.Instance.GetCurrentIslandIndex());
-                if (num >= 0)
+                int dragonPosition = DragonsManager.Instance.GetDragonPositionByIslandId(IslandCollection.Instance.GetCurrentIslandIndex());
+                if (dragonPosition >= 0)
                 {
                     formManager.CallTutorialAdvancedEventState(AdvancedTutorialStates.PveEventShowMsgToInviteFriendsOne);
                 }
