@@ -521,7 +521,7 @@ class IslandBuildingManager : IGameManager
         }
     }
 
-    // Таск 13. Проверка, что мы закончили постройку на предпоследнем острове и потому показывать анимацию перехода нужно отложить
+    // Проверка, что мы закончили постройку на предпоследнем острове и потому показывать анимацию перехода нужно отложить
     private void CheckDeferredIslandShow()
     {
         // The move is deferred only when the current island is the one before LastIslandId; when
@@ -536,7 +536,7 @@ class IslandBuildingManager : IGameManager
         }
     }
 
-    // Таск 13. Показываем переход на новый остров, так как мы исследовали кораблик
+    // Показываем переход на новый остров, так как мы исследовали кораблик
     public void ShowDelayedNewIslandCongratulations()
     {
         if (this.showDelayedNewIsland && IslandCollection.Instance.GetCurrentIslandIndex() == IslandCollection.Instance.LastIslandId - 1)
