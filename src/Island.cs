@@ -360,7 +360,7 @@ class Island
         // The image is set only when the shield value differs from the one last applied.
         if(behaviorGerb != null && shieldId != PlayerData.shield ){
             behaviorGerb.SetImage(PlayerData.shield);
-            shieldId = (int) PlayerData.shield;
+            shieldId = PlayerData.shield;
         }
     }
     

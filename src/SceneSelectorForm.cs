@@ -2061,7 +2061,7 @@ class SceneSelectorForm : GuiForm
                 // example "7/20", only when status is true.
                 if (endSeconds != -1)
                 {
-                    tournamentEndTime = Time.time + (int)endSeconds;
+                    tournamentEndTime = Time.time + endSeconds;
                     vikingIcon.enabled = false;
                     timerIcon.enabled = true;
                 }

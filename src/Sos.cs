@@ -213,7 +213,7 @@ internal static class Sos
             return;
         }
 
-        int result = (int)sos.WriteLine(m);
+        int result = sos.WriteLine(m);
 
         // A result of 1 from WriteLine turns sending off. Later messages go back to the queue.
         if (result == 1)

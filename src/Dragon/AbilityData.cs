@@ -29,10 +29,10 @@ namespace Dragon
 			    return null;
 			}
 
-			int bonusValue = (int)hashtable.TryGet("value", 0);
-			int price = (int)hashtable.TryGet("price", 0);
-			int type = (int)hashtable.TryGet("type", 0);
-			int level = (int)hashtable.TryGet("level", 0);
+			int bonusValue = hashtable.TryGet("value", 0);
+			int price = hashtable.TryGet("price", 0);
+			int type = hashtable.TryGet("type", 0);
+			int level = hashtable.TryGet("level", 0);
 			
 			return new AbilityData((Ability)type, bonusValue, price, level);
 		}

@@ -37,41 +37,41 @@ namespace Dragon
 
 		public static DragonBattleInfo Read(System.Collections.Hashtable hashtable)
 		{
-			var battleId = (string)hashtable.TryGet("battleId", string.Empty);
+			var battleId = hashtable.TryGet("battleId", string.Empty);
 			// timeleft is relative; Read turns it into an absolute Time.time value. For example,
 			// 30 read at Time.time 100 gives AttackTime 130.
-			var timeLeft = (System.Int32)hashtable.TryGet("timeleft", 0);
+			var timeLeft = hashtable.TryGet("timeleft", 0);
 
 			// An attacker is built only when PveDragonId is present. Its element defaults to
 			// ENEMY_ELEMENTS_THRESHOLD (100), and level, attack and defence are set to -1.
-			var pveDragonId = (System.Int32)hashtable.TryGet("PveDragonId", -1);
-			var pveDragonViewId = (System.Int32)hashtable.TryGet("PveDragonViewId", -1);
-			var pveDragonElement = (System.Int32)hashtable.TryGet("PveDragonElement", DragonsManager.ENEMY_ELEMENTS_THRESHOLD);
+			var pveDragonId = hashtable.TryGet("PveDragonId", -1);
+			var pveDragonViewId = hashtable.TryGet("PveDragonViewId", -1);
+			var pveDragonElement = hashtable.TryGet("PveDragonElement", DragonsManager.ENEMY_ELEMENTS_THRESHOLD);
 
-			var targetIslandId = (System.Int32)hashtable.TryGet("targetIslandId", -1);
+			var targetIslandId = hashtable.TryGet("targetIslandId", -1);
 
-			var inviteCount = (System.Int32)hashtable.TryGet("inviteCount", 0);
+			var inviteCount = hashtable.TryGet("inviteCount", 0);
 
 			// Profiles arrive as JSON strings nested in the message; any that doesn't decode to an
 			// object leaves its profile or dragon null.
-			var targetProfile = JSON.JsonDecode((string)hashtable.TryGet<string>("targetProfile", string.Empty))
+			var targetProfile = JSON.JsonDecode(hashtable.TryGet<string>("targetProfile", string.Empty))
 			    as System.Collections.Hashtable;
-			var targetDragonProfile = JSON.JsonDecode((string)hashtable.TryGet<string>("targetDragonProfile", string.Empty))
-			    as System.Collections.Hashtable;
-
-			var friend1Profile = JSON.JsonDecode((string)hashtable.TryGet<string>("friend1Profile", string.Empty))
-			    as System.Collections.Hashtable;
-			var friend1DragonProfile = JSON.JsonDecode((string)hashtable.TryGet<string>("friend1DragonProfile", string.Empty))
+			var targetDragonProfile = JSON.JsonDecode(hashtable.TryGet<string>("targetDragonProfile", string.Empty))
 			    as System.Collections.Hashtable;
 
-			var friend2Profile = JSON.JsonDecode((string)hashtable.TryGet<string>("friend2Profile", string.Empty))
+			var friend1Profile = JSON.JsonDecode(hashtable.TryGet<string>("friend1Profile", string.Empty))
 			    as System.Collections.Hashtable;
-			var friend2DragonProfile = JSON.JsonDecode((string)hashtable.TryGet<string>("friend2DragonProfile", string.Empty))
+			var friend1DragonProfile = JSON.JsonDecode(hashtable.TryGet<string>("friend1DragonProfile", string.Empty))
 			    as System.Collections.Hashtable;
 
-			var randomProfile = JSON.JsonDecode((string)hashtable.TryGet<string>("randomProfile", string.Empty))
+			var friend2Profile = JSON.JsonDecode(hashtable.TryGet<string>("friend2Profile", string.Empty))
 			    as System.Collections.Hashtable;
-			var randomDragonProfile = JSON.JsonDecode((string)hashtable.TryGet<string>("randomDragonProfile", string.Empty))
+			var friend2DragonProfile = JSON.JsonDecode(hashtable.TryGet<string>("friend2DragonProfile", string.Empty))
+			    as System.Collections.Hashtable;
+
+			var randomProfile = JSON.JsonDecode(hashtable.TryGet<string>("randomProfile", string.Empty))
+			    as System.Collections.Hashtable;
+			var randomDragonProfile = JSON.JsonDecode(hashtable.TryGet<string>("randomDragonProfile", string.Empty))
 			    as System.Collections.Hashtable;
 
 

@@ -54,20 +54,20 @@ namespace Dragon
 		// Parse from hash
 		public static DragonData Read( System.Collections.Hashtable hashtable ) {
 			// Missing fields read as 0, including Element and lockTime.
-			int id = (int)hashtable.TryGet("Id", 0);
-			int level = (int)hashtable.TryGet("Level", 0);
-			int viewId = (int)hashtable.TryGet("ViewId", 0);
-			int attack = (int)hashtable.TryGet("Attack", 0);
-			int defence = (int)hashtable.TryGet("Defence", 0);
+			int id = hashtable.TryGet("Id", 0);
+			int level = hashtable.TryGet("Level", 0);
+			int viewId = hashtable.TryGet("ViewId", 0);
+			int attack = hashtable.TryGet("Attack", 0);
+			int defence = hashtable.TryGet("Defence", 0);
 
-			int maxAttack = (int)hashtable.TryGet("MaxAttack", 0);
-			int maxDefence = (int)hashtable.TryGet("MaxDefence", 0);
+			int maxAttack = hashtable.TryGet("MaxAttack", 0);
+			int maxDefence = hashtable.TryGet("MaxDefence", 0);
 			
 
-			int element = (int)hashtable.TryGet("Element", 0);
-			int maxAbilitiesCount = (int)hashtable.TryGet("MaxAbilitiesCount", 0);
+			int element = hashtable.TryGet("Element", 0);
+			int maxAbilitiesCount = hashtable.TryGet("MaxAbilitiesCount", 0);
 
-			var lockTime = (int)hashtable.TryGet("lockTime", 0);
+			var lockTime = hashtable.TryGet("lockTime", 0);
 
 			var list = hashtable.TryGet<System.Collections.ArrayList>("Abilities",null);
 			
@@ -82,7 +82,7 @@ namespace Dragon
 					}
 				}
 					
-			int eatResult = (int)hashtable.TryGet("eatResult", 0);
+			int eatResult = hashtable.TryGet("eatResult", 0);
 			dragonData.UpgradeBonus = (EatResult)eatResult;
 
 			return dragonData;
