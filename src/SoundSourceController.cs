@@ -249,7 +249,6 @@ internal class SoundSourceController : MonoBehaviour
                     if (source != null && soundEnable) {
                         source.clip = clip;
                         source.loop = true;
-                        source.volume = source.volume;
 						source.Play();						
                         if (!playingSoundDictionary.ContainsKey(sound)) {
                             playingSoundDictionary.Add(sound, source);

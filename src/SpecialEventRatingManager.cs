@@ -231,7 +231,6 @@ internal class SpecialEventRatingManager : MonoBehaviour
             return null;
         }
 
-        RatingType type = RatingType.Total;
         System.Collections.Hashtable answerHash = data[0] as System.Collections.Hashtable;
         if (answerHash == null)
         {
