@@ -49,6 +49,7 @@ class RatingManager : MonoBehaviour
 			return;
 		}
 		Instance = null;
+		EventDispatcher.Unsubscribe(EventId.GameEnter, OnGameEnter);
 		// The config is static, so it has to be set again through SetConfig before a new instance
 		// sends requests.
 		config = null;

@@ -61,6 +61,7 @@ internal class SpecialEventRatingManager : MonoBehaviour
         if (Instance != this)
             return;
         Instance = null;
+        Events.EventDispatcher.Unsubscribe(Events.EventId.GameEnter, OnGameEnter);
         // The config is static, so it is cleared here as well and SetConfig must run again before
         // the next requests.
         config = null;

@@ -43,6 +43,7 @@ internal class TournamentsManager : MonoBehaviour
             return;
         }
         Instance = null;
+        Events.EventDispatcher.Unsubscribe(Events.EventId.GameEnter, OnGameEnter);
         // The static config is cleared as well, so a later instance needs SetConfig before
         // StartRequests, which reads config.RatingServerUrl.
         config = null;

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Events;
-using EventInfo = Events.EventInfo;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -110,28 +109,22 @@ public class NewsRatingNotifyFormsTests : IDisposable
         }, config, out _);
         var ratings = new GameObject("RatingManager").AddComponent<RatingManager>();
         RatingManager.SetConfig(config);
-        // RatingManager subscribes to GameEnter in Start and never leaves; the test drops it at the
-        // end so a later GameEnter does not reach this manager.
-        Action<EventInfo> onGameEnter = (Action<EventInfo>)Delegate.CreateDelegate(typeof(Action<EventInfo>), ratings, "OnGameEnter");
-        try
-        {
-            GuiForm rating = forms.Get(FormType.RatingForm);
-            rating.Show();
-            EngineLoop.Step();
-            Assert.Empty(GameSession.ActiveRows(list));
+        GuiForm rating = forms.Get(FormType.RatingForm);
+        rating.Show();
+        EngineLoop.Step();
+        Assert.Empty(GameSession.ActiveRows(list));
 
-            // Entering the game asks the rating server; the list on screen follows its answer.
-            EventDispatcher.Send(EventId.GameEnter, "me", null);
+        // Entering the game asks the rating server; the list on screen follows its answer.
+        EventDispatcher.Send(EventId.GameEnter, "me", null);
 
-            Assert.True(EngineLoop.RunUntil(() => GameSession.ActiveRows(list).Length == 2, 2));
-            Assert.Equal(new[] { "Bob", "Ann" }, GameSession.ActiveRows(list).Select(r => Text(r, "lblName")));
-            Assert.Equal(new[] { "1", "2" }, GameSession.ActiveRows(list).Select(r => Text(r, "lblPosition")));
-            rating.Dispose();
-        }
-        finally
-        {
-            EventDispatcher.Unsubscribe(EventId.GameEnter, onGameEnter);
-        }
+        Assert.True(EngineLoop.RunUntil(() => GameSession.ActiveRows(list).Length == 2, 2));
+        Assert.Equal(new[] { "Bob", "Ann" }, GameSession.ActiveRows(list).Select(r => Text(r, "lblName")));
+        Assert.Equal(new[] { "1", "2" }, GameSession.ActiveRows(list).Select(r => Text(r, "lblPosition")));
+        rating.Dispose();
+
+        // A destroyed manager, as a restart leaves it, no longer answers a later GameEnter.
+        UnityEngine.Object.DestroyImmediate(ratings);
+        EventDispatcher.Send(EventId.GameEnter, "me", null);
     }
 
     [Fact]
