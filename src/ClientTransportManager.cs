@@ -317,7 +317,7 @@ internal class ClientTransportManager : MonoBehaviour
         {
             // Entries that do not parse as integers are skipped rather than failing the whole
             // list.
-            var jsonConditionList = json.TryGet<ArrayList>("condList", null);
+            var jsonConditionList = json.TryGet("condList", new ArrayList());
             TutorialConditionList = new List<int>();
             foreach (var cond in jsonConditionList)
             {

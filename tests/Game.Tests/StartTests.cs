@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -13,6 +14,11 @@ public class StartTests
             Assert.Equal("1", PlayerData.login);
             Assert.Equal(1000, game.Forms.Gold);
             Assert.Equal(50, game.Forms.Spins);
+
+            // A tutorial state that comes without its condition list still sets the tutorial.
+            typeof(Transport).GetMethod("AddToQueue", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ClientTransportManager.Instance.Transport, new object[] { "[{\"getTutorialStates\":{\"initialState\":41}}]" });
+            EngineLoop.Step();
+            Assert.Equal(TutorialState.Complete, TutorialManager.Instance.GetCurrentState());
         }
     }
 
