@@ -119,9 +119,12 @@ internal class ClientTransportManager : MonoBehaviour
                 }
                 break;
             case State.LogicError:
-                // Raised every frame for as long as the state lasts, not once.
+                // Raised every frame for as long as the state lasts, not once. A kick before any
+                // error has no message key, and passes a null message.
+                string message;
+                _errorMessages.TryGetValue(_lastMessageKey, out message);
                 if (OnConnectionError != null)
-                    OnConnectionError.Invoke(_errorMessages[_lastMessageKey]);
+                    OnConnectionError.Invoke(message);
 
                 // Retries auth after WAIT_TIME. For example, an error at t = 10 s sends the state
                 // back to Auth once t > 13 s.

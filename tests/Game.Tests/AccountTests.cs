@@ -56,6 +56,11 @@ public class AccountTests
             Application.logMessageReceived += onLog;
             try
             {
+                // A kick before any connection error shows the can't-connect screen.
+                ClientTransportManager.Instance.KickUser();
+                EngineLoop.Step();
+                Assert.Equal(LoadingScreenControl.LoginForm.CantConnect, GameObject.Find("LoadingRoot").GetComponent<LoadingScreenControl>().Form);
+
                 // The next sign-in asks an auth server whose game servers are down, from an old client.
                 var config = game.Forms.AppConfig;
                 var apiVersion = config.ApiVersion;
