@@ -68,9 +68,9 @@ internal class ClientTransportManager : MonoBehaviour
         {
             _localizationWasInited = true;
 
-            // Assigns values to existing keys without adding or removing any, so changing the
-            // dictionary inside the loop does not break the enumeration.
-            foreach ( var key in _errorMessages.Keys )
+            // Goes over a copy of the keys: on Mono, setting a value while enumerating the
+            // dictionary's own Keys breaks the enumeration.
+            foreach ( var key in new List<string>(_errorMessages.Keys) )
                 _errorMessages[key] = _localizationManager.Translate(key);
         }
 
