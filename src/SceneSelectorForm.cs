@@ -1319,6 +1319,13 @@ class SceneSelectorForm : GuiForm
         this.RootGuiControl.OnUpdate -= OnAttackNotifyUpdate;
         SaleManager.OnPaymentPointParsed -= OnPaymentPointParsed;
         EventDispatcher.Unsubscribe(EventId.SaleInfoReceived, OnSaleInfoReceived);
+        ClientTransportManager.Instance.Transport.RemoveCallback("dailyBonusDataAnswer", OnDailyBonusDataAnswer);
+        ClientTransportManager.Instance.Transport.RemoveCallback("gamebonuses", OnGameBonuses);
+        ClientTransportManager.Instance.Transport.RemoveCallback("attacknotify", OnAttackNotify);
+        ClientTransportManager.Instance.Transport.RemoveCallback("dropprize", OnDropprize);
+        ClientTransportManager.Instance.Transport.RemoveCallback("engageTournament", OnEngageTournament);
+        ClientTransportManager.Instance.Transport.RemoveCallback("applygamebonuses", OnApplyBonusAbility);
+        ClientTransportManager.Instance.Transport.RemoveCallback("specialEventInfo", OnSpecialEventInfo);
 
         showList.Clear();
         hiddenList.Clear();

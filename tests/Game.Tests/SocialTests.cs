@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Text.Json.Nodes;
 using TMPro;
 using UnityEngine;
@@ -220,6 +221,16 @@ public class SocialTests
             Menu(SettingsMenuEnum.News).GetComponent<Button>().onClick.Invoke();
             game.RunUntilReceived("newsinfo");
             Assert.False(GameSession.ActiveRows(GameObject.Find("NewsForm").transform.FindTransformByName("NewsItemsRoot"))[0].Find("RevengeButton").gameObject.activeSelf);
+
+            // Once the scene selector is disposed, a prize dropped by the server no longer reaches it.
+            var errors = 0;
+            Application.LogCallback onLog = (message, stack, type) => errors += type == LogType.Exception ? 1 : 0;
+            Application.logMessageReceived += onLog;
+            game.Forms.Get(FormType.SceneSelectorForm).Dispose();
+            typeof(Transport).GetMethod("AddToQueue", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ClientTransportManager.Instance.Transport, new object[] { "[{\"dropprize\":{\"value\":1}}]" });
+            EngineLoop.Step();
+            Application.logMessageReceived -= onLog;
+            Assert.Equal(0, errors);
         }
     }
 
