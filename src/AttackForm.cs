@@ -1304,6 +1304,11 @@ class AttackForm : GuiForm
     public override void Dispose()
     {
         AvatarFrame = null;
+        ClientTransportManager.Instance.Transport.RemoveCallback("attackislandinfo", OnAttackIslandInfo);
+        ClientTransportManager.Instance.Transport.RemoveCallback("attackbuildingtype", OnAttackBuildingType);
+        ClientTransportManager.Instance.Transport.RemoveCallback("revengelistinfo", OnRevengeListInfo);
+        ClientTransportManager.Instance.Transport.RemoveCallback("revengetargetinfo", OnRevengeTargetInfo);
+        ClientTransportManager.Instance.Transport.RemoveCallback("repeatAttack", OnRepeatAttack);
         base.Dispose();
     }
 

@@ -475,6 +475,8 @@ internal class AttackPVPForm : GuiForm
         RootGuiControl.OnUpdate -= OnUpdate;
         RootGuiControl.OnUpdate -= UpdateTransition;
         RootGuiControl.OnUpdate -= OnScrollShowUpdate;
+        ClientTransportManager.Instance.Transport.RemoveCallback("pvpattackinfo", OnPVPAttackInfo);
+        ClientTransportManager.Instance.Transport.RemoveCallback("pvpattackresult", OnPVPAttackResult);
         
         if (pvpDragonFrame != null)
         {

@@ -1493,6 +1493,11 @@ internal class DailyBonusForm : GuiForm
         buttonPanelFadeEffect = null;
         keyPanelScaleEffect = null;
         keyPanelFadeEffect = null;
+        ClientTransportManager.Instance.Transport.RemoveCallback( "dailyBonusDataAnswer",  OnDailyBonusDataAnswer);
+        ClientTransportManager.Instance.Transport.RemoveCallback( "getDailyBonusChest",    OnGetDailyBonusChest);
+        ClientTransportManager.Instance.Transport.RemoveCallback( "getDailyBonusSafe",     OnGetDailyBonusSafe);
+        ClientTransportManager.Instance.Transport.RemoveCallback( "dailybonusinfo",        OnDailyBonusInfo);
+        ClientTransportManager.Instance.Transport.RemoveCallback( "getdailybonus",         OnGetDailyBonus);
         base.Dispose();
     }
 }

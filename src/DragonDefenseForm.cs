@@ -881,6 +881,14 @@ internal class DragonDefenseForm : GuiForm
 
     }
 
+    public override void Dispose()
+    {
+        ClientTransportManager.Instance.Transport.RemoveCallback("pvefriendlist", OnPveFriendList);
+        ClientTransportManager.Instance.Transport.RemoveCallback("pveinvitefriend", OnPveInviteFriend);
+        ClientTransportManager.Instance.Transport.RemoveCallback("pveinviteallfriends", OnPveInviteAllFriends);
+        base.Dispose();
+    }
+
     public override void Hide()
     {
         needSubscribeUpdate = true;

@@ -997,6 +997,8 @@ internal class MapForm : GuiForm
         DefenceGrid = null;
         AttackPanel = null;
         AttackRoot = null;
+        ClientTransportManager.Instance.Transport.RemoveCallback("dragonislandattack", OnDragonIslandAttack);
+        ClientTransportManager.Instance.Transport.RemoveCallback("dragonpositionchange", OnDragonPositionChange);
 
         base.Dispose();
     }

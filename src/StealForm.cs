@@ -825,6 +825,13 @@ internal class StealForm : GuiForm
         }
     }
 
+    public override void Dispose()
+    {
+        ClientTransportManager.Instance.Transport.RemoveCallback("stealislandinfo", OnStealIslandInfo);
+        ClientTransportManager.Instance.Transport.RemoveCallback("stealisland", OnStealIsland);
+        base.Dispose();
+    }
+
     public override void Hide()
     {
         // The actual island unload is left to OnUpdate, which waits until the form is closed and

@@ -624,6 +624,7 @@ class TournamentsForm : GuiForm
         }
         frames.Clear();
         EventDispatcher.Unsubscribe(EventId.TournamentReceivedFromServer, OnTournamentReceived);
+        ClientTransportManager.Instance.Transport.RemoveCallback("engageTournament", OnEngageTournament);
         base.Dispose();
     }
     /// <summary>
