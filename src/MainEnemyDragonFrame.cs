@@ -137,9 +137,9 @@ class MainEnemyDragonFrame : GuiFrame
 
     public override void Enable() {
         base.Enable();
-        // Banner and texts are refilled only while a load is running or no sprite exists yet.
-        // Later openings keep the first banner.
-        if (imageLoader.InProgress || bigImage.sprite == null) {
+        // Banner and texts are refilled while a load is running, no sprite exists yet or the
+        // popup is opened for another tip. Later openings for the same tip keep the banner.
+        if (imageLoader.InProgress || bigImage.sprite == null || infoText.text != localizationManager.Translate(messageBox.args[2].ToString())) {
 
 			bigImageURL = formManager.GetBannerImagePath(messageBox.args[0].ToString());
 			buttonText.text = localizationManager.Translate(messageBox.args[1].ToString());

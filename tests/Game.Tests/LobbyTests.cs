@@ -74,6 +74,43 @@ public class LobbyTests
     }
 
     /// <summary>
+    /// After a boss attack the roulette opens the evil dragon's tip; the next tip, opened in the
+    /// same box, shows its own text and button.
+    /// </summary>
+    [Fact]
+    public void EachEvilDragonTipShowsItsOwnText()
+    {
+        using (var game = GameSession.Start())
+        {
+            game.Lobby((root, frames) =>
+            {
+                GameSession.SettingsMenu(root);
+                MessageBox("MessageBox", root);
+                MessageBox("MessageBoxSmall", root);
+                var frame = GameSession.Node("MainEnemyDragonFrame", frames).transform;
+                GameSession.Node("bigImage", frame, typeof(Image), typeof(UrlImageLoader));
+                GameSession.Node("LoadingIndicator", frame, typeof(MoveControlEffect));
+                GameSession.Node("btnCollections", frame, typeof(Button), typeof(ScaleControlEffect));
+                GameSession.Node("buttonText", frame, typeof(TextMeshProUGUI));
+                GameSession.Node("infoText", frame, typeof(TextMeshProUGUI));
+            });
+            GameSession.CompleteFirstTutorial();
+            var localization = LocalizationManager.Instance;
+
+            game.Forms.OpenMessageBox(MessageBoxType.MainEnemyFrame, "evil_dragon_0", "main_enemy_collections", "main_enemy_info_1", MainEnemyInfoState.EnemyDestroyBuilding);
+            Assert.True(EngineLoop.RunUntil(() => GameObject.Find("btnCollections") != null, 3));
+            Assert.Equal(localization.Translate("main_enemy_info_1"), Find<TextMeshProUGUI>("infoText").text);
+            game.Forms.HideMessageBox();
+            Assert.True(EngineLoop.RunUntil(() => !game.Forms.IsMessageBoxOpen(), 2));
+
+            game.Forms.OpenMessageBox(MessageBoxType.MainEnemyFrame, "evil_dragon_2", "main_enemy_celebrate", "main_enemy_info_3", MainEnemyInfoState.GoodDragonWin);
+            Assert.True(EngineLoop.RunUntil(() => GameObject.Find("btnCollections") != null, 3));
+            Assert.Equal(localization.Translate("main_enemy_info_3"), Find<TextMeshProUGUI>("infoText").text);
+            Assert.Equal(localization.Translate("main_enemy_celebrate"), Find<TextMeshProUGUI>("buttonText").text);
+        }
+    }
+
+    /// <summary>
     /// The Halloween box lists the event's prize tiers from the lobby's event info; joining the
     /// event through its button makes it active, so the box then offers the results.
     /// </summary>
