@@ -92,13 +92,6 @@ public class AttackTests
         return GameObject.Find("MessageBox").transform.FindTransformByName("ProfileFrame(Clone)");
     }
 
-    /// <summary>Hands a reply to the client's transport as it hands on what the lobby answers.</summary>
-    private static void Receive(System.Text.Json.Nodes.JsonArray reply)
-    {
-        typeof(Transport).GetMethod("AddToQueue", Private).Invoke(ClientTransportManager.Instance.Transport, new object[] { reply.ToJsonString() });
-        EngineLoop.Step();
-    }
-
     private static void AvatarFrames(Transform frames)
     {
         var avatar = GameSession.Node("AvatarFrame", frames).transform;
@@ -174,7 +167,7 @@ public class AttackTests
             player.ExtraAttacks = 1;
 
             // The spin stops on the attack sector: its reply names a random island to attack.
-            Receive(game.Server.SectorTarget(player, (int)SectorType.Attack));
+            GameSession.Receive(game.Server.SectorTarget(player, (int)SectorType.Attack).ToJsonString());
             var bank = content.Find("bankHolder");
             OpenScene(game, CameraPositions.Attack, "roulette_attack_start", "roulette_attack_end", content);
             Assert.Equal(1, bank.childCount);
@@ -261,7 +254,7 @@ public class AttackTests
             var player = game.Server.Players.Values.Single();
 
             // The spin stops on the gold theft sector: its reply names the three islands to rob.
-            Receive(game.Server.SectorTarget(player, (int)SectorType.StealGold));
+            GameSession.Receive(game.Server.SectorTarget(player, (int)SectorType.StealGold).ToJsonString());
             var first = content.Find("holder_0");
             OpenScene(game, CameraPositions.Theft, "roulette_theft_start", "roulette_theft_end", content);
             Assert.Equal(1, first.childCount);

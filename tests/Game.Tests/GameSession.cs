@@ -423,6 +423,13 @@ internal sealed class GameSession : IDisposable
         RunUntilReceived("gameData");
     }
 
+    /// <summary>Hands a reply to the client's transport as it hands on what the lobby answers.</summary>
+    public static void Receive(string json)
+    {
+        typeof(Transport).GetMethod("AddToQueue", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ClientTransportManager.Instance.Transport, new object[] { json });
+        EngineLoop.Step();
+    }
+
     /// <summary>
     /// Runs frames until the lobby has got the command once more than when the session started or
     /// this was last asked for it, so a command sent before the call counts, and a bit more for the

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Text.Json.Nodes;
 using TMPro;
 using UnityEngine;
@@ -227,8 +226,7 @@ public class SocialTests
             Application.LogCallback onLog = (message, stack, type) => errors += type == LogType.Exception ? 1 : 0;
             Application.logMessageReceived += onLog;
             game.Forms.Get(FormType.SceneSelectorForm).Dispose();
-            typeof(Transport).GetMethod("AddToQueue", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ClientTransportManager.Instance.Transport, new object[] { "[{\"dropprize\":{\"value\":1}}]" });
-            EngineLoop.Step();
+            GameSession.Receive("[{\"dropprize\":{\"value\":1}}]");
             Application.logMessageReceived -= onLog;
             Assert.Equal(0, errors);
         }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -16,8 +15,7 @@ public class StartTests
             Assert.Equal(50, game.Forms.Spins);
 
             // A tutorial state that comes without its condition list still sets the tutorial.
-            typeof(Transport).GetMethod("AddToQueue", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ClientTransportManager.Instance.Transport, new object[] { "[{\"getTutorialStates\":{\"initialState\":41}}]" });
-            EngineLoop.Step();
+            GameSession.Receive("[{\"getTutorialStates\":{\"initialState\":41}}]");
             Assert.Equal(TutorialState.Complete, TutorialManager.Instance.GetCurrentState());
         }
     }
